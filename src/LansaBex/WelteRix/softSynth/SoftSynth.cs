@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using com.sun.media.sound0;
+using WelteRix.midi;
+using WelteRix.midiTools;
+using WelteRix.sf2;
+using WelteRix.xamarinFormsDrawingSkia;
+using javax.sound.midi0;
+using streams;
+
+namespace WelteRix.softSynth
+{
+    public class SoftSynth:MidiPlayerModel
+    {
+        private SoftSynthesizer synth;
+        private MidiUSBPackageGenerator packageGenerator=new MidiUSBPackageGenerator();
+        private List<string> alreadyLoadedsf2Files = new List<string>();
+        private SF2 soundfontParser = new SF2();
+        private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
+        private bool playing;
+        private long currentPlayPosition;
+        private MIDIPlayer midiPlayer;
+
+        public SoftSynth()
+        {
+            synth = new SoftSynthesizer();
+            synth.open();
+        }
+
+        public void loadDefaultSoundfont()
+        {
+            byte[] bytes = ExtractResource("__Florestan_Basic_GM_GS.sf2");
+            InputStream inputStream = new ByteArrayInputStream((sbyte[])(object)bytes);
+            Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+            synth.loadAllInstruments(soundbank);
+        }
+        public byte[] ExtractResource(string filename)
+        {
+            var asm = typeof(ScoreScreen).GetTypeInfo().Assembly;
+            using (var resFilestream = GetEmbeddedResourceStream(asm, filename))
+            {
+                if (resFilestream == null) return null;
+                var ba = new byte[resFilestream.Length];
+                resFilestream.Read(ba, 0, ba.Length);
+                return ba;
+            }
+        }
+        public Stream GetEmbeddedResourceStream(Assembly assembly, string resourceFileName)
+        {
+            var resourceNames = assembly.GetManifestResourceNames();
+            var resoureceNames = resourceNames.Where(x => x.EndsWith(resourceFileName, StringComparison.OrdinalIgnoreCase)).ToArray();
+            if (!resoureceNames.Any()) throw new Exception(string.Format("Resource ending with {0} not found.", resourceFileName));
+            if (resoureceNames.Count() > 1)
+                throw new Exception(string.Format("Multiple resources ending with {0} found: {1}{2}", resourceFileName, Environment.NewLine, string.Join(Environment.NewLine, resoureceNames)));
+            return assembly.GetManifestResourceStream(resoureceNames.Single());
+        }
+
+        public void setScorePartWise(scorepartwise scorePartwise)
+        {
+
+        }
+
+        public void playMidiFile(MIDIFile midiFile)
+        {
+            try
+            {
+               Task.Run(() => playMidiFile(midiFile,synth));
+                
+            }
+            catch (MidiUnavailableException)
+            {
+
+            }
+
+        }
+        public void noteOn()
+        {
+            MidiChannel[] channels = synth.channels;
+            MidiChannel c1 = channels[0];
+            c1.programChange(3);
+            c1.noteOn(60, 127);
+
+            Task.Delay(8000);
+        }
+
+        public async void playMidiFile(MIDIFile midiToPlay, SoftSynthesizer synth)
+        {
+            
+           List<string> sf2Files = await loadSoundfonts(midiToPlay);
+           foreach (string sf2 in sf2Files)
+           {
+
+               byte[] bytes = await midiPlayer.getByteArrayFromFile(sf2);
+               sbyte[] sbyttes = (sbyte[])(object)bytes;
+               InputStream inputStream = new ByteArrayInputStream(sbyttes);
+               Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+               synth.loadAllInstruments(soundbank);
+           }
+
+           currentPlayPosition = 0;
+           playing = true;
+           MidiChannel[] ch = synth.channels;
+           MidiChannel[] channels = ch;
+           List<MIDIPackage> packages = packageGenerator.generateMidiPackages(midiToPlay);
+
+
+
+            foreach (MIDIPackage package in packages)
+            {
+                int minumTimeSleep = 100;
+                long time = package.getDeltaTime();
+                while (time > 0 && playing)
+                {
+                    long currentTimeSleep = Math.Min(time, minumTimeSleep);
+                    await Task.Delay((int)currentTimeSleep);
+                    currentPlayPosition += currentTimeSleep;
+                    time -= currentTimeSleep;
+                }
+
+                MIDIEventChannel midiEvent = packageGenerator.convertMIDIPackageToMIDIEvent(package);
+                playEvent(midiEvent, channels);
+
+                if (!playing)
+                    break;
+
+            }
+            if (!playing)
+            {
+                List<MIDIPackage> lastPackages = packageGenerator.crearPaquetesSilenciaNotas();
+                foreach (MIDIPackage package in lastPackages)
+                {
+
+                    MIDIEventChannel midiEvent = packageGenerator.convertMIDIPackageToMIDIEvent(package);
+                    playEvent(midiEvent, channels);
+
+                }
+            }
+            playing = false;
+
+
+        }
+
+        public void setMidiPlayer(MIDIPlayer midiPlayer)
+        {
+            this.midiPlayer = midiPlayer;
+        }
+
+        async Task<List<string>> loadSoundfonts(MIDIFile midiToPlay)
+        {
+            List<string> sf2Files = new List<string>();
+            List<Preset> presets = await midiPlayer.getPresetListAllSoundfonts();
+      
+            foreach (MIDITrack t in midiToPlay.getTrack())
+            {
+                foreach (MIDIEvent midiEvent in t.getEvent())
+                {
+                    if (MIDIConstants.isChannelEvent((byte)midiEvent.getEvent()))
+                    {
+                        MIDIEventChannel channelEvent = (MIDIEventChannel)midiEvent;
+                        if (channelEvent.getMidiEvent() == 192)
+                        {
+                            foreach (Preset p in presets)
+                            {
+                                int? paramater = channelEvent.getParameter1();
+                                int? parameter2 = (int?)paramater;
+                                int? preasetValue = p.program;
+                                if (parameter2 == preasetValue && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
+                                {
+                                    sf2Files.Add(p.Soundfont_path);
+                                    alreadyLoadedsf2Files.Add(p.Soundfont_path);
+                                }
+                            }
+                        }
+
+                    }
+                }
+            }
+            foreach (Preset p in presets)
+            {
+                if (soundfontParser.isPercussionPreset(p) && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
+                {
+                    sf2Files.Add(p.Soundfont_path);
+                    alreadyLoadedsf2Files.Add(p.Soundfont_path);
+                }
+            }
+
+            return sf2Files;
+        }
+        void playEvent(MIDIEventChannel midiEvent,MidiChannel[] channels)
+        {
+            if (midiEvent.getMidiEvent() == 0x90)
+            {
+                channels[midiEvent.getMidiChannel()].noteOn(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
+
+            }
+            if (midiEvent.getMidiEvent() == 0x80)
+            {
+                channels[midiEvent.getMidiChannel()].noteOff((int)midiEvent.getParameter1().Value, (int)midiEvent.getParameter2().Value);
+
+            }
+            if (midiEvent.getMidiEvent() == 0xe0)
+            {
+                channels[midiEvent.getMidiChannel()].writePitchBend(midiEvent.getParameter1().Value);
+
+            }
+            if (midiEvent.getMidiEvent() == 0xc0)
+            {
+                channels[midiEvent.getMidiChannel()].programChange((int)midiEvent.getParameter1().Value);
+
+            }
+            if (midiEvent.getMidiEvent() == 0xA0)
+            {
+                channels[midiEvent.getMidiChannel()].writePolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
+
+            }
+            if (midiEvent.getMidiEvent() == 0xb0)
+            {
+                channels[midiEvent.getMidiChannel()].controlChange(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
+
+            }
+        }
+
+        public void stopPlayback()
+        {
+            playing = false;
+        }
+
+        public void destroy()
+        {
+            synth.close();
+            MIDIAudioBufferWriter.nClose(0, false);
+        }
+
+        public bool isPlaying()
+        {
+            return playing;
+        }
+
+        public long getCurrentPosition()
+        {
+            return currentPlayPosition;
+        }
+    }
+}

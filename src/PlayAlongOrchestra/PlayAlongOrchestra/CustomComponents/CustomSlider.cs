@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace WelteRix
+{
+    class CustomSlider : Slider
+    {
+        public CustomSlider()
+        {
+        }
+    }
+}

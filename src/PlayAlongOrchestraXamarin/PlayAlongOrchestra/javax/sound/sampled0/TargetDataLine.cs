@@ -1,0 +1,11 @@
+namespace javax.sound.sampled0
+{
+    public interface TargetDataLine : DataLine, Line
+    {
+        void open(AudioFormat format, int bufferSize);
+
+        void open(AudioFormat format);
+
+        int read(sbyte[] b, int off, int len);
+    }
+}

@@ -1,0 +1,354 @@
+using WelteRix.xamarinFormsCustomComponents;
+using WelteRix.xamarinFormsDrawingSkia;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Xamarin.Forms;
+
+namespace WelteRix.xamarinFormsModals
+{
+    class DownloadSoundfontsModal : ContentPage
+    {
+        public const string URL_DOWNLOAD_SOUNDFONTS_DESKTOP = "https://downloads.example/dl/soundfontDesktop/";
+        private LocalizationDemo.TranslateExtension translateExt = new LocalizationDemo.TranslateExtension();
+        private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
+        private PAOInterfaceBuilder paoIB = new PAOInterfaceBuilder();
+
+        ActivityIndicator activityIndicator;
+        Grid grid1;
+        StackLayout stackLayout2;
+        Label lblTitle;
+        Label lblSoundfonts;
+        Label lblTotalFiles;
+        ListView listView;
+        Entry txtPath;
+        string bgModal = "background2.png";
+        double progressVal;
+        List<string> sf2Files;
+        int soundfontsFiles;
+
+        /// <summary>
+        /// porcentaje de transparencia del fondo para los items del modal.
+        /// </summary>
+        private const int TRANSPARENCY_GRAY = 80;
+
+
+        public DownloadSoundfontsModal()
+        {
+            NavigationPage.SetHasNavigationBar(this, false);
+
+            lblTitle = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.transltR("Progress") + ": 0%", TextColor = Color.LightGreen };
+            lblSoundfonts = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
+            lblTotalFiles = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
+            activityIndicator = new ActivityIndicator { Color = Color.LightGreen, IsVisible = false, IsRunning = false, VerticalOptions = LayoutOptions.CenterAndExpand };
+
+            if (paoIB.isPao)
+            {
+                activityIndicator.Color = paoIB.getPAOColor();
+                lblTitle.TextColor = paoIB.getPAOColor();
+                lblSoundfonts.TextColor = paoIB.getPAOColor();
+                lblTotalFiles.TextColor = paoIB.getPAOColor();
+            }
+
+            Button cancelButton = new Button
+            {
+                Text = translateExt.transltR("Cancel"),
+                BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8),
+                HorizontalOptions = LayoutOptions.Center,
+                TextColor = Color.Black,
+                HeightRequest = 50,
+                WidthRequest = 100,
+            };
+            cancelButton.Clicked += async (sender, e) =>
+            {
+                fileManagerPlatform.setCancel(true);
+            };
+
+            stackLayout2 = new StackLayout()
+            {
+                Children = { lblTitle,lblSoundfonts,lblTotalFiles,activityIndicator, cancelButton },
+                VerticalOptions = LayoutOptions.CenterAndExpand
+            };
+            stackLayout2 = new StackLayout()
+            {
+                Children = { stackLayout2 },
+                VerticalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.FromRgba(0, 0, 0, 130)
+            };
+
+            initListView();
+        }
+
+        private async void initListView()
+        {
+            Label labelTitle = new Label()
+            {
+                FontAttributes = FontAttributes.Bold | FontAttributes.Italic,
+                FontSize = 16,
+                TextColor = Color.White,
+                HorizontalOptions = LayoutOptions.CenterAndExpand,
+                VerticalOptions = LayoutOptions.Center,
+                Text = "Forte Reader"
+            };
+
+            StackLayout layoutTitle = new StackLayout
+            {
+                Children = { labelTitle },
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.FromHex(""),
+                Orientation = StackOrientation.Horizontal,
+                Spacing = 5,
+                HeightRequest = 25
+            };
+
+            Button btnDownload = new Button
+            {
+                Text = translateExt.transltR("Download Soundfonts"),
+                HorizontalOptions = LayoutOptions.Start,
+                BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
+                TextColor = Color.White,
+                WidthRequest = 250,
+                HeightRequest = 50
+            };
+
+            Button btnDone = new Button
+            {
+                Text = translateExt.transltR("Done"),
+                HorizontalOptions = LayoutOptions.Start,
+                BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
+                TextColor = Color.White,
+                WidthRequest = 120,
+                HeightRequest = 50
+            };
+
+            listView = new ListView {
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                ItemsSource = await fileManagerPlatform.getFileList(),
+                ItemTemplate = new DataTemplate(() =>
+                {
+                    Label label = new Label();
+                    label.SetBinding(Label.TextProperty, ".");
+                    label.TextColor = Color.White;
+
+                    return new CustomViewCell
+                    {
+                        View = new StackLayout
+                        {
+                            Padding = new Thickness(0, 5),
+                            Orientation = StackOrientation.Horizontal,
+                            Children =
+                                {
+                                    new StackLayout
+                                    {
+                                        VerticalOptions = LayoutOptions.Center,
+                                        Spacing = 0,
+                                        Children =
+                                        {
+                                            label
+                                        }
+                                    }
+                                }
+                        },
+                        SelectedBackgroundColor = Color.Black
+
+                    };
+                }),
+                BackgroundColor = Color.Transparent
+            };
+
+            StackLayout stLayout = new StackLayout
+            {
+                Children = { btnDownload, btnDone },
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.StartAndExpand
+            };
+
+
+            Label lblPath = new Label()
+            {
+                Text = "  SF2 " + translateExt.transltR("Path"),
+                HorizontalOptions = LayoutOptions.Start,
+                FontAttributes = FontAttributes.Bold | FontAttributes.Italic,
+                TextColor = Color.LightGray
+            };
+
+            txtPath = new Entry
+            {
+                Text = getPath(),
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.Black,
+                TextColor = Color.White
+            };
+            txtPath.TextChanged += Entry_TextChanged;
+
+            StackLayout stackPath = new StackLayout
+            {
+                Children = { txtPath },
+                Orientation = StackOrientation.Horizontal,
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.Transparent
+            };
+
+            StackLayout stackLayout1 = new StackLayout
+            {
+                Children = { layoutTitle, stLayout, lblPath, stackPath, listView },
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+                BackgroundColor = Color.Transparent
+            };
+
+            if (paoIB.isPao)
+            {
+                bgModal = paoIB.getBGPao();
+                labelTitle.Text = "PlayAlong Orchestra";
+            }
+            Image imgBackground = new Image { Source = bgModal, Aspect = Aspect.Fill };
+
+            grid1 = new Grid
+            {
+                Children = {
+                        imgBackground,
+                        stackLayout1
+                    },
+                HorizontalOptions = LayoutOptions.FillAndExpand,
+            };
+
+            BackgroundImage = bgModal;
+            Content = grid1;
+
+            btnDownload.Clicked += async (sender, e) =>
+            {
+                activityIndicator.IsRunning = true;
+                activityIndicator.IsVisible = true;
+                grid1.Children.Add(stackLayout2);
+                fileManagerPlatform.setCancel(false);
+                sf2Files = await querySoundfontsToDownload();
+
+                soundfontsFiles = 0;
+                foreach (string s in sf2Files)
+                {
+                    if (s.EndsWith(".sf2") || s.EndsWith(".dls"))
+                    {
+                        soundfontsFiles++;
+                    }
+                }
+
+                var toDelete = await fileManagerPlatform.getFileList();
+                foreach (string s in toDelete)
+                {
+                    sf2Files.Remove(s);
+                }
+
+                int curSF2File = 0;
+                foreach (string sf2File in sf2Files)
+                {
+                    progressVal = (int)((curSF2File) * 100.0 / soundfontsFiles);
+                    lblTitle.Text = translateExt.transltR("Progress") + ": " + progressVal + "%";
+                    lblSoundfonts.Text = sf2File;
+                    lblTotalFiles.Text = translateExt.transltR("File") + ": " + curSF2File + "/" + sf2Files.Count;
+                    byte[] bytesFile = await downloadSoundfontsToDownload(sf2File);
+                    if (fileManagerPlatform.isCancel())
+                    {
+                        break;
+                    }
+                    this.fileManagerPlatform.saveFile(sf2File, bytesFile);
+                    curSF2File++;
+                    var toShow = await fileManagerPlatform.getFileList();
+                    listView.ItemsSource = toShow;
+                }
+                activityIndicator.IsRunning = false;
+                activityIndicator.IsVisible = false;
+                grid1.Children.Remove(stackLayout2);
+            };
+
+            btnDone.Clicked += async (sender, e) =>
+            {
+                await Navigation.PopModalAsync();
+            };
+        }
+
+        /// <summary>
+        /// Informacion en el entry.
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        void Entry_TextChanged(object sender, TextChangedEventArgs e)
+        {
+            txtPath.Text = getPath();
+        }
+
+        /// <summary>
+        /// Obtiene el path de los soundfonts en la plataforma actual.
+        /// </summary>
+        /// <returns>Path en cadena de caracteres.</returns>
+        private string getPath()
+        {
+            return fileManagerPlatform.getSoundfontsPath();
+        }
+
+        /// <summary>
+        /// Descarga la lista de soundfonts presentes en el servidor.
+        /// </summary>
+        /// <returns>una lista de nombres de archivo o una lista vacía en caso de error.</returns>
+        private async Task<List<string>> querySoundfontsToDownload()
+        {
+            try
+            {
+                List<string> soundfontsFiles = new List<string>();
+                string response = await getSoundfontsToDownload(fileManagerPlatform.getSoundfontsURL() + "list.html");
+                if (response == null)
+                {
+                    return soundfontsFiles;
+                }
+                StringReader reader = new StringReader(response);
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    line = line.Replace("<br>", "");
+                    if (line.EndsWith(".sf2") || line.EndsWith(".dls") || line.EndsWith(".txt"))
+                    {
+                        soundfontsFiles.Add(line);
+                    }
+
+                }
+                return soundfontsFiles;
+            }
+            catch (HttpRequestException)
+            {
+            }
+            return new List<string>();
+        }
+
+        /// <summary>
+        /// Descarga una lista de soundfonts
+        /// </summary>
+        /// <param name="url">ruta del servidor donde se generó la lista de soundfonts</param>
+        public async Task<string> getSoundfontsToDownload(string url)
+        {
+            var client = new HttpClient();
+            HttpResponseMessage response = await client.GetAsync(url);
+            if (response.IsSuccessStatusCode)
+            {
+                var dataString = await response.Content.ReadAsStringAsync();
+                return dataString;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Descarga un arreglo de bytes para generar un archivo sf2 y posteriormente guardalo.
+        /// </summary>
+        /// <param name="sf2File">Archivo en el servidor web</param>
+        /// <returns>Arreglo de bytes que representa el archivo SF2.</returns>
+        private async Task<byte[]> downloadSoundfontsToDownload(string sf2File)
+        {
+            byte[] bytes = await fileManagerPlatform.downloadSoundfontsToDownload(sf2File, this);
+            return bytes;
+        }
+
+        public void updateProgress(long receivedBytes, long totalBytes)
+        {
+            lblTitle.Text = translateExt.transltR("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / (float)totalBytes * (100.0f / soundfontsFiles))))) + "%";
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Xamarin.Forms;
+
+namespace WelteRix.xamarinFormsCustomComponents
+{
+    public class CustomPicker : Picker
+    {
+        public CustomPicker() : base()
+        {
+        }
+    }
+}
