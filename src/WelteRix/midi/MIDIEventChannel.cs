@@ -7,6 +7,11 @@ namespace WelteRix.midi
      */
     public class MIDIEventChannel : MIDIEvent
     {
+        public enum MidiControlMessages : byte
+        {
+            PROGRAM_CHANGE = 0xC0
+        }
+
         private byte? parameter1;
         private byte? parameter2;
 

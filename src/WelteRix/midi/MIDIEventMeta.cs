@@ -8,6 +8,14 @@ namespace WelteRix.midi
      */
     public class MIDIEventMeta : MIDIEvent
     {
+        public enum metaEventTypes : byte
+        {
+            COPYRIGHT = 0x02,
+            TRACK_NAME = 0x03,
+            INSTRUMENT_NAME = 0x04,
+            LYRICS = 0x05
+        }
+
         IOManager cloner = new IOManager();
         private byte? type;
         private List<byte> length;

@@ -5,6 +5,16 @@ namespace WelteRix.midi
 {
     public class MIDITrack
     {
+        public enum MidiEvents : byte
+        {
+            NOTE_ON = 0x90
+        }
+
+        public enum MidiOTRControlMessages : byte
+        {
+            CONTROL_CHANGE = 0xB0
+        }
+
         IOManager cloner = new IOManager();
         private const string chunk_ID = "MTrk";
 

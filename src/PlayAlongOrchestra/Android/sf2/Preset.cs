@@ -1,8 +1,4 @@
 using System;
-using WelteRix.mxmlScore.musicscore;
-using WelteRix.score.ScoreModel;
-using WelteRix.musicxml;
-using WelteRix.xamarinFormsCustomComponents;
 using WelteRix.midi;
 
 namespace WelteRix.sf2
