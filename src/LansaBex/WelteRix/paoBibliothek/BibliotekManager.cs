@@ -14,9 +14,9 @@ namespace WelteRix.paoBibliothek
         private List<BibliotekItem> bibliotkItems;
         private List<string> bibliotkItemsNames;
 
-        string URL = "http://music-library.example/system/api/v1/";
+        string URL = Environment.GetEnvironmentVariable("WELTERIX_LIBRARY_URL") ?? "http://music-library.example/system/api/v1/";
         
-        string URLFiles = "https://music-library.example/wp-content/uploads/";
+        string URLFiles = Environment.GetEnvironmentVariable("WELTERIX_FILES_URL") ?? "https://music-library.example/wp-content/uploads/";
         
         private String tocken;
         

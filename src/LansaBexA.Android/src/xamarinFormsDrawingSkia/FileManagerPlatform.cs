@@ -16,7 +16,7 @@ namespace WelteRix.xamarinFormsDrawingSkia
         private bool cancel = false;
         public string getSoundfontsURL()
         {
-            return URL_DOWNLOAD_SOUNDFONTS_APP;
+            return System.Environment.GetEnvironmentVariable("WELTERIX_SOUNDFONTS_URL") ?? URL_DOWNLOAD_SOUNDFONTS_APP;
         }
 
         public void saveFile(string fileName, byte[] fileData)
@@ -59,7 +59,7 @@ namespace WelteRix.xamarinFormsDrawingSkia
 
         public async Task<byte[]> downloadSoundfontsToDownload(string sf2File, DownloadSoundfontsModal downloadSoundfontsModal)
         {
-            return await downloadFile(URL_DOWNLOAD_SOUNDFONTS_APP + sf2File, downloadSoundfontsModal);
+            return await downloadFile(getSoundfontsURL() + sf2File, downloadSoundfontsModal);
         }
 
         public async Task<byte[]> downloadFile(string URL, DownloadSoundfontsModal downloadSoundfontsModal)
