@@ -1,0 +1,45 @@
+using System;
+using WelteRix;
+using Xamarin.Forms;
+using Xunit;
+
+namespace WelteRix.Tests
+{
+    public class FormsComponentsTests
+    {
+        [Fact]
+        public void CustomEntryKeepsTheOldTextForAWrongOneAndEmptiesOnBlank()
+        {
+            CustomEntry entry = new CustomEntry { IsNumeric = true, MinValue = 1, MaxValue = 200, MaxLength = 3, Text = "12" };
+            entry.Text = "1a";
+            Assert.Equal("12", entry.Text);
+            entry.Text = "300";
+            Assert.Equal("12", entry.Text);
+            entry.Text = "0120";
+            Assert.Equal("12", entry.Text);
+            entry.Text = "150";
+            Assert.Equal("150", entry.Text);
+            entry.Text = "  ";
+            Assert.Equal("", entry.Text);
+        }
+
+        [Fact]
+        public void CustomCheckboxTapChecksShowsTheCheckedImageAndATapUnchecks()
+        {
+            CustomCheckbox box = new CustomCheckbox { Checked = false };
+            Image imgChecked = (Image)box.Children[1];
+            int changes = 0;
+            box.CheckedChanged += (s, e) => changes++;
+
+            Screen.Tap(box);
+            Assert.True(box.Checked);
+            Assert.True(imgChecked.IsVisible);
+            Assert.Equal("File: checked01.png", imgChecked.Source.ToString());
+            Assert.Equal(1, changes);
+
+            Screen.Tap(box);
+            Assert.False(box.Checked);
+            Assert.False(imgChecked.IsVisible);
+        }
+    }
+}
