@@ -71,7 +71,7 @@ namespace Xamarin.Forms
     }
 
     // The one navigation of the app: its page stack under the main page and the modal pages over it.
-    internal class Navigation : INavigation
+    internal class NavigationStacks : INavigation
     {
         internal readonly List<Page> stack = new List<Page>();
         internal readonly List<Page> modals = new List<Page>();
@@ -98,7 +98,7 @@ namespace Xamarin.Forms
     // The device's screen: the page on top, shown by a console line. Hosts drive it from here.
     public static class Screen
     {
-        internal static readonly Navigation navigation = new Navigation();
+        internal static readonly NavigationStacks navigation = new NavigationStacks();
         private static Page shown;
 
         // Raised for each page coming to the screen (after its OnAppearing): the hook for renderers.
