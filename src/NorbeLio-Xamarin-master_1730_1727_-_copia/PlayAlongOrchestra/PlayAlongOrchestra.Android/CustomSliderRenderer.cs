@@ -3,7 +3,6 @@ using Xamarin.Forms.Platform.Android;
 using Android.Graphics.Drawables;
 using Android.Content;
 using Android.Graphics;
-using Android.Provider;
 using Forms = Xamarin.Forms.Forms;
 using Color = Xamarin.Forms.Color;
 using WelteRix.xamarinFormsCustomComponents;

@@ -1,11 +1,9 @@
 using System;
 using Android.Content;
-using Android.Content.Res;
 using Android.Media;
 using Android.Runtime;
 using Android.Widget;
 using Java.Lang;
-using Javax.Security.Auth;
 using Args = System.EventArgs;
 using Object = Java.Lang.Object;
 

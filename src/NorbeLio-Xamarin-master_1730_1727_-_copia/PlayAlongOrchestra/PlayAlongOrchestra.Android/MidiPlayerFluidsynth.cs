@@ -2,6 +2,7 @@ using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.sf2;
 using WelteRix.utilities;
+using WelteRix.environmentModels;
 using System;
 using System.Collections.Generic;
 using Android.App;
@@ -12,7 +13,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Widget;
 using Android.Media;
-using Android.Provider;
 using Java.IO;
 
 namespace WelteRix.Droid {

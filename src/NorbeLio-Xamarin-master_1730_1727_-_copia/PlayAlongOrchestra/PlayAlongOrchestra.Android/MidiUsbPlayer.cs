@@ -1,6 +1,7 @@
 using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.utilities;
+using WelteRix.environmentModels;
 using System;
 using System.Collections.Generic;
 using System.Linq;
