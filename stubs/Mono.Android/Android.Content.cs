@@ -134,7 +134,6 @@ namespace Android.Content.PM
     public enum ScreenOrientation
     {
         Unspecified = -1,
-        Landscape = 0,
-        Portrait = 1
+        Landscape = 0
     }
 }

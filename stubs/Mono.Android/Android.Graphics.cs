@@ -26,8 +26,7 @@ namespace Android.Graphics
     {
         public enum Mode
         {
-            SrcIn = 5,
-            Multiply = 13
+            SrcIn = 5
         }
     }
 

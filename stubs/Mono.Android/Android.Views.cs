@@ -6,8 +6,7 @@ namespace Android.Views
     [Flags]
     public enum WindowManagerFlags
     {
-        KeepScreenOn = 0x80,
-        Fullscreen = 0x400
+        KeepScreenOn = 0x80
     }
 
     public class WindowManagerLayoutParams

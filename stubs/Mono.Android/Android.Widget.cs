@@ -6,7 +6,6 @@ namespace Android.Widget
 {
     public enum ToastLength
     {
-        Short = 0,
         Long = 1
     }
 

@@ -131,6 +131,7 @@ namespace sf2Tools
             internal volatile bool playing = true;
             internal long seekTo;
             internal double position;
+            float[] otherLeft, otherRight;
 
             internal Song(MidiFile midi, Synthesizer[] synths, long startPosition)
             {
@@ -139,6 +140,8 @@ namespace sf2Tools
                 this.seekTo = startPosition;
                 sequencer = new MidiFileSequencer(synths[0]);
                 sequencer.OnSendMessage = route;
+                otherLeft = new float[synths[0].BlockSize];
+                otherRight = new float[synths[0].BlockSize];
                 thread = new Thread(run) { IsBackground = true, Name = "fluidsynth" };
                 thread.Start();
             }
@@ -208,7 +211,6 @@ namespace sf2Tools
             void render(float[] left, float[] right)
             {
                 int block = synths[0].BlockSize;
-                float[] otherLeft = new float[block], otherRight = new float[block];
                 for (int start = 0; start < left.Length; start += block) {
                     int count = Math.Min(block, left.Length - start);
                     sequencer.Render(left.AsSpan(start, count), right.AsSpan(start, count));
