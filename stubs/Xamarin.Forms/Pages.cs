@@ -176,8 +176,7 @@ namespace Xamarin.Forms
 
         internal static string storage()
         {
-            return Environment.GetEnvironmentVariable("WELTERIX_STORAGE") ??
-                Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "WelteRixStorage");
+            return Android.OS.Environment.ExternalStorageDirectory.Path;
         }
 
         private static string file() { return Path.Combine(storage(), "PropertyStore.forms"); }
