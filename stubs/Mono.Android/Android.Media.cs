@@ -91,42 +91,62 @@ namespace Android.Media
         }
     }
 
-    // The WAV file of WELTERIX_AUDIO_OUT. One track writes at a time: the first to write holds the file until
-    // its Stop/Release, and what other tracks write meanwhile is dropped. Tracks that write one after another
-    // append to the same file; the file begins anew when WELTERIX_AUDIO_OUT names another file, when the file
-    // is gone, or when a track of another format writes. The header's sizes are kept right after every write.
+    // The WAV file of WELTERIX_AUDIO_OUT, the device's speaker: tracks that sound at the same time are mixed.
+    // A track writes on from where it last wrote, adding to what other tracks wrote there; a track that starts
+    // (or starts again after Stop) writes from the end of the file. The file begins anew when WELTERIX_AUDIO_OUT
+    // names another file, when the file is gone, or when a track of another format writes. The header's sizes
+    // are kept right after every write.
     static class WavOut
     {
         static readonly object writing = new object();
         static FileStream file;
         static string path;
-        static AudioTrack holder;
         static (int, int, Encoding) format;
         static long dataBytes;
+        static readonly System.Collections.Generic.Dictionary<AudioTrack, long> cursors = new System.Collections.Generic.Dictionary<AudioTrack, long>();
 
         internal static void append(AudioTrack track, byte[] data, int offset, int count)
         {
             lock (writing) {
                 string wanted = Environment.GetEnvironmentVariable("WELTERIX_AUDIO_OUT");
-                if (string.IsNullOrEmpty(wanted) || (holder != null && holder != track))
+                if (string.IsNullOrEmpty(wanted))
                     return;
                 if (file == null || wanted != path || !File.Exists(wanted) || format != (track.sampleRate, track.channels, track.encoding))
                     begin(wanted, track);
-                holder = track;
-                file.Seek(0, SeekOrigin.End);
-                file.Write(data, offset, count);
-                dataBytes += count;
+                if (!cursors.TryGetValue(track, out long cursor))
+                    cursor = dataBytes;
+                int overlap = (int)Math.Max(0, Math.Min(count, dataBytes - cursor));
+                byte[] mixed = new byte[count];
+                file.Seek(44 + cursor, SeekOrigin.Begin);
+                file.ReadExactly(mixed, 0, overlap);
+                for (int i = 0; i + 1 < count; i += track.encoding == Encoding.PcmFloat ? 4 : 2)
+                    mix(mixed, data, offset, i, track.encoding);
+                file.Seek(44 + cursor, SeekOrigin.Begin);
+                file.Write(mixed, 0, count);
+                cursors[track] = cursor + count;
+                dataBytes = Math.Max(dataBytes, cursor + count);
                 writeInt(4, 36 + dataBytes);
                 writeInt(40, dataBytes);
                 file.Flush();
             }
         }
 
+        // adds the sample at i of the data to the one in mixed, clipped
+        static void mix(byte[] mixed, byte[] data, int offset, int i, Encoding encoding)
+        {
+            if (encoding == Encoding.PcmFloat) {
+                float sum = BitConverter.ToSingle(mixed, i) + BitConverter.ToSingle(data, offset + i);
+                BitConverter.GetBytes(Math.Clamp(sum, -1f, 1f)).CopyTo(mixed, i);
+            } else {
+                int sum = BitConverter.ToInt16(mixed, i) + BitConverter.ToInt16(data, offset + i);
+                BitConverter.GetBytes((short)Math.Clamp(sum, short.MinValue, short.MaxValue)).CopyTo(mixed, i);
+            }
+        }
+
         internal static void release(AudioTrack track)
         {
             lock (writing)
-                if (holder == track)
-                    holder = null;
+                cursors.Remove(track);
         }
 
         static void begin(string wanted, AudioTrack track)
@@ -135,6 +155,7 @@ namespace Android.Media
             path = wanted;
             format = (track.sampleRate, track.channels, track.encoding);
             dataBytes = 0;
+            cursors.Clear();
             file = new FileStream(wanted, FileMode.Create, FileAccess.ReadWrite, FileShare.ReadWrite);
             BinaryWriter header = new BinaryWriter(file);
             header.Write("RIFF".ToCharArray());
