@@ -1,4 +1,3 @@
-using WelteRix.altLib;
 using WelteRix.sf2;
 using WelteRix.viewers;
 using SkiaSharp;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using WelteRix.score.ScoreModel;
-using WelteRix.musicxml;
 using WelteRix.midi;
 
 namespace WelteRix.sf2

@@ -1142,7 +1142,7 @@ namespace WelteRix.midiTools
         public pitch midiPitchToMusicXMLPitch(int pitch, bool sostenido)
         {
             pitch = pitch - 12;
-            musicxmlUtilities.pitch result = new musicxmlUtilities.pitch();
+            global::pitch result = new global::pitch();
             int remainbitNote = pitch % 12;
             int remainbitOctaveIndex = getNoteIndex(Constants.NUMBER_NATURAL_NOTES, remainbitNote);
             int alter = 0;

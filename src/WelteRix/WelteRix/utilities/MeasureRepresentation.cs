@@ -1,6 +1,5 @@
 using WelteRix.cacheDrawingOperations;
 using System.Collections.Generic;
-using static ForteXamarinMultiplatform.DOM;
 
 namespace WelteRix.utilities
 {

@@ -29,7 +29,7 @@ namespace WelteRix.utilities
                 using (ICryptoTransform decryptor = myAes.CreateDecryptor())
                 using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                 {
-                    cs.Read(fileDecripted, 0, fileDecripted.Length);
+                    cs.ReadAtLeast(fileDecripted, fileDecripted.Length, false);
                     return fileDecripted;
                 }
             }

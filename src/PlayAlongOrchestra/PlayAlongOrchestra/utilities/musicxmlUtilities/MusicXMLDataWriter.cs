@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelteRix.midi;
 using WelteRix.utilities;
-using WelteRix.models;
 using WelteRix.musicxmlUtilities;
 using System.Linq;
 
