@@ -6,17 +6,22 @@ using System.Xml.Serialization;
 
 public partial class attributes
 {
-    public decimal divisions;
-    [XmlIgnore] public bool divisionsSpecified;
+    private decimal? divisionsValue;
     [XmlElement("key")] public key[] key;
     [XmlElement("time")] public time[] time;
     [XmlElement(DataType = "nonNegativeInteger")] public string staves;
     [XmlElement("clef")] public clef[] clef;
     [XmlElement("transpose")] public transpose[] transpose;
 
+    public decimal divisions
+    {
+        get { return divisionsValue ?? 0; }
+        set { divisionsValue = value; }
+    }
+
     public bool isNullDivisions()
     {
-        return !divisionsSpecified;
+        return divisionsValue == null;
     }
 
     /// <summary>Number of staves of the part, null when not given here</summary>
@@ -95,14 +100,20 @@ public partial class time
     [XmlElement("beats")] public string[] beats;
     [XmlElement("beat-type")] public string[] beatType;
     [XmlAttribute(DataType = "positiveInteger")] public string number;
-    [XmlAttribute] public timesymbol symbol;
-    [XmlIgnore] public bool symbolSpecified;
+    private timesymbol? symbolValue;
     [XmlAttribute("default-x")] public decimal defaultx;
     [XmlAttribute("default-y")] public decimal defaulty;
 
+    [XmlAttribute]
+    public timesymbol symbol
+    {
+        get { return symbolValue ?? timesymbol.common; }
+        set { symbolValue = value; }
+    }
+
     public bool isNullSymbol()
     {
-        return !symbolSpecified;
+        return symbolValue == null;
     }
 }
 
@@ -153,8 +164,7 @@ public partial class forward
 
 public partial class sound
 {
-    [XmlAttribute] public decimal tempo;
-    [XmlIgnore] public bool tempoSpecified;
+    private decimal? tempoValue;
     [XmlAttribute] public string segno;
     [XmlAttribute] public string dalsegno;
     [XmlAttribute] public yesno dacapo;
@@ -170,9 +180,16 @@ public partial class sound
     /// <summary>Where the tempo change falls in its measure</summary>
     [XmlIgnore] public double durAcumuladaInMeasure;
 
+    [XmlAttribute]
+    public decimal tempo
+    {
+        get { return tempoValue ?? 0; }
+        set { tempoValue = value; }
+    }
+
     public bool isNullTempo()
     {
-        return !tempoSpecified;
+        return tempoValue == null;
     }
 
     /// <summary>The tempo played at playSpeed percent of the written one</summary>

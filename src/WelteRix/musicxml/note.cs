@@ -137,13 +137,18 @@ public partial class grace
 public partial class pitch
 {
     public step step;
-    public decimal alter;
-    [XmlIgnore] public bool alterSpecified;
+    private decimal? alterValue;
     [XmlElement(DataType = "integer")] public string octave;
+
+    public decimal alter
+    {
+        get { return alterValue ?? 0; }
+        set { alterValue = value; }
+    }
 
     public bool isAlterNull()
     {
-        return !alterSpecified;
+        return alterValue == null;
     }
 }
 
@@ -198,12 +203,18 @@ public partial class accidental
 {
     [XmlAttribute("default-x")] public decimal defaultx;
     [XmlAttribute("default-y")] public decimal defaulty;
-    [XmlText] public accidentalvalue Value;
-    [XmlIgnore] public bool ValueSpecified;
+    private accidentalvalue? value;
+
+    [XmlText]
+    public accidentalvalue Value
+    {
+        get { return value ?? accidentalvalue.natural; }
+        set { this.value = value; }
+    }
 
     public bool isAccidentalValueNull()
     {
-        return !ValueSpecified;
+        return value == null;
     }
 }
 
