@@ -5,8 +5,6 @@ using SkiaSharp;
 using WelteRix.utilities;
 using WelteRix.musicxmlUtilities;
 using WelteRix.xamarinFormsCustomComponents;
-using Android.Webkit;
-using Android.App;
 using LocalizationDemo;
 using WelteRix.environmentModels;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelteRix.utilities;
 using SkiaSharp;
-using Xamarin.Forms;
 using System.Linq;
 using WelteRix.viewers;
 
