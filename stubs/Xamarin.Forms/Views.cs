@@ -173,6 +173,9 @@ namespace Xamarin.Forms
 
     public class Slider : View
     {
+        // the native view that draws it, once its page has been shown (Xamarin.Forms.Platform.Android)
+        public Platform.Android.SliderRenderer Renderer { get; internal set; }
+
         private double minimum;
         private double maximum = 1;
         private double value;

@@ -1,12 +1,27 @@
 using System;
 using WelteRix;
+using WelteRix.xamarinFormsCustomComponents;
 using Xamarin.Forms;
 using Xunit;
 
 namespace WelteRix.Tests
 {
+    [Collection("screen")]
     public class FormsComponentsTests
     {
+        [Fact]
+        public void ASliderShownHasItsBarAndThumbInThePaoColour()
+        {
+            Forms.Init(Android.App.Application.Context, null);
+            Slider slider = new Slider();
+            new Application().MainPage = new ContentPage { Content = new StackLayout { Children = { slider } } };
+
+            string pao = new PAOInterfaceBuilder().getPAOHexColor().TrimStart('#').ToUpperInvariant();
+            var control = slider.Renderer.Control;
+            Assert.EndsWith(pao, ((Android.Graphics.PorterDuffColorFilter)control.ProgressDrawable.ColorFilter).Color.ToString());
+            Assert.EndsWith(pao, ((Android.Graphics.PorterDuffColorFilter)control.Thumb.ColorFilter).Color.ToString());
+        }
+
         [Fact]
         public void CustomEntryKeepsTheOldTextForAWrongOneAndEmptiesOnBlank()
         {
