@@ -1,6 +1,5 @@
 // MusicXML 3.0 document classes (xsd.exe shape, global namespace): attributes, barlines,
 // backup/forward and sound.
-using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 

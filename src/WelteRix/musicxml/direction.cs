@@ -1,5 +1,4 @@
 // MusicXML 3.0 document classes (xsd.exe shape, global namespace): directions.
-using System;
 using System.Xml.Serialization;
 
 public partial class direction

@@ -1,6 +1,5 @@
 // MusicXML 3.0 document classes (xsd.exe shape, global namespace): the simple types, and the
 // number conversions the classes share.
-using System;
 using System.Globalization;
 using System.Xml.Serialization;
 

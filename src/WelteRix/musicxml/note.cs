@@ -1,6 +1,5 @@
 // MusicXML 3.0 document classes (xsd.exe shape, global namespace): the note and its notations.
 using System;
-using System.Collections.Generic;
 using System.Xml.Serialization;
 
 public partial class note

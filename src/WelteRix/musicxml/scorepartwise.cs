@@ -1,6 +1,5 @@
 // MusicXML 3.0 document classes in the shape xsd.exe gives them (global namespace), with the
 // fields this project adds for layout and playback marked [XmlIgnore]: the score and its header.
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
@@ -215,9 +214,9 @@ public partial class midiinstrument
 /// <summary>A part's play mode, as TracksModal sets it (valued as Constants.PLAY_MODE_*)</summary>
 public enum playModes
 {
-    normal = 0,
-    mute = 1,
-    solo = 2,
+    normal = WelteRix.utilities.Constants.PLAY_MODE_NORMAL,
+    mute = WelteRix.utilities.Constants.PLAY_MODE_MUTE,
+    solo = WelteRix.utilities.Constants.PLAY_MODE_SOLO,
 }
 
 /// <summary>The scorepart.playMode values that MusicXMLDataReader.getAudibleTracks tells apart:
