@@ -112,7 +112,7 @@ namespace WelteRix.Droid {
                         espera -= currentTimeSleep;
                     }
                     // el packete midi tiene que tener ya el delta de tiempo a 0
-                    connection.BulkTransfer(mUsbReceiver.endpointSalida, curPackage.getData(), curPackage.getData().Length, MidiUsbPlayer.TIMEOUT);
+                    if (playing) connection.BulkTransfer(mUsbReceiver.endpointSalida, curPackage.getData(), curPackage.getData().Length, MidiUsbPlayer.TIMEOUT);
                     // se guarda el siguiente packete a reproducir por si se para la reproduccion
                     indexPackage = i + 1;
                     if (!playing) {
