@@ -1,6 +1,5 @@
 // MusicXML 3.0 document classes (xsd.exe shape, global namespace): the note and its notations.
 using System;
-using System.Collections.Generic;
 using System.Xml.Serialization;
 
 public partial class note
@@ -137,13 +136,18 @@ public partial class grace
 public partial class pitch
 {
     public step step;
-    public decimal alter;
-    [XmlIgnore] public bool alterSpecified;
+    private decimal? alterValue;
     [XmlElement(DataType = "integer")] public string octave;
+
+    public decimal alter
+    {
+        get { return alterValue ?? 0; }
+        set { alterValue = value; }
+    }
 
     public bool isAlterNull()
     {
-        return !alterSpecified;
+        return alterValue == null;
     }
 }
 
@@ -198,12 +202,18 @@ public partial class accidental
 {
     [XmlAttribute("default-x")] public decimal defaultx;
     [XmlAttribute("default-y")] public decimal defaulty;
-    [XmlText] public accidentalvalue Value;
-    [XmlIgnore] public bool ValueSpecified;
+    private accidentalvalue? value;
+
+    [XmlText]
+    public accidentalvalue Value
+    {
+        get { return value ?? accidentalvalue.natural; }
+        set { this.value = value; }
+    }
 
     public bool isAccidentalValueNull()
     {
-        return !ValueSpecified;
+        return value == null;
     }
 }
 
