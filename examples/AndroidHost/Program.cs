@@ -1,5 +1,6 @@
-// Does Android's part for the app and no more: launches its main activity as the home screen's icon does,
-// then hands it the user's touches and back key, a console line each, until the console input ends.
+// Does Android's part for the app and no more (see the README's "Run the app"): launches its main activity
+// as the home screen's icon does, then hands it the user's touches and back key, a console line each, until
+// the console input ends.
 using System;
 using System.Linq;
 using Xamarin.Forms;

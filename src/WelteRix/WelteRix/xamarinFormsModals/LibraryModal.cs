@@ -24,7 +24,6 @@ namespace WelteRix.xamarinFormsModals
 
         private string[] formats = new string[] { ".xml", ".mxl", ".musicxml", ".mid", ".midi", ".kar", ".fnfm", ".pao" };
         private MainScreen mainScreen;
-        private SoftSynth softSynth;
         private FileManager fileManager = new FileManager();
         private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
         private TranslateExtension translateExt = new TranslateExtension();
@@ -37,7 +36,6 @@ namespace WelteRix.xamarinFormsModals
         public LibraryModal(MainScreen mainScreen, String folder, SoftSynth softSynth)
         {
             this.mainScreen = mainScreen;
-            this.softSynth = softSynth;
 
             String path = fileManagerPlatform.getStorageDirectory() + "/" + LIBRARY_FOLDER;
             if (folder != null)
