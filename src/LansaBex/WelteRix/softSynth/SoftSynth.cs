@@ -23,7 +23,7 @@ namespace WelteRix.softSynth
         private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
         private bool playing;
         private long currentPlayPosition;
-        private MIDIPlayer midiPlayer;
+        private MidiPlayer midiPlayer;
 
         public SoftSynth()
         {
@@ -144,7 +144,7 @@ namespace WelteRix.softSynth
 
         }
 
-        public void setMidiPlayer(MIDIPlayer midiPlayer)
+        public void setMidiPlayer(MidiPlayer midiPlayer)
         {
             this.midiPlayer = midiPlayer;
         }
