@@ -183,8 +183,8 @@ namespace WelteRix.midiTools
             }
             for (int i = 0; i < midiToPlay.getTrack().Count; i++)
             {
-                MIDITrack track = new MIDITrack();
-                track.setEvent(new List<MIDIEvent>());
+                List<MIDIEvent> state = new List<MIDIEvent>();
+                List<MIDIEvent> played = new List<MIDIEvent>();
                 long lastTime = 0;
                 List<MIDIEvent> events = midiToPlay.getTrack()[i].getEvent();
                 for (int j = 0; j < events.Count && j < absoluteTimes[i].Count; j++)
@@ -192,20 +192,21 @@ namespace WelteRix.midiTools
                     long time = absoluteTimes[i][j];
                     if (loop && time >= endPos)
                         break;
-                    if (time < startPos)
+                    if (time <= startPos && !isNoteEvent(events[j]))
                     {
-                        if (isNoteEvent(events[j]))
-                            continue;
-                        time = 0;
+                        events[j].setDeltaTime(0);
+                        state.Add(events[j]);
                     }
-                    else
+                    else if (time >= startPos)
                     {
-                        time = time - startPos + countIn;
+                        events[j].setDeltaTime(time - startPos + countIn - lastTime);
+                        lastTime = time - startPos + countIn;
+                        played.Add(events[j]);
                     }
-                    events[j].setDeltaTime(time - lastTime);
-                    lastTime = time;
-                    track.getEvent().Add(events[j]);
                 }
+                state.AddRange(played);
+                MIDITrack track = new MIDITrack();
+                track.setEvent(state);
                 midiFile.getTrack().Add(track);
             }
             started = false;
