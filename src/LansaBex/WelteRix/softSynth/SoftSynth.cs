@@ -7,8 +7,10 @@ using System.Threading.Tasks;
 using com.sun.media.sound0;
 using WelteRix.midi;
 using WelteRix.midiTools;
+using WelteRix.environmentModels;
 using WelteRix.sf2;
 using WelteRix.xamarinFormsDrawingSkia;
+using WelteRix.softSynth.sound;
 using javax.sound.midi0;
 using streams;
 

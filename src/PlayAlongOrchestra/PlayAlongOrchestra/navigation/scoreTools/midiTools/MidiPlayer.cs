@@ -302,7 +302,7 @@ namespace WelteRix.midiTools
         /// La posicion en la partitura (divisiones) de lo que suena ahora: los milisegundos que da el reproductor
         /// pasados a divisiones con los tempos de la partitura a la velocidad playSpeed.
         /// </summary>
-        public double getCurrentPosition(int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasures, double playSpeed)
+        public double getCurrentPosition(int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasures, int playSpeed)
         {
             lock (lockPlay)
             {
@@ -321,7 +321,7 @@ namespace WelteRix.midiTools
             }
         }
 
-        public void moveTo(double position, int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasures, double playSpeed)
+        public void moveTo(double position, int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasures, int playSpeed)
         {
             double measureScoreStart = 0;
             for (int m = 0; m < dursMeasures.Count; m++)
@@ -353,7 +353,7 @@ namespace WelteRix.midiTools
             currentPos = 0;
         }
 
-        public void moveToEnd(List<double> dursMeasures, int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasuresPlay, double playSpeed)
+        public void moveToEnd(List<double> dursMeasures, int divisions, List<direction> tempos, List<int> playOrder, List<double> dursMeasuresPlay, int playSpeed)
         {
             double end = 0;
             foreach (int m in playOrder)
@@ -400,7 +400,7 @@ namespace WelteRix.midiTools
         /// <summary>
         /// Cambios de tempo en la reproduccion, como los escribe MusicXMLMidiConversor: {posicion, microsegundos por negra}.
         /// </summary>
-        private List<double[]> getTempoMap(List<direction> tempos, List<int> playOrder, List<double> dursMeasures, double playSpeed)
+        private List<double[]> getTempoMap(List<direction> tempos, List<int> playOrder, List<double> dursMeasures, int playSpeed)
         {
             List<double[]> tempoMap = new List<double[]>();
             tempoMap.Add(new double[] { 0, 500000 });
