@@ -310,7 +310,7 @@ namespace WelteRix.midiTools
                 {
                     started = true;
                     List<double[]> tempoMap = getTempoMap(tempos, playOrder, dursMeasures, playSpeed);
-                    double countInTime = countIn * getTempoAt(startPos, tempoMap) / 1000d / divisions;
+                    double countInTime = countIn * getTempoAt(startPos, tempoMap) / (1000d * divisions);
                     double time = player.getCurrentPosition() - countInTime;
                     if (time > 0)
                     {
@@ -438,7 +438,7 @@ namespace WelteRix.midiTools
             for (int i = 0; i < tempoMap.Count && tempoMap[i][0] < ticks; i++)
             {
                 double next = i + 1 < tempoMap.Count ? Math.Min(tempoMap[i + 1][0], ticks) : ticks;
-                time += (next - tempoMap[i][0]) * tempoMap[i][1] / 1000d / divisions;
+                time += (next - tempoMap[i][0]) * tempoMap[i][1] / (1000d * divisions);
             }
             return time;
         }
@@ -447,10 +447,10 @@ namespace WelteRix.midiTools
         {
             for (int i = 0; i < tempoMap.Count; i++)
             {
-                double msPerTick = tempoMap[i][1] / 1000d / divisions;
-                if (i + 1 == tempoMap.Count || time < (tempoMap[i + 1][0] - tempoMap[i][0]) * msPerTick)
-                    return tempoMap[i][0] + time / msPerTick;
-                time -= (tempoMap[i + 1][0] - tempoMap[i][0]) * msPerTick;
+                double segmentTime = i + 1 < tempoMap.Count ? (tempoMap[i + 1][0] - tempoMap[i][0]) * tempoMap[i][1] / (1000d * divisions) : double.MaxValue;
+                if (time < segmentTime)
+                    return tempoMap[i][0] + time * 1000d * divisions / tempoMap[i][1];
+                time -= segmentTime;
             }
             return 0;
         }
