@@ -239,8 +239,8 @@ namespace WelteRix.midiTools
                         started = true;
                         continue;
                     }
-                    // el reproductor aun no ha empezado (carga de soundfonts)
-                    if (!started && ++waitedStart < 500)
+                    // el reproductor aun no ha empezado (carga de soundfonts), si queda algo que tocar
+                    if (!started && ++waitedStart < 500 && startPos < endPos)
                         continue;
                     if (loop)
                     {
