@@ -7,8 +7,10 @@ using System.Threading.Tasks;
 using com.sun.media.sound0;
 using WelteRix.midi;
 using WelteRix.midiTools;
+using WelteRix.environmentModels;
 using WelteRix.sf2;
 using WelteRix.xamarinFormsDrawingSkia;
+using WelteRix.softSynth.sound;
 using javax.sound.midi0;
 using streams;
 
@@ -23,7 +25,7 @@ namespace WelteRix.softSynth
         private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
         private bool playing;
         private long currentPlayPosition;
-        private MIDIPlayer midiPlayer;
+        private MidiPlayer midiPlayer;
 
         public SoftSynth()
         {
@@ -144,7 +146,7 @@ namespace WelteRix.softSynth
 
         }
 
-        public void setMidiPlayer(MIDIPlayer midiPlayer)
+        public void setMidiPlayer(MidiPlayer midiPlayer)
         {
             this.midiPlayer = midiPlayer;
         }
