@@ -2,6 +2,7 @@
 // drawn on (a real SKSurface of the screen's size, landscape) when asked, savable as PNG.
 using System;
 using System.IO;
+using System.Linq;
 using Xamarin.Forms;
 
 namespace SkiaSharp.Views.Forms
@@ -66,6 +67,16 @@ namespace SkiaSharp.Views.Forms
                 view.sendPaint(new SKPaintSurfaceEventArgs(surface, info));
                 return surface.Snapshot();
             }
+        }
+
+        // As the display does each frame: the visible canvas views of the page shown that asked for a new
+        // drawing are drawn.
+        public static void Refresh()
+        {
+            Page page = Screen.Current;
+            if (page == null) return;
+            foreach (SKCanvasView view in page.Descendants().OfType<SKCanvasView>().Where(v => v.IsVisible && v.dirty).ToList())
+                Draw(view).Dispose();
         }
 
         public static void SavePng(SKCanvasView view, string path)
