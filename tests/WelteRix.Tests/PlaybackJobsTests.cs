@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using SkiaSharp;
+using SkiaSharp.Views.Forms;
+using Xamarin.Forms;
+using Xunit;
+
+namespace WelteRix.Tests
+{
+    // The score screen played as a user does. steps: 2/4 at 240 bpm, a quarter C3, E3, G3 in measures 1, 2, 3 (500 ms each).
+    public class PlaybackJobsTests : AppTestBase
+    {
+        private readonly string wav = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid() + ".wav");
+        private readonly string usb = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid() + ".usb");
+        private ScoreScreen score;
+
+        private void start(string path)
+        {
+            setting("WELTERIX_AUDIO_OUT", wav);
+            setting("WELTERIX_USB_MIDI", usb);
+            launch();
+            score = open(path);
+            CanvasScreen.Refresh();
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            File.Delete(wav);
+            File.Delete(usb);
+        }
+
+        // the display shows the screen (redrawn ten times a second) until the condition holds, 10 s at most
+        private static bool showUntil(Func<bool> condition)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!condition() && clock.ElapsedMilliseconds < 10000)
+            {
+                CanvasScreen.Refresh();
+                Thread.Sleep(100);
+            }
+            return condition();
+        }
+
+        private bool playing()
+        {
+            string image = score.FindByName<Image>("btnPlayBack").Source.ToString();
+            Assert.Contains(image, new[] { "File: play3.png", "File: play04.png" });
+            return image == "File: play3.png";
+        }
+
+        private static long length(string file)
+        {
+            return File.Exists(file) ? new FileInfo(file).Length : 0;
+        }
+
+        // The sound written from byte from on: the times (ms) where a note starts (a 10 ms window rising over half the
+        // loudest after the sound fell under a quarter of it) and the loudest sample.
+        private List<int> onsets(long from, out int peak)
+        {
+            byte[] bytes;
+            using (FileStream stream = new FileStream(wav, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+                bytes = new BinaryReader(stream).ReadBytes((int)stream.Length);
+            short[] samples = new short[(bytes.Length - from) / 2];
+            Buffer.BlockCopy(bytes, (int)from, samples, 0, samples.Length * 2);
+            List<int> levels = new List<int>();
+            for (int window = 0; (window + 1) * 882 <= samples.Length; window++)
+                levels.Add(samples.Skip(window * 882).Take(882).Max(s => Math.Abs((int)s)));
+            peak = levels.DefaultIfEmpty(0).Max();
+            List<int> found = new List<int>();
+            bool quiet = true;
+            for (int window = 0; window < levels.Count && peak > 200; window++)
+            {
+                if (quiet && levels[window] > peak / 2)
+                    found.Add(window * 10);
+                quiet = quiet ? levels[window] <= peak / 2 : levels[window] < peak / 4;
+            }
+            return found;
+        }
+
+        [Fact]
+        public void PlaySoundsTheScoreAtTheTempoAndVolumeWithTheCursorAndStops()
+        {
+            start("data/playjobs/steps.musicxml");
+            Assert.False(playing());
+
+            long from = length(wav);
+            tap("btnPlayBack");
+            Assert.True(playing());
+            List<int> measures = new List<int>();
+            Assert.True(showUntil(() => { measures.Add(score.scoreViewer.getCurMeasure()); return !playing(); }));
+            Assert.Equal(new[] { 0, 1, 2 }, measures.Where((m, i) => i == 0 || m != measures[i - 1]));
+            CanvasScreen.Refresh();
+            Assert.Equal(0, score.scoreViewer.getCurMeasure());
+            Thread.Sleep(300);
+            List<int> played = onsets(from, out int loud);
+            Assert.Equal(3, played.Count);
+            Assert.InRange(played[1] - played[0], 400, 700);
+            Assert.InRange(played[2] - played[1], 400, 700);
+
+            // faster and softer
+            tap("playButtonOptions");
+            score.FindByName<Slider>("SliderTempo").Value = 150;
+            score.FindByName<Slider>("SliderVolume").Value = 50;
+            from = length(wav);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => !playing()));
+            Thread.Sleep(300);
+            played = onsets(from, out int soft);
+            Assert.Equal(3, played.Count);
+            Assert.InRange(played[1] - played[0], 170, 380);
+            Assert.InRange(played[2] - played[1], 170, 380);
+            Assert.InRange(soft, loud / 10, loud * 2 / 3);
+
+            // stopped after the first note: no more notes
+            from = length(wav);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => onsets(from, out _).Count == 1));
+            tap("btnPlayBack");
+            Assert.False(playing());
+            Assert.False(score.scoreViewer.getMidiPlayer().isPlaying());
+            Thread.Sleep(800);
+            Assert.Single(onsets(from, out _));
+        }
+    }
+}
