@@ -82,6 +82,32 @@ namespace WelteRix.Tests
             return found;
         }
 
+        // the packets sent to the USB device from byte from on
+        private List<byte[]> packets(long from)
+        {
+            byte[] sent = File.Exists(usb) ? File.ReadAllBytes(usb) : new byte[0];
+            return Enumerable.Range(0, (int)(sent.Length - from) / 4).Select(i => sent.Skip((int)from + i * 4).Take(4).ToArray()).ToList();
+        }
+
+        private static void press(string button)
+        {
+            Screen.Current.Descendants().OfType<Button>().First(b => b.Text == button).SendClicked();
+        }
+
+        // the Tracks modal's output: 0 System Synth, 1 Soundfonts, 2 MidiUSB
+        private static void output(int choice)
+        {
+            tap("mixerButton");
+            Screen.Current.Descendants().OfType<Picker>().First().SelectedIndex = choice;
+            press("Done");
+        }
+
+        private void faster()
+        {
+            tap("playButtonOptions");
+            score.FindByName<Slider>("SliderTempo").Value = 150;
+        }
+
         [Fact]
         public void PlaySoundsTheScoreAtTheTempoAndVolumeWithTheCursorAndStops()
         {
@@ -103,8 +129,7 @@ namespace WelteRix.Tests
             Assert.InRange(played[2] - played[1], 400, 700);
 
             // faster and softer
-            tap("playButtonOptions");
-            score.FindByName<Slider>("SliderTempo").Value = 150;
+            faster();
             score.FindByName<Slider>("SliderVolume").Value = 50;
             from = length(wav);
             tap("btnPlayBack");
@@ -125,6 +150,30 @@ namespace WelteRix.Tests
             Assert.False(score.scoreViewer.getMidiPlayer().isPlaying());
             Thread.Sleep(800);
             Assert.Single(onsets(from, out _));
+        }
+    
+        [Fact]
+        public void MetronomeChoiceAddsTheCountInAndTheBeats()
+        {
+            start("data/playjobs/steps.musicxml");
+            output(2);
+            faster();
+            List<(int, int)> clicks = new List<(int, int)>();
+            for (int choice = 0; choice < 3; choice++)
+            {
+                tap("metronomeButtonOptions");
+                tap("metronomeBtn");
+                Screen.Current.Descendants().OfType<Picker>().Single().SelectedIndex = choice;
+                press("Ok");
+                long from = length(usb);
+                tap("btnPlayBack");
+                Assert.True(showUntil(() => !playing()));
+                List<byte[]> sent = packets(from);
+                int firstNote = sent.FindIndex(p => p[1] == 0x90 && p[3] > 0);
+                Func<byte[], bool> click = p => p[1] == 0x99 && p[2] == 76 && p[3] > 0;
+                clicks.Add((sent.Take(firstNote).Count(click), sent.Skip(firstNote).Count(click)));
+            }
+            Assert.Equal(new[] { (0, 0), (2, 0), (2, 6) }, clicks);
         }
     }
 }
