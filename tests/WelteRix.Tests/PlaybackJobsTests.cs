@@ -3,9 +3,12 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
+using WelteRix.Droid;
+using WelteRix.midiTools;
 using Xamarin.Forms;
 using Xunit;
 
@@ -27,22 +30,25 @@ namespace WelteRix.Tests
             CanvasScreen.Refresh();
         }
 
+        // the app's process ends: its USB receiver no longer answers the permission grants of later tests
         public override void Dispose()
         {
+            object usbPlayer = typeof(MidiPlayer).GetField("midiUsbPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(score.scoreViewer.getMidiPlayer());
+            ((MidiUsbPlayer)usbPlayer)?.unregisterReceiver(Android.App.Application.Context);
             base.Dispose();
             File.Delete(wav);
             File.Delete(usb);
         }
 
-        // the display shows the screen (redrawn ten times a second) until the condition holds, 10 s at most
+        // the display shows the screen (redrawn ten times a second) until what it shows meets the condition, 10 s at most
         private static bool showUntil(Func<bool> condition)
         {
             Stopwatch clock = Stopwatch.StartNew();
-            while (!condition() && clock.ElapsedMilliseconds < 10000)
+            do
             {
-                CanvasScreen.Refresh();
                 Thread.Sleep(100);
-            }
+                CanvasScreen.Refresh();
+            } while (!condition() && clock.ElapsedMilliseconds < 10000);
             return condition();
         }
 
@@ -89,6 +95,11 @@ namespace WelteRix.Tests
             return Enumerable.Range(0, (int)(sent.Length - from) / 4).Select(i => sent.Skip((int)from + i * 4).Take(4).ToArray()).ToList();
         }
 
+        private List<byte> notes(long from)
+        {
+            return packets(from).Where(p => p[1] == 0x90 && p[3] > 0).Select(p => p[2]).ToList();
+        }
+
         private static void press(string button)
         {
             Screen.Current.Descendants().OfType<Button>().First(b => b.Text == button).SendClicked();
@@ -119,9 +130,8 @@ namespace WelteRix.Tests
             Assert.True(playing());
             List<int> measures = new List<int>();
             Assert.True(showUntil(() => { measures.Add(score.scoreViewer.getCurMeasure()); return !playing(); }));
-            Assert.Equal(new[] { 0, 1, 2 }, measures.Where((m, i) => i == 0 || m != measures[i - 1]));
-            CanvasScreen.Refresh();
-            Assert.Equal(0, score.scoreViewer.getCurMeasure());
+            showUntil(() => { measures.Add(score.scoreViewer.getCurMeasure()); return true; });
+            Assert.Equal(new[] { 0, 1, 2, 0 }, measures.Where((m, i) => i == 0 || m != measures[i - 1]));
             Thread.Sleep(300);
             List<int> played = onsets(from, out int loud);
             Assert.Equal(3, played.Count);
@@ -174,6 +184,38 @@ namespace WelteRix.Tests
                 clicks.Add((sent.Take(firstNote).Count(click), sent.Skip(firstNote).Count(click)));
             }
             Assert.Equal(new[] { (0, 0), (2, 0), (2, 6) }, clicks);
+        }
+    
+        [Fact]
+        public void LoopPlaysItsMeasuresAgainAndAgainUntilStopped()
+        {
+            start("data/playjobs/steps.musicxml");
+            output(2);
+            faster();
+            tap("metronomeButtonOptions");
+            score.FindByName<Button>("loopButton").SendClicked();
+            Screen.Tap(Screen.Current.Descendants().OfType<CustomCheckbox>().Single());
+            List<Entry> bounds = Screen.Current.Descendants().OfType<Entry>().ToList();
+            bounds[0].Text = "2";
+            bounds[1].Text = "3";
+            press("Ok");
+            long from = length(usb);
+            tap("btnPlayBack");
+            List<int> measures = new List<int>();
+            Assert.True(showUntil(() => { measures.Add(score.scoreViewer.getCurMeasure()); return notes(from).Count >= 3; }));
+            Assert.Equal(new[] { 1, 2 }, measures.Distinct().OrderBy(m => m));
+            // a round lasts both measures, the rest that ends the last one too
+            Assert.True(waitFor(() => notes(from).Count >= 5));
+            Stopwatch round = Stopwatch.StartNew();
+            Assert.True(waitFor(() => notes(from).Count >= 7));
+            Assert.InRange(round.ElapsedMilliseconds, 470, 900);
+            Assert.True(playing());
+            tap("btnPlayBack");
+            List<byte> played = notes(from);
+            Thread.Sleep(600);
+            Assert.False(playing());
+            Assert.Equal(played, notes(from));
+            Assert.Equal(Enumerable.Range(0, played.Count).Select(n => (byte)(n % 2 == 0 ? 52 : 55)), played);
         }
     }
 }

@@ -48,6 +48,12 @@ namespace WelteRix.midiTools
         private int playId;
 
         private bool loop;
+        // una vuelta del loop dura hasta el final de su ultimo compas (ms), aunque acabe en silencio
+        private double loopTime;
+        private List<double[]> loopTempoMap;
+        private int loopDivisions;
+        private double roundTime;
+        private System.Diagnostics.Stopwatch roundClock = new System.Diagnostics.Stopwatch();
         private MIDIFile midiToPlay;
         private List<List<long>> absoluteTimes;
 
@@ -117,6 +123,9 @@ namespace WelteRix.midiTools
                     break;
                 }
             }
+            loopDivisions = divisions;
+            loopTempoMap = getTempoMap(tempos, playOrder, dursMeasures, score.playSpeed);
+            loopTime = to < 0 ? 0 : getTimeFromTicks(to, loopTempoMap, divisions) - getTimeFromTicks(Math.Max(from, 0), loopTempoMap, divisions);
             play(midiFile, Math.Max(from, 0), to, loopStart, outputMode, score, true);
         }
 
@@ -210,6 +219,9 @@ namespace WelteRix.midiTools
                 midiFile.getTrack().Add(track);
             }
             started = false;
+            if (loop)
+                roundTime = loopTime + countIn * getTempoAt(startPos, loopTempoMap) / (1000d * loopDivisions);
+            roundClock.Reset();
             player.playMidiFile(midiFile);
         }
 
@@ -236,11 +248,14 @@ namespace WelteRix.midiTools
                         return;
                     if (player.isPlaying())
                     {
+                        roundClock.Start();
                         started = true;
                         continue;
                     }
                     // el reproductor aun no ha empezado (carga de soundfonts), si queda algo que tocar
                     if (!started && ++waitedStart < 500 && startPos < endPos)
+                        continue;
+                    if (loop && roundClock.ElapsedMilliseconds < roundTime)
                         continue;
                     if (loop)
                     {
