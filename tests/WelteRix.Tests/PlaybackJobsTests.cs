@@ -217,5 +217,29 @@ namespace WelteRix.Tests
             Assert.Equal(played, notes(from));
             Assert.Equal(Enumerable.Range(0, played.Count).Select(n => (byte)(n % 2 == 0 ? 52 : 55)), played);
         }
+    
+        // the keyboard drawn: which of C3, E3, G3 show the pressed mark at their centre (40 px white keys from C0, zoomed 1.2)
+        private string keysPressed()
+        {
+            using (SKImage image = CanvasScreen.Draw(score.FindByName<SKCanvasView>("instrumentsView")))
+            using (SKBitmap keyboard = SKBitmap.FromImage(image))
+                return string.Concat(new[] { ('C', 21), ('E', 23), ('G', 25) }
+                    .Where(key => keyboard.GetPixel((int)((key.Item2 * 40 + 20) * 1.2), 264) == new SKColor(216, 161, 107)).Select(key => key.Item1));
+        }
+
+        [Fact]
+        public void KeyboardViewDrawsTheKeysOfTheSoundingNotesPressed()
+        {
+            start("data/playjobs/steps.musicxml");
+            tap("pianoButton");
+            showUntil(() => keysPressed() == "C");
+            Assert.Equal("C", keysPressed());
+            tap("btnPlayBack");
+            List<string> pressed = new List<string>();
+            Assert.True(showUntil(() => { if (playing()) pressed.Add(keysPressed()); return !playing(); }));
+            // one key at a time, in the order of the notes (none during the rests)
+            pressed.RemoveAll(keys => keys == "");
+            Assert.Equal(new[] { "C", "E", "G" }, pressed.Where((keys, i) => i == 0 || keys != pressed[i - 1]).Take(3));
+        }
     }
 }
