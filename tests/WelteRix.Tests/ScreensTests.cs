@@ -198,6 +198,12 @@ namespace WelteRix.Tests
             tap("btnBack");
             recentShown(main);
 
+            // a file already recent stays where it is
+            open(files[2]);
+            Device.BeginInvokeOnMainThread(() => { });
+            tap("btnBack");
+            recentShown(main);
+
             recentShown(launch());
         }
 
@@ -205,6 +211,7 @@ namespace WelteRix.Tests
         public void TheLibraryListsTheScoresOfItsFolderAndOpensATappedOne()
         {
             Directory.CreateDirectory(Path.Combine(storage, "ForteLibrary", "Duets"));
+            File.Move(midi("duet.mid"), Path.Combine(storage, "ForteLibrary", "Duets", "duet.mid"));
             File.Move(score("scale.musicxml"), Path.Combine(storage, "ForteLibrary", "scale.musicxml"));
             File.Move(midi("tune.mid"), Path.Combine(storage, "ForteLibrary", "tune.mid"));
             File.WriteAllText(Path.Combine(storage, "ForteLibrary", "notes.txt"), "not a score");
@@ -216,6 +223,11 @@ namespace WelteRix.Tests
             Assert.Equal(new[] { "Duets", "scale.musicxml", "tune.mid" }, items.Select(i => i.Descendants().OfType<Label>().Single().Text));
             Assert.Equal(new[] { "File: folder_icon.png", "File: xml_file.png", "File: midi_file.png" },
                 items.Select(i => i.Descendants().OfType<Image>().Single().Source.ToString()));
+
+            Screen.Tap(items[0]);
+            LibraryModal duets = Assert.IsType<LibraryModal>(Screen.Current);
+            Assert.Equal("duet.mid", duets.Descendants().OfType<Grid>().Single().Descendants().OfType<Label>().Single().Text);
+            main.Navigation.PopAsync();
 
             Screen.Tap(items[1]);
             Assert.True(waitFor(() => main.FindByName<Label>("label01").Text == "scale"));
