@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
-using System.Threading;
 using Plugin.SimpleAudioPlayer;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
@@ -16,70 +13,8 @@ using Xunit;
 
 namespace WelteRix.Tests
 {
-    // The app launched as Android does on a storage folder of its own, driven by taps, touches and console answers.
-    [Collection("screen")]
-    public class ScreensTests : IDisposable
+    public class ScreensTests : AppTestBase
     {
-        private readonly TextWriter console = Console.Out;
-        private readonly StringWriter screen = new StringWriter();
-        private readonly string storage = Directory.CreateTempSubdirectory("screens").FullName;
-        private readonly string oldStorage = Environment.GetEnvironmentVariable("WELTERIX_STORAGE");
-        private readonly List<MainScreen> launched = new List<MainScreen>();
-
-        public ScreensTests()
-        {
-            Environment.SetEnvironmentVariable("WELTERIX_STORAGE", storage);
-            Console.SetOut(screen);
-        }
-
-        // The app's process ends: the synth each launch opened is closed, so it no longer sounds into later tests.
-        public void Dispose()
-        {
-            foreach (MainScreen main in launched)
-                ((WelteRix.softSynth.SoftSynth)typeof(MainScreen).GetField("softSynth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(main)).destroy();
-            Console.SetOut(console);
-            Environment.SetEnvironmentVariable("WELTERIX_STORAGE", oldStorage);
-        }
-
-        private MainScreen launch()
-        {
-            Android.App.Activity.LaunchMain(typeof(App).Assembly);
-            launched.Add((MainScreen)Screen.Current);
-            return (MainScreen)Screen.Current;
-        }
-
-        private static void tap(string name)
-        {
-            Screen.Tap(Screen.Current.FindByName<View>(name));
-        }
-
-        // The storage button, answering the file picker's question with path
-        private static void pick(string path)
-        {
-            Console.SetIn(new StringReader(path + "\n"));
-            tap("btnStorage");
-        }
-
-        private static bool waitFor(Func<bool> condition)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!condition() && clock.ElapsedMilliseconds < 10000)
-                Thread.Sleep(10);
-            return condition();
-        }
-
-        private static ScoreScreen scoreShown()
-        {
-            Assert.True(waitFor(() => Screen.Current is ScoreScreen));
-            return (ScoreScreen)Screen.Current;
-        }
-
-        private static ScoreScreen open(string path)
-        {
-            pick(path);
-            return scoreShown();
-        }
-
         // A score of a C major scale up and down, a quarter each, in 24 measures: taller than the screen at full zoom
         private string score(string name)
         {
