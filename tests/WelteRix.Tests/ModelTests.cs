@@ -27,7 +27,7 @@ namespace WelteRix.Tests
         }
 
         // The containers that hold a MusicXML file, made as the app's writers of them do
-        private static byte[] pack(string extension, byte[] xml)
+        internal static byte[] pack(string extension, byte[] xml)
         {
             if (extension == ".xml" || extension == ".musicxml")
                 return xml;
