@@ -1,6 +1,7 @@
 // Does Android's part for the app and no more (see the README's "Run the app"): launches its main activity
 // as the home screen's icon does, then hands it the user's touches and back key, a console line each, until
-// the console input ends; meanwhile the display redraws the page shown, and `png <file>` saves what it shows.
+// the console input ends (`<name>=<text>` types the text into the entry so named); meanwhile the display
+// redraws the page shown, and `png <file>` saves what it shows.
 using System;
 using System.Linq;
 using System.Threading;
@@ -30,6 +31,8 @@ namespace AndroidHost
                     Device.BeginInvokeOnMainThread(back);
                 else if (input.StartsWith("png "))
                     Device.BeginInvokeOnMainThread(() => png(input.Substring(4).Trim()));
+                else if (input.Contains('=') && Screen.Current.FindByName(input.Substring(0, input.IndexOf('='))) is Entry entry)
+                    Device.BeginInvokeOnMainThread(() => entry.Text = input.Substring(input.IndexOf('=') + 1));
                 else if (input.Length > 0)
                     Device.BeginInvokeOnMainThread(() => touch(input));
             }

@@ -41,6 +41,7 @@ namespace WelteRix.Tests
         public override void Dispose()
         {
             server.stop();
+            Directory.Delete(served, true);
             base.Dispose();
         }
 
