@@ -13,7 +13,7 @@ using Xunit;
 namespace WelteRix.Tests
 {
     // The online library and the soundfont downloads against the server stand-in, started in-process on a folder of
-    // 17 scores (Song 01..Song 16, Waltz: the duet as a .pao) with blank thumbnails and two accounts.
+    // 30 scores (Song 01..Song 29, Waltz: the duet as a .pao) with blank thumbnails and two accounts.
     public class OnlineLibraryTests : AppTestBase
     {
         private const string PAID = "paid@mail.example";
@@ -26,7 +26,7 @@ namespace WelteRix.Tests
             Directory.CreateDirectory(Path.Combine(served, "soundfonts"));
             File.WriteAllLines(Path.Combine(served, "accounts.txt"), new[] { PAID + ":right", "unpaid@mail.example:right" });
             byte[] pao = ModelTests.pack(".pao", ModelTests.duet());
-            foreach (string title in Enumerable.Range(1, 16).Select(i => "Song " + i.ToString("00")).Append("Waltz"))
+            foreach (string title in Enumerable.Range(1, 29).Select(i => "Song " + i.ToString("00")).Append("Waltz"))
             {
                 File.WriteAllBytes(Path.Combine(served, "library", title + ".pao"), pao);
                 File.WriteAllBytes(Path.Combine(served, "library", title + "-150x150.png"), new byte[0]);
@@ -139,9 +139,10 @@ namespace WelteRix.Tests
 
             Assert.Equal("Page 1 / 2", pressed("btnPreviousPage"));
             Assert.Equal("Page 2 / 2", pressed("btnNextPage"));
-            Assert.Equal(new[] { "Song 16", "Waltz" }, titles());
+            string[] page2 = Enumerable.Range(16, 14).Select(i => "Song " + i).Append("Waltz").ToArray();
+            Assert.Equal(page2, titles());
             Assert.Equal("Page 2 / 2", pressed("btnNextPage"));
-            Assert.Equal(new[] { "Song 16", "Waltz" }, titles());
+            Assert.Equal(page2, titles());
 
             Screen.Current.FindByName<Entry>("txtSearch").Text = "waltz";
             Assert.Equal("Page 1 / 1", pressed("searchButton"));

@@ -289,7 +289,7 @@ namespace WelteRix.paoBibliothek
     }
     
     public int getPages() {
-    	return totalScores/scoresPerPage;
+    	return (totalScores-1)/scoresPerPage;
     }
     
     public int getCurPage() {
