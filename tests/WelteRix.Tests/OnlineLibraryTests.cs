@@ -218,8 +218,7 @@ namespace WelteRix.Tests
             press("Done");
             Screen.Current.Descendants().OfType<Picker>().First().SelectedIndex = 1;
             Picker flute = Screen.Current.Descendants().OfType<Picker>().ElementAt(1);
-            Assert.True(waitFor(() => flute.Items.Count > 100));
-            Assert.Equal("Flute TB", flute.Items[flute.SelectedIndex]);
+            Assert.True(waitFor(() => flute.SelectedIndex >= 0 && flute.Items[flute.SelectedIndex] == "Flute TB"));
         }
     }
 }
