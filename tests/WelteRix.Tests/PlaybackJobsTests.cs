@@ -9,6 +9,7 @@ using SkiaSharp;
 using SkiaSharp.Views.Forms;
 using WelteRix.Droid;
 using WelteRix.midiTools;
+using WelteRix.softSynth;
 using Xamarin.Forms;
 using Xunit;
 
@@ -20,12 +21,13 @@ namespace WelteRix.Tests
         private readonly string wav = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid() + ".wav");
         private readonly string usb = Path.Combine(Path.GetTempPath(), "jobs-" + Guid.NewGuid() + ".usb");
         private ScoreScreen score;
+        private SoftSynth softSynth;
 
         private void start(string path)
         {
             setting("WELTERIX_AUDIO_OUT", wav);
             setting("WELTERIX_USB_MIDI", usb);
-            launch();
+            softSynth = (SoftSynth)typeof(MainScreen).GetField("softSynth", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(launch());
             score = open(path);
             CanvasScreen.Refresh();
         }
@@ -33,7 +35,7 @@ namespace WelteRix.Tests
         // the app's process ends: its USB receiver no longer answers the permission grants of later tests
         public override void Dispose()
         {
-            object usbPlayer = typeof(MidiPlayer).GetField("midiUsbPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(score.scoreViewer.getMidiPlayer());
+            object usbPlayer = score == null ? null : typeof(MidiPlayer).GetField("midiUsbPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(score.scoreViewer.getMidiPlayer());
             ((MidiUsbPlayer)usbPlayer)?.unregisterReceiver(Android.App.Application.Context);
             base.Dispose();
             File.Delete(wav);
@@ -97,7 +99,7 @@ namespace WelteRix.Tests
 
         private List<byte> notes(long from)
         {
-            return packets(from).Where(p => p[1] == 0x90 && p[3] > 0).Select(p => p[2]).ToList();
+            return packets(from).Where(p => (p[1] & 0xF0) == 0x90 && p[1] != 0x99 && p[3] > 0).Select(p => p[2]).ToList();
         }
 
         private static void press(string button)
@@ -109,7 +111,7 @@ namespace WelteRix.Tests
         private static void output(int choice)
         {
             tap("mixerButton");
-            Screen.Current.Descendants().OfType<Picker>().First().SelectedIndex = choice;
+            control<Picker>(0).SelectedIndex = choice;
             press("Done");
         }
 
@@ -240,6 +242,72 @@ namespace WelteRix.Tests
             // one key at a time, in the order of the notes (none during the rests)
             pressed.RemoveAll(keys => keys == "");
             Assert.Equal(new[] { "C", "E", "G" }, pressed.Where((keys, i) => i == 0 || keys != pressed[i - 1]).Take(3));
+        }
+
+        // the score drawn: its dark pixels
+        private int ink()
+        {
+            using (SKImage image = CanvasScreen.Draw(score.FindByName<SKCanvasView>("canvasView")))
+            using (SKBitmap drawn = SKBitmap.FromImage(image))
+                return drawn.Pixels.Count(pixel => pixel.Red < 128);
+        }
+
+        private static T control<T>(int n) where T : View
+        {
+            return Screen.Current.Descendants().OfType<T>().ElementAt(n);
+        }
+
+        // pair: piano (channel 1) C4 E4 over bass (channel 2, program 33) C3. The modal's controls: pickers output, then
+        // instrument by part; sliders volume and pan by part; checkboxes solo, mute and show by part.
+        [Fact]
+        public void TracksModalChangesWhatIsPlayedAndDrawnAndTheOutput()
+        {
+            start("data/playjobs/pair.musicxml");
+            int bothShown = ink();
+            tap("mixerButton");
+            control<Picker>(0).SelectedIndex = 2;
+            control<Picker>(2).SelectedIndex = control<Picker>(2).Items.IndexOf("Violin");
+            control<Slider>(2).Value = 50;
+            control<Slider>(3).Value = 90;
+            Screen.Tap(control<CustomCheckbox>(1));
+            Screen.Tap(control<CustomCheckbox>(2));
+            press("Done");
+            Assert.InRange(ink(), bothShown / 3, bothShown * 3 / 4);
+            long from = length(usb);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => !playing()));
+            List<byte[]> sent = packets(from);
+            Assert.Equal(new byte[] { 48 }, notes(from));
+            Assert.Contains(sent, p => p[1] == 0xC1 && p[2] == 40);
+            Assert.Contains(sent, p => p[1] == 0xB1 && p[2] == 7 && p[3] == 63);
+            Assert.Contains(sent, p => p[1] == 0xB1 && p[2] == 10 && p[3] == 96);
+
+            // the piano solo, shown again
+            tap("mixerButton");
+            Assert.True(control<CustomCheckbox>(1).Checked);
+            Screen.Tap(control<CustomCheckbox>(0));
+            Assert.False(control<CustomCheckbox>(1).Checked);
+            Screen.Tap(control<CustomCheckbox>(2));
+            press("Done");
+            Assert.InRange(ink(), bothShown * 9 / 10, bothShown * 11 / 10);
+            from = length(usb);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => !playing()));
+            Assert.Equal(new byte[] { 60, 64 }, notes(from));
+
+            // through fluidsynth with the soundfonts stored, not the system synth nor the USB device
+            Directory.CreateDirectory(Path.Combine(storage, "ForteSoundfonts"));
+            File.Copy("/usr/share/sounds/sf2/TimGM6mb.sf2", Path.Combine(storage, "ForteSoundfonts", "TimGM6mb.sf2"));
+            tap("mixerButton");
+            control<Picker>(0).SelectedIndex = 1;
+            press("Done");
+            from = length(usb);
+            long sound = length(wav);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => { Assert.False(softSynth.isPlaying()); return !playing(); }));
+            Thread.Sleep(300);
+            Assert.NotEmpty(onsets(sound, out _));
+            Assert.Empty(packets(from));
         }
     }
 }
