@@ -56,6 +56,14 @@ namespace WelteRix.Tests
             return (T)Screen.Current;
         }
 
+        // The library shown, once it shows the server's answer (its page label reads "Page n / m")
+        private static PaoBibliothek library()
+        {
+            PaoBibliothek page = shown<PaoBibliothek>();
+            Assert.True(waitFor(() => page.FindByName<Label>("lblPage").Text.Contains("/")));
+            return page;
+        }
+
         // The score screen shown, once the display has drawn it
         private static ScoreScreen drawn()
         {
@@ -95,7 +103,7 @@ namespace WelteRix.Tests
             tap("btnDropbox");
             server.setPaid(PAID);
             login(PAID, "right");
-            shown<PaoBibliothek>();
+            library();
 
             launch();
             tap("btnDropbox");
@@ -104,7 +112,7 @@ namespace WelteRix.Tests
             // without remember-me nothing is kept for the next start
             tap("customCheckbox");
             press("Login");
-            shown<PaoBibliothek>();
+            library();
             launch();
             tap("btnDropbox");
             Assert.Equal("", shown<PaoLogin>().FindByName<Entry>("txtUserName").Text);
@@ -132,7 +140,7 @@ namespace WelteRix.Tests
             launch();
             tap("btnDropbox");
             login(PAID, "right");
-            Assert.True(waitFor(() => shown<PaoBibliothek>().FindByName<Label>("lblPage").Text == "Page 1 / 2"));
+            Assert.Equal("Page 1 / 2", library().FindByName<Label>("lblPage").Text);
             Assert.Equal(Enumerable.Range(1, 15).Select(i => "Song " + i.ToString("00")), titles());
             Assert.Equal(titles().Select(t => "Uri: " + server.getFilesURL() + t + "-150x150.png"),
                 Enumerable.Range(1, 15).Select(i => Screen.Current.FindByName<Image>("imgBibliothek" + i).Source.ToString()));
@@ -158,9 +166,9 @@ namespace WelteRix.Tests
             launch();
             tap("btnDropbox");
             login(PAID, "right");
-            shown<PaoBibliothek>().Navigation.PopAsync();
+            library().Navigation.PopAsync();
             tap("btnDropbox");
-            shown<PaoBibliothek>();
+            library();
             press("Logout");
             Assert.IsType<MainScreen>(Screen.Current);
             tap("btnDropbox");
