@@ -54,6 +54,7 @@ namespace WelteRix.Tests
             return condition();
         }
 
+        // the play button's image: playing or stopped
         private bool playing()
         {
             string image = score.FindByName<Image>("btnPlayBack").Source.ToString();
@@ -163,7 +164,7 @@ namespace WelteRix.Tests
             Thread.Sleep(800);
             Assert.Single(onsets(from, out _));
         }
-    
+
         [Fact]
         public void MetronomeChoiceAddsTheCountInAndTheBeats()
         {
@@ -187,7 +188,7 @@ namespace WelteRix.Tests
             }
             Assert.Equal(new[] { (0, 0), (2, 0), (2, 6) }, clicks);
         }
-    
+
         [Fact]
         public void LoopPlaysItsMeasuresAgainAndAgainUntilStopped()
         {
@@ -219,7 +220,7 @@ namespace WelteRix.Tests
             Assert.Equal(played, notes(from));
             Assert.Equal(Enumerable.Range(0, played.Count).Select(n => (byte)(n % 2 == 0 ? 52 : 55)), played);
         }
-    
+
         // the keyboard drawn: which of C3, E3, G3 show the pressed mark at their centre (40 px white keys from C0, zoomed 1.2)
         private string keysPressed()
         {
@@ -234,8 +235,7 @@ namespace WelteRix.Tests
         {
             start("data/playjobs/steps.musicxml");
             tap("pianoButton");
-            showUntil(() => keysPressed() == "C");
-            Assert.Equal("C", keysPressed());
+            Assert.True(showUntil(() => keysPressed() == "C"));
             tap("btnPlayBack");
             List<string> pressed = new List<string>();
             Assert.True(showUntil(() => { if (playing()) pressed.Add(keysPressed()); return !playing(); }));
