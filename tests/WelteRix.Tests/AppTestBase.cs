@@ -43,6 +43,13 @@ namespace WelteRix.Tests
                 Environment.SetEnvironmentVariable(old.Key, old.Value);
         }
 
+        // The USB receiver a player registered goes with its app's process: unregistered, it hears no later grant.
+        internal static void unregisterUsb(WelteRix.midiTools.MidiPlayer player)
+        {
+            object usbPlayer = typeof(WelteRix.midiTools.MidiPlayer).GetField("midiUsbPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(player);
+            ((WelteRix.Droid.MidiUsbPlayer)usbPlayer)?.unregisterReceiver(Android.App.Application.Context);
+        }
+
         protected MainScreen launch()
         {
             Android.App.Activity.LaunchMain(typeof(App).Assembly);

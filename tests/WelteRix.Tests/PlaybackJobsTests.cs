@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Threading;
 using SkiaSharp;
 using SkiaSharp.Views.Forms;
-using WelteRix.Droid;
 using WelteRix.midiTools;
 using WelteRix.softSynth;
 using Xamarin.Forms;
@@ -35,8 +34,7 @@ namespace WelteRix.Tests
         // the app's process ends: its USB receiver no longer answers the permission grants of later tests
         public override void Dispose()
         {
-            object usbPlayer = score == null ? null : typeof(MidiPlayer).GetField("midiUsbPlayer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(score.scoreViewer.getMidiPlayer());
-            ((MidiUsbPlayer)usbPlayer)?.unregisterReceiver(Android.App.Application.Context);
+            if (score != null) unregisterUsb(score.scoreViewer.getMidiPlayer());
             base.Dispose();
             File.Delete(wav);
             File.Delete(usb);

@@ -96,6 +96,7 @@ namespace WelteRix.Tests
             } finally {
                 Environment.SetEnvironmentVariable("WELTERIX_USB_MIDI", null);
                 softSynth.destroy();
+                AppTestBase.unregisterUsb(player);
             }
 
             byte[] sent = File.ReadAllBytes(usb);
