@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Xamarin.Forms;
@@ -60,6 +61,12 @@ namespace WelteRix.Tests
         protected static void tap(string name)
         {
             Screen.Tap(Screen.Current.FindByName<View>(name));
+        }
+
+        // A press on the button of the page shown that reads text
+        protected static void press(string text)
+        {
+            Screen.Current.Descendants().OfType<Button>().First(b => b.Text == text).SendClicked();
         }
 
         // The storage button, answering the file picker's question with path

@@ -45,11 +45,6 @@ namespace WelteRix.Tests
             base.Dispose();
         }
 
-        private static void press(string text)
-        {
-            Screen.Current.Descendants().OfType<Button>().First(b => b.Text == text).SendClicked();
-        }
-
         private static T shown<T>() where T : Page
         {
             Assert.True(waitFor(() => Screen.Current is T));

@@ -101,11 +101,6 @@ namespace WelteRix.Tests
             return packets(from).Where(p => (p[1] & 0xF0) == 0x90 && p[1] != 0x99 && p[3] > 0).Select(p => p[2]).ToList();
         }
 
-        private static void press(string button)
-        {
-            Screen.Current.Descendants().OfType<Button>().First(b => b.Text == button).SendClicked();
-        }
-
         // the Tracks modal's output: 0 System Synth, 1 Soundfonts, 2 MidiUSB
         private static void output(int choice)
         {
