@@ -22,7 +22,6 @@ namespace WelteRix.xamarinFormsModals
         public static string FOLDER_IMAGE = "folder_icon.png";
         public static string LIBRARY_FOLDER = "ForteLibrary";
 
-        private string[] formats = new string[] { ".xml", ".mxl", ".musicxml", ".mid", ".midi", ".kar", ".fnfm", ".pao" };
         private MainScreen mainScreen;
         private FileManager fileManager = new FileManager();
         private FileManagerPlatform fileManagerPlatform = new FileManagerPlatform();
@@ -87,14 +86,7 @@ namespace WelteRix.xamarinFormsModals
 
         private bool isScoreFile(String fileName)
         {
-            foreach (String format in formats)
-            {
-                if (fileName.EndsWith(format))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return fileManager.isMusicXMLFile(fileName) || fileManager.isMidiFile(fileName) || fileManager.isForteFile(fileName) || fileManager.isPAOFile(fileName);
         }
 
         private String getFileImage(String fileName)
