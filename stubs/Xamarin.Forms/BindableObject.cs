@@ -88,6 +88,9 @@ namespace Xamarin.Forms
 
         public Element Parent { get; internal set; }
 
+        // The x:Name the XAML gave it, as Xamarin.Forms' loader sets it.
+        public string StyleId { get; set; }
+
         internal virtual IEnumerable<Element> LogicalChildren { get { yield break; } }
 
         // The element and all below it, for hosts that walk a page (renderers, drivers).
@@ -104,6 +107,7 @@ namespace Xamarin.Forms
         {
             if (names == null) names = new Dictionary<string, object>();
             names[name] = element;
+            if (element is Element e && e.StyleId == null) e.StyleId = name;
         }
 
         public object FindByName(string name)
