@@ -117,9 +117,9 @@ namespace AndroidHost
         // the next ones beside it, numbered.
         private static void png(string path)
         {
-            SKCanvasView[] views = Screen.Current.Descendants().OfType<SKCanvasView>().Where(v => v.IsVisible).ToArray();
-            for (int i = 0; i < views.Length; i++)
-                CanvasScreen.SavePng(views[i], i == 0 ? path : System.IO.Path.ChangeExtension(path, null) + "-" + (i + 1) + ".png");
+            SKCanvasView[] canvases = views().OfType<SKCanvasView>().ToArray();
+            for (int i = 0; i < canvases.Length; i++)
+                CanvasScreen.SavePng(canvases[i], i == 0 ? path : System.IO.Path.ChangeExtension(path, null) + "-" + (i + 1) + ".png");
             Console.WriteLine("saved: " + path);
         }
 
