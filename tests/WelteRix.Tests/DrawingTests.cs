@@ -144,6 +144,16 @@ namespace WelteRix.Tests
             Assert.Equal(new[] { "60@0", "120@2" }, calculator.getTempos().Select(d => d.sound.tempo + "@" + d.sound.measureN).Distinct());
             Assert.Equal(new[] { "4/4", "2/4" }, calculator.getTimes().Select(t => t.beats[0] + "/" + t.beatType[0]));
             Assert.Equal(new[] { 0, 3 }, calculator.getMeasureNumberTimes());
+
+            // piano: its first attributes in two, the divisions in the first, the key for the upper staff only;
+            // a tempo in the middle of measure 1 and another at the start of measure 2
+            score = load("piano.musicxml");
+            calculator = new MusicXMLGraphicsCalculator();
+            render(score, calculator, 1800);
+            Assert.Equal(new double[] { 1920, 1920 }, calculator.getDurationsMeasures());
+            Assert.Equal(new[] { "1:2", "2:0" }, score.part[0].measure[0].Items.OfType<attributes>().First().key.Select(k => k.number + ":" + k.getFifthsInt()));
+            List<int> tempoMeasures = calculator.getTempos().Select(d => d.sound.measureN).ToList();
+            Assert.Equal(tempoMeasures.OrderBy(m => m), tempoMeasures);
         }
 
         private static List<(long, MIDIEventChannel)> channelEvents(MIDITrack track)

@@ -182,19 +182,25 @@ namespace WelteRix.Tests
             Assert.Equal(new[] { (0, 0), (2, 0), (2, 6) }, clicks);
         }
 
+        // the loop modal: the loop enabled, from measure start to measure end
+        private void loop(string start, string end)
+        {
+            tap("metronomeButtonOptions");
+            score.FindByName<Button>("loopButton").SendClicked();
+            Screen.Tap(Screen.Current.Descendants().OfType<CustomCheckbox>().Single());
+            List<Entry> bounds = Screen.Current.Descendants().OfType<Entry>().ToList();
+            bounds[0].Text = start;
+            bounds[1].Text = end;
+            press("Ok");
+        }
+
         [Fact]
         public void LoopPlaysItsMeasuresAgainAndAgainUntilStopped()
         {
             start("data/playjobs/steps.musicxml");
             output(2);
             faster();
-            tap("metronomeButtonOptions");
-            score.FindByName<Button>("loopButton").SendClicked();
-            Screen.Tap(Screen.Current.Descendants().OfType<CustomCheckbox>().Single());
-            List<Entry> bounds = Screen.Current.Descendants().OfType<Entry>().ToList();
-            bounds[0].Text = "2";
-            bounds[1].Text = "3";
-            press("Ok");
+            loop("2", "3");
             long from = length(usb);
             tap("btnPlayBack");
             List<int> measures = new List<int>();
@@ -212,6 +218,30 @@ namespace WelteRix.Tests
             Assert.False(playing());
             Assert.Equal(played, notes(from));
             Assert.Equal(Enumerable.Range(0, played.Count).Select(n => (byte)(n % 2 == 0 ? 52 : 55)), played);
+        }
+
+        // trill: 2/4 at 240 bpm, a quarter C5, then a quarter D5 trilled to its end; its part names no MIDI instrument
+        [Fact]
+        public void ALoopRoundEndsTheNotesThatLastToItsEnd()
+        {
+            start("data/playjobs/trill.musicxml");
+            output(2);
+            loop("1", "1");
+            long from = length(usb);
+            tap("btnPlayBack");
+            Assert.True(waitFor(() => notes(from).Count(n => n == 72) >= 3));
+            tap("btnPlayBack");
+            // each round (from its C5) starts with no note sounding
+            HashSet<byte> sounding = new HashSet<byte>();
+            foreach (byte[] p in packets(from))
+            {
+                if (p[1] == 0x90 && p[3] > 0 && p[2] == 72)
+                    Assert.Empty(sounding);
+                if (p[1] == 0x90 && p[3] > 0)
+                    sounding.Add(p[2]);
+                if (p[1] == 0x80)
+                    sounding.Remove(p[2]);
+            }
         }
 
         // the keyboard drawn: which of C3, E3, G3 show the pressed mark at their centre (40 px white keys from C0, zoomed 1.2)

@@ -89,7 +89,7 @@ namespace WelteRix.musicxmlUtilities
             // Si existe opusnumber, se añade también
             formattedtext opusNumber = getCreditType("opus number");
             if(opusNumber != null)
-                result.Value = result.Value + "\n" + opusNumber.Value;
+                result = createFormatedText(result.Value + "\n" + opusNumber.Value);
             return result;
         }
 
@@ -654,7 +654,7 @@ namespace WelteRix.musicxmlUtilities
 
         public int getIndexProgram(List<Preset> presetsAsosiated, scorepart scorePart, SF2 sf2)
         {
-            midiinstrument midiInstrument = getMidiInstrument(scorePart);
+            midiinstrument midiInstrument = getMidiInstrument(scorePart) ?? new midiinstrument();
             return  sf2.getIndexPreset(midiInstrument, presetsAsosiated);
 
         }

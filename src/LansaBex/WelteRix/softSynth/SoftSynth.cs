@@ -68,15 +68,17 @@ namespace WelteRix.softSynth
 
         public void playMidiFile(MIDIFile midiFile)
         {
-            try
+            Task.Run(async () =>
             {
-               Task.Run(() => playMidiFile(midiFile,synth));
-                
-            }
-            catch (MidiUnavailableException)
-            {
+                try
+                {
+                    await playMidiFile(midiFile, synth);
+                }
+                catch (MidiUnavailableException)
+                {
 
-            }
+                }
+            });
 
         }
         public void noteOn()
@@ -89,7 +91,7 @@ namespace WelteRix.softSynth
             Task.Delay(8000);
         }
 
-        public async void playMidiFile(MIDIFile midiToPlay, SoftSynthesizer synth)
+        public async Task playMidiFile(MIDIFile midiToPlay, SoftSynthesizer synth)
         {
             
            List<string> sf2Files = await loadSoundfonts(midiToPlay);

@@ -535,10 +535,9 @@ namespace WelteRix.musicxmlUtilities
                                                     foreach (object obj2 in dynamics.Items)
                                                     {
 
-                                                        empty empty = (empty)obj2;
-
                                                         if (obj2.GetType() == typeof(empty))
                                                         {
+                                                            empty empty = (empty)obj2;
                                                             if (actual.Equals(abovebelow.above))
                                                             {
                                                                 empty.defaulty = 30;
@@ -547,8 +546,8 @@ namespace WelteRix.musicxmlUtilities
                                                             {
                                                                 empty.defaulty = (decimal)(-getStaffLenght() - 30);
                                                             }
+                                                            insertObject(durAcumuladaLocal, empty, measureRepresentation);
                                                         }
-                                                        insertObject(durAcumuladaLocal, empty, measureRepresentation);
                                                     }
                                                 }
                                                 if (itemsChoiceType7 == ItemsChoiceType7.wedge)
@@ -778,7 +777,7 @@ namespace WelteRix.musicxmlUtilities
                                     objectsInMeasure.RemoveAt(i);
                                     i--;
                                     //Since there are more than one we are going to add all that we can
-                                    if (!initial.isNullDivisions())
+                                    if (!attributes.isNullDivisions())
                                     {
                                         initial.divisions = attributes.divisions;
                                     }
@@ -893,7 +892,7 @@ namespace WelteRix.musicxmlUtilities
 
                         if (!found)
                         {
-                            List<key> keysTemp = new List<key>();
+                            List<key> keysTemp = new List<key>(initial.key);
                             keysTemp.Add(generic);
                             initial.key = keysTemp.ToArray();
                         }
@@ -1057,7 +1056,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 if (tempos[i].sound.measureN <= directionTempo.sound.measureN)
                 {
-                    if (durAcumulada >= tempos[i].sound.durAcumuladaInMeasure)
+                    if (tempos[i].sound.measureN < directionTempo.sound.measureN || durAcumulada >= tempos[i].sound.durAcumuladaInMeasure)
                     {
                         insertor = i + 1;
                     }

@@ -12,7 +12,7 @@ namespace WelteRix.softSynth.sound
         private static Dictionary<long, AudioTrack> tracks = new Dictionary<long, AudioTrack>();
         private static long lastId;
 
-        public static long nOpen(AudioFormat format, int bufferSize)
+        public static long nOpen(javax.sound.sampled0.AudioFormat format, int bufferSize)
 		{
 			int sampleRate = (int)format.readSampleRate();
 			ChannelOut channels = format.readChannels() == 1 ? ChannelOut.Mono : ChannelOut.Stereo;

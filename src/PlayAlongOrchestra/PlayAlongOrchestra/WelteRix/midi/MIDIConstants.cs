@@ -245,7 +245,7 @@ namespace WelteRix.midi
 
         /* Percussion instruments constant */
         public const Byte percussionChannel = 9;
-        public const int firsPercussionInstrument = 28;
+        public const int firsPercussionInstrument = 27;
 
 
         public const Byte metronomeBeat = (Byte)0x4C;

@@ -199,7 +199,8 @@ namespace WelteRix.midiTools
                 for (int j = 0; j < events.Count && j < absoluteTimes[i].Count; j++)
                 {
                     long time = absoluteTimes[i][j];
-                    if (loop && time >= endPos)
+                    // la vuelta acaba en endPos: alli solo se apagan las notas que suenan hasta el final
+                    if (loop && (time > endPos || time == endPos && !(isNoteEvent(events[j]) && ((MIDIEventChannel)events[j]).getMidiEvent() == 0x80)))
                         break;
                     if (time <= startPos && !isNoteEvent(events[j]))
                     {
