@@ -101,7 +101,8 @@ namespace WelteRix.Tests
             }
 
             byte[] decrypted = encriptor.decryptBytes((byte[])encrypted.Clone(), true, "user@mail.example");
-            Assert.Equal(original, decrypted.Take(original.Length));
+            Assert.Equal(original, decrypted);
+            Assert.Equal(original, encriptor.decryptBytes(encriptor.encryptBytes(original, true, "user@mail.example"), true, "user@mail.example"));
 
             byte[] otherUser = null;
             try { otherUser = encriptor.decryptBytes((byte[])encrypted.Clone(), true, "other@mail.example"); }

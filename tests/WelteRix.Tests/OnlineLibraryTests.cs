@@ -82,6 +82,14 @@ namespace WelteRix.Tests
         [Fact]
         public void LoginRefusesAWrongPasswordAndAnUnpaidMemberAndRemembersThePaidOne()
         {
+            // a server that answers with an error status
+            setting("WELTERIX_LIBRARY_URL", server.getLibraryURL() + "gone/");
+            launch();
+            tap("btnDropbox");
+            login(PAID, "right");
+            Assert.True(alerted("Error authenticating, please try again"));
+            setting("WELTERIX_LIBRARY_URL", server.getLibraryURL());
+
             launch();
             tap("btnDropbox");
             login(PAID, "wrong");
@@ -150,6 +158,7 @@ namespace WelteRix.Tests
             Screen.Current.FindByName<Entry>("txtSearch").Text = "waltz";
             Assert.Equal("Page 1 / 1", pressed("searchButton"));
             Assert.Equal(new[] { "Waltz" }, titles());
+            tap("lblTtitle2");
             tap("lblTtitle1");
             Assert.Equal(new[] { "P1", "P2" }, drawn().scoreViewer.getScore().part.Select(p => p.id));
         }

@@ -14,7 +14,7 @@ namespace WelteRix.paoBibliothek
         private List<BibliotekItem> bibliotkItems;
         private List<string> bibliotkItemsNames;
 
-        string URL = Environment.GetEnvironmentVariable("WELTERIX_LIBRARY_URL") ?? "http://music-library.example/system/api/v1/";
+        string URL = Environment.GetEnvironmentVariable("WELTERIX_LIBRARY_URL") ?? "https://music-library.example/system/api/v1/";
         
         string URLFiles = Environment.GetEnvironmentVariable("WELTERIX_FILES_URL") ?? "https://music-library.example/wp-content/uploads/";
         
@@ -81,6 +81,7 @@ namespace WelteRix.paoBibliothek
 		    }
         		return message;
 		}
+		parseArrayResponse(txtRequest);
 		return null;
 	}
 
@@ -167,6 +168,9 @@ namespace WelteRix.paoBibliothek
     }
 
     private bool isStatusError(String txtJson) {
+	    if(txtJson == null) {
+		    return true;
+	    }
 	    JObject o = JObject.Parse(txtJson);
        string status =(string)  o["status"];
 	    if(status.Equals("ERROR")) {
@@ -185,6 +189,9 @@ namespace WelteRix.paoBibliothek
 	}
 
     private String getErrorMessage(String txtJson) {
+	    if(txtJson == null) {
+		    return null;
+	    }
 	    JObject o = JObject.Parse(txtJson);
 	    JObject result = (JObject) o["result"];
         string status = (string) result["code"];

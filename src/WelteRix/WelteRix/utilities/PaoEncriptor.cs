@@ -17,7 +17,7 @@ namespace WelteRix.utilities
 
         public byte[] decryptBytes(byte[] file, bool useUserDataForKey, string userName)
         {
-            byte[] fileDecripted = file;
+            byte[] fileDecripted = new byte[file.Length];
             using (Aes myAes = Aes.Create())
             {
                 myAes.Key = getKey(useUserDataForKey, userName);
@@ -29,7 +29,8 @@ namespace WelteRix.utilities
                 using (ICryptoTransform decryptor = myAes.CreateDecryptor())
                 using (CryptoStream cs = new CryptoStream(ms, decryptor, CryptoStreamMode.Read))
                 {
-                    cs.ReadAtLeast(fileDecripted, fileDecripted.Length, false);
+                    int length = cs.ReadAtLeast(fileDecripted, fileDecripted.Length, false);
+                    Array.Resize(ref fileDecripted, length);
                     return fileDecripted;
                 }
             }
@@ -42,6 +43,7 @@ namespace WelteRix.utilities
             {
                 myAes.Key = key;
                 myAes.IV = iv;
+                myAes.Mode = CipherMode.ECB;
                 using (MemoryStream ms = new MemoryStream())
                 {
                     using (ICryptoTransform encryptor = myAes.CreateEncryptor())

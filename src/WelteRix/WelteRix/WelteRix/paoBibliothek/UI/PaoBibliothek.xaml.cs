@@ -61,7 +61,7 @@ namespace WelteRix.paoBibliothek.UI
             List<string> imgs = await bibliotekManager.getSongList();
             for (int i = 0; i < imgBibliotheks.Count; i++)
             {
-                if (i < imgs.Count)
+                if (imgs != null && i < imgs.Count)
                 {
                     imgBibliotheks[i].Source = bibliotekManager.getURLFile(imgs[i].Replace(".pao", "-150x150.png"));
                     textsBibliotheks[i].Text = imgs[i].Replace(".pao", "");
@@ -77,6 +77,8 @@ namespace WelteRix.paoBibliothek.UI
 
         private async void openScore(Image imgScore, Label labelBibliothek) 
         {
+            if (string.IsNullOrEmpty(labelBibliothek.Text))
+                return;
             Device.BeginInvokeOnMainThread(() => { showLoadingMessage(); });
             string source = imgScore.Source.ToString();
             source = source.Replace("-150x150.png", ".pao");
