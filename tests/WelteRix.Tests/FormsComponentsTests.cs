@@ -36,6 +36,12 @@ namespace WelteRix.Tests
             Assert.Equal("150", entry.Text);
             entry.Text = "  ";
             Assert.Equal("", entry.Text);
+
+            // a value over ten typed digit by digit
+            entry.MinValue = 10;
+            entry.Text = "1";
+            entry.Text += "5";
+            Assert.Equal("15", entry.Text);
         }
 
         [Fact]
@@ -55,6 +61,11 @@ namespace WelteRix.Tests
             Screen.Tap(box);
             Assert.False(box.Checked);
             Assert.False(imgChecked.IsVisible);
+
+            // one never set is unchecked
+            box = new CustomCheckbox();
+            Screen.Tap(box);
+            Assert.True(box.Checked);
         }
     }
 }

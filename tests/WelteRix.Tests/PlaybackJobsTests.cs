@@ -201,6 +201,10 @@ namespace WelteRix.Tests
             output(2);
             faster();
             loop("2", "3");
+            // a field emptied keeps its measure
+            score.FindByName<Button>("loopButton").SendClicked();
+            Screen.Current.Descendants().OfType<Entry>().First().Text = "";
+            press("Ok");
             long from = length(usb);
             tap("btnPlayBack");
             List<int> measures = new List<int>();

@@ -244,6 +244,11 @@ namespace WelteRix.Tests
 
             tap("btnBack");
             Assert.Equal(new Page[] { main }, main.Navigation.NavigationStack);
+            // the page gone, its canvases are no longer redrawn
+            System.Threading.Thread.Sleep(100);
+            draw(canvas).Dispose();
+            System.Threading.Thread.Sleep(100);
+            Assert.False(CanvasScreen.NeedsDrawing(canvas));
         }
 
         [Fact]
@@ -283,6 +288,14 @@ namespace WelteRix.Tests
             Assert.Equal(left, firstBlackKey());
             Assert.Equal(312, keyboard.HeightRequest);
             touch(180);
+            // a touch on the mini keyboard shows the keys around the spot touched: the window left unshaded is centred there
+            draw(keyboard).Dispose();
+            touch(640);
+            using (SKBitmap picture = draw(keyboard))
+            {
+                Func<int, bool> shaded = x => picture.GetPixel(x, 60).Red < 200;
+                Assert.InRange((Enumerable.Range(0, 640).Last(shaded) + Enumerable.Range(640, 640).First(shaded)) / 2, 636, 644);
+            }
 
             tap("btnBack");
             tap("btnRecent1");

@@ -327,7 +327,7 @@ namespace WelteRix
             {
                 instrumentsView1.InvalidateSurface();
                 canvasView.InvalidateSurface();
-                return true; // True = Repeat again, False = Stop the timer
+                return Navigation.NavigationStack.Contains(this); // True = Repeat again, False = Stop the timer
             });
 
             // CARGAMOS VALORES PERSISTENTES

@@ -65,8 +65,8 @@ namespace WelteRix.xamarinFormsModals
                 String aux =lblStart.Text;
                 await navigation.PopModalAsync ();
                 loopActivated = checkbox.Checked.Value;
-                loopStart = Convert.ToInt32 (txtInputStart.Text);
-                loopEnd = Convert.ToInt32 (txtInputEnd.Text);
+                loopStart = int.TryParse (txtInputStart.Text, out int start) ? start : loopStart;
+                loopEnd = int.TryParse (txtInputEnd.Text, out int end) ? end : loopEnd;
                 scoreScreen.onLoopDialogClosed (loopActivated, loopStart, loopEnd);
             };
 

@@ -27,7 +27,7 @@ namespace WelteRix
             this.Children.Add(imgChecked);
             TapGestureRecognizer tapRecognizer = new TapGestureRecognizer()
             {
-                Command = new Command(() => Checked = !Checked),
+                Command = new Command(() => Checked = !(Checked ?? false)),
                 NumberOfTapsRequired = 1
             };
             this.GestureRecognizers.Add(tapRecognizer);

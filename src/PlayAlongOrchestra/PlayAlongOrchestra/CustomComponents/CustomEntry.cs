@@ -49,7 +49,7 @@ namespace WelteRix
                     entry.Text = e.OldTextValue;
                     return;
                 }
-                if ( val > MaxValue || val < MinValue) {
+                if ( val > MaxValue || val < MinValue && e.NewTextValue.Length >= MinValue.ToString().Length) {
                     entry.Text = e.OldTextValue;
                 }
             }

@@ -234,7 +234,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
                         scrollX += desplazamientoClick;
                     }
                 } else {
-                    scrollX = (x - widthVisible / 2) / getFactorWidth();
+                    scrollX = (x - xStartMini - widthVisible / 2) * instrument_width * zoom / (instrumentsView.CanvasSize.Width - (xStartMini + xDesp));
                 }
 
                 // limites
