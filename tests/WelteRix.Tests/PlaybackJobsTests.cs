@@ -158,6 +158,22 @@ namespace WelteRix.Tests
             Assert.Single(onsets(from, out _));
         }
 
+        // a stored soundfont whose samples can't be read: the play ends (the player waits up to 10 s for the soundfonts
+        // to load) with nothing sounded
+        [Fact]
+        public void APlayWhoseSoundfontFailsToLoadEndsSilently()
+        {
+            byte[] bank = File.ReadAllBytes("/usr/share/sounds/sf2/TimGM6mb.sf2");
+            bank[System.Text.Encoding.ASCII.GetString(bank).IndexOf("smpl") + 3] = (byte)'X';
+            Directory.CreateDirectory(Path.Combine(storage, "ForteSoundfonts"));
+            File.WriteAllBytes(Path.Combine(storage, "ForteSoundfonts", "broken.sf2"), bank);
+            start("data/playjobs/steps.musicxml");
+            long from = length(wav);
+            tap("btnPlayBack");
+            Assert.True(showUntil(() => !playing()) || showUntil(() => !playing()));
+            Assert.Empty(onsets(from, out _));
+        }
+
         [Fact]
         public void MetronomeChoiceAddsTheCountInAndTheBeats()
         {
