@@ -159,6 +159,12 @@ namespace WelteRix.Tests
             Assert.Equal("Page 1 / 1", pressed("searchButton"));
             Assert.Equal(new[] { "Waltz" }, titles());
             tap("lblTtitle2");
+            // the score gone from the server meanwhile: nothing opens, the loading overlay goes
+            string waltz = Path.Combine(served, "library", "Waltz.pao");
+            File.Move(waltz, waltz + ".gone");
+            tap("lblTtitle1");
+            Assert.True(waitFor(() => !((View)Screen.Current.Descendants().OfType<ActivityIndicator>().Single().Parent.Parent).IsVisible));
+            File.Move(waltz + ".gone", waltz);
             tap("lblTtitle1");
             Assert.Equal(new[] { "P1", "P2" }, drawn().scoreViewer.getScore().part.Select(p => p.id));
         }

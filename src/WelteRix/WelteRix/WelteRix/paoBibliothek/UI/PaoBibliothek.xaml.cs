@@ -86,7 +86,8 @@ namespace WelteRix.paoBibliothek.UI
             int iPos = source.IndexOf("h");
             source = source.Substring(iPos);
             byte[] curFile = await bibliotekManager.downloadFile(source, null);
-            mainScreen.openFile(true, labelBibliothek.Text + ".pao", curFile);
+            if (curFile != null)
+                mainScreen.openFile(true, labelBibliothek.Text + ".pao", curFile);
             Device.BeginInvokeOnMainThread(() => { removeLoadingMessage(); });
             
         }
