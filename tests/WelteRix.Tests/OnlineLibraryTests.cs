@@ -82,12 +82,16 @@ namespace WelteRix.Tests
         [Fact]
         public void LoginRefusesAWrongPasswordAndAnUnpaidMemberAndRemembersThePaidOne()
         {
-            // a server that answers with an error status
-            setting("WELTERIX_LIBRARY_URL", server.getLibraryURL() + "gone/");
-            launch();
-            tap("btnDropbox");
-            login(PAID, "right");
-            Assert.True(alerted("Error authenticating, please try again"));
+            // a server that answers with an error status, and none that answers
+            string[] failing = { server.getLibraryURL() + "gone/", "http://127.0.0.1:1/api/" };
+            for (int i = 0; i < failing.Length; i++)
+            {
+                setting("WELTERIX_LIBRARY_URL", failing[i]);
+                launch();
+                tap("btnDropbox");
+                login(PAID, "right");
+                Assert.True(waitFor(() => screen.ToString().Split("alert: Error: Error authenticating, please try again").Length == i + 2));
+            }
             setting("WELTERIX_LIBRARY_URL", server.getLibraryURL());
 
             launch();

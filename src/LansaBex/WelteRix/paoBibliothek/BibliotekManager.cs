@@ -224,7 +224,12 @@ namespace WelteRix.paoBibliothek
     private async Task<String> getGsonResponse(String url) {
         
         HttpClient httpClient = new HttpClient();
-		HttpResponseMessage response = await  httpClient.GetAsync(new Uri(url));
+		HttpResponseMessage response;
+		try {
+		    response = await  httpClient.GetAsync(new Uri(url));
+		} catch (HttpRequestException) {
+		    return null; // no network or no server: as an error status
+		}
 		if (response.IsSuccessStatusCode)
 		{
 		    
