@@ -83,14 +83,14 @@ namespace WelteRix.Tests
         public void LoginRefusesAWrongPasswordAndAnUnpaidMemberAndRemembersThePaidOne()
         {
             // a server that answers with an error status, and none that answers
-            string[] failing = { server.getLibraryURL() + "gone/", "http://127.0.0.1:1/api/" };
-            for (int i = 0; i < failing.Length; i++)
+            foreach (string failing in new[] { server.getLibraryURL() + "gone/", "http://127.0.0.1:1/api/" })
             {
-                setting("WELTERIX_LIBRARY_URL", failing[i]);
+                setting("WELTERIX_LIBRARY_URL", failing);
+                screen.GetStringBuilder().Clear();
                 launch();
                 tap("btnDropbox");
                 login(PAID, "right");
-                Assert.True(waitFor(() => screen.ToString().Split("alert: Error: Error authenticating, please try again").Length == i + 2));
+                Assert.True(alerted("Error authenticating, please try again"));
             }
             setting("WELTERIX_LIBRARY_URL", server.getLibraryURL());
 
