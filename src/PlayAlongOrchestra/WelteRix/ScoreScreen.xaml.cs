@@ -1,7 +1,7 @@
 namespace WelteRix
 {
     using WelteRix.environmentModels;
-    using WelteRix.plaform;
+    using WelteRix.platform;
     using WelteRix.sf2;
     using WelteRix.xamarinFormsCustomComponents;
     using WelteRix.xamarinFormsDrawingSkia;

@@ -8,7 +8,7 @@ using WelteRix.xamarinFormsCustomComponents;
 using LocalizationDemo;
 using WelteRix.environmentModels;
 
-namespace WelteRix.plaform
+namespace WelteRix.platform
 {
     public class DrawPerformerPlatforms : DrawPerformer
     {
