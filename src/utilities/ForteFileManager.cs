@@ -9,7 +9,7 @@ namespace WelteRix.utilities
     class ForteFileManager
     {
         // The Forte indentifier
-        public const String FORT_HEADER = "FNFA";
+        public const String FORTE_HEADER = "FNFA";
 
         // Current Forte version
         public const short HEADER_VERSION = 1;
@@ -39,15 +39,15 @@ namespace WelteRix.utilities
                 // <FNMH>
 
                 // FNF Header - (4 bytes)
-                String forteHeader = cloner.readString(fileBytes, FORT_HEADER.Length, initialFilePos);
+                String forteHeader = cloner.readString(fileBytes, FORTE_HEADER.Length, initialFilePos);
 
                 // Check the forte header
-                if (!forteHeader.Equals(FORT_HEADER))
+                if (!forteHeader.Equals(FORTE_HEADER))
                 {
                     throw new ArgumentException("Forte header should always be FNFA", "Forte header");
                 }
 
-                initialFilePos += FORT_HEADER.Length;
+                initialFilePos += FORTE_HEADER.Length;
 
                 // Forte version - (2 bytes)
                 short forteVersion = BitConverter.ToInt16(fileBytes, initialFilePos);
