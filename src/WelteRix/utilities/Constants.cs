@@ -90,7 +90,7 @@ namespace WelteRix.utilities
         public static int NOTA_MINIMA = 12;
         public static int NOTA_MAXIMA = 96;
 
-        public const String PERCUSSION_SOUDNFONT = "128_Percussion_kit.sf2";
+        public const String PERCUSSION_SOUNDFONT = "128_Percussion_kit.sf2";
 
         /** Other operations */
 
