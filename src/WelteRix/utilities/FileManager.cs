@@ -169,7 +169,7 @@ namespace WelteRix.utilities
             midifile.loadMidi(data);
 
             MidiMusicXMLConversor midi_musicxml = new MidiMusicXMLConversor();
-            return midi_musicxml.midiToMusicXML(midifile, 6);
+            return midi_musicxml.midiToMusicXML(midifile, MusicXMLConstants.index16);
         }
 
         public String removeFileExtension(String fileName)
