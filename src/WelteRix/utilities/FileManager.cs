@@ -102,9 +102,9 @@ namespace WelteRix.utilities
         {
             PaoEncriptor paoEnc = new PaoEncriptor();
             byte typeOfEncryption = data[0];
-            byte[] _data = new byte[data.Length - sizeof(byte)];
-            System.Array.Copy(data, 1, _data, 0, _data.Length);
-            byte[] unencryptedData = paoEnc.decryptBytes(_data, typeOfEncryption == USING_SYSTEM_USERNAME, userName);
+            byte[] encryptedData = new byte[data.Length - sizeof(byte)];
+            System.Array.Copy(data, 1, encryptedData, 0, encryptedData.Length);
+            byte[] unencryptedData = paoEnc.decryptBytes(encryptedData, typeOfEncryption == USING_SYSTEM_USERNAME, userName);
             {
                 scorepartwise res = loadMXLFile(unencryptedData);
                 if (res == null)
