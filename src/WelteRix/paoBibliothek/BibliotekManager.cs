@@ -103,12 +103,12 @@ namespace WelteRix.paoBibliothek
         JArray array = (JArray) obj["result"];
        totalScores = (int)obj["scoresTotal"];
        
-        List<string> r = new List<string>();
+        List<string> fileNames = new List<string>();
         for (int i = 0; i < array.Count; i++)
         {
-            r.Add((string)array[i]);
+            fileNames.Add((string)array[i]);
         }
-        return r;
+        return fileNames;
     }
 	
 	public async Task<bool> updateSongListRequestingNewTockenIfNecesary() {
