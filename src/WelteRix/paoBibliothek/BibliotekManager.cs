@@ -238,9 +238,8 @@ namespace WelteRix.paoBibliothek
 			
 			
 			//delete connections warnings. Only reads the json answer.
-			    String json_answer = content;
-			    int jsonIndex = json_answer.IndexOf("{");
-			    return json_answer.Substring(jsonIndex);
+			    int jsonIndex = content.IndexOf("{");
+			    return content.Substring(jsonIndex);
 		}
 		
 		
