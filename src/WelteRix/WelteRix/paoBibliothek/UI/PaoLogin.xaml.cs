@@ -48,13 +48,13 @@ namespace WelteRix
             this.bibliotekManager = bibliotekManager;
             TapGestureRecognizer tapGestureRecognizer = new TapGestureRecognizer
             {
-                Command = new Command(() => { openBibliothek(); }),
+                Command = new Command(() => { openSignup(); }),
                 NumberOfTapsRequired = 1,
             };
             lblRegister.GestureRecognizers.Add(tapGestureRecognizer);
         }
 
-        private void openBibliothek()
+        private void openSignup()
         {
             Device.OpenUri(new Uri(translateExt.transltR("linkPAOMembership")));
         }
