@@ -123,7 +123,7 @@ namespace WelteRix.paoBibliothek.UI
         {
             if (stackLayout2 == null)
             {
-                var lblPage = new Label
+                var lblLoading = new Label
                 {
                     Text = translateExt.transltR("Loading"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
@@ -140,7 +140,7 @@ namespace WelteRix.paoBibliothek.UI
 
                 if (paoInterfaceBuilder.isPao)
                 {
-                    lblPage.TextColor = paoInterfaceBuilder.getPAOColor();
+                    lblLoading.TextColor = paoInterfaceBuilder.getPAOColor();
                     indicator.Color = paoInterfaceBuilder.getPAOColor();
                 }
 
@@ -148,7 +148,7 @@ namespace WelteRix.paoBibliothek.UI
                 var stackIndicator = new StackLayout
                 {
                     Children = {
-                        lblPage,
+                        lblLoading,
                         indicator
                     },
                     VerticalOptions = LayoutOptions.CenterAndExpand
