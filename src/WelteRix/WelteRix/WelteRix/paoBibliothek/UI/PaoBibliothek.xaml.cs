@@ -58,13 +58,13 @@ namespace WelteRix.paoBibliothek.UI
 
         private async void updateItems() 
         {
-            List<string> imgs = await bibliotekManager.getSongList();
+            List<string> fileNames = await bibliotekManager.getSongList();
             for (int i = 0; i < imgBibliotheks.Count; i++)
             {
-                if (imgs != null && i < imgs.Count)
+                if (fileNames != null && i < fileNames.Count)
                 {
-                    imgBibliotheks[i].Source = bibliotekManager.getURLFile(imgs[i].Replace(".pao", "-150x150.png"));
-                    textsBibliotheks[i].Text = imgs[i].Replace(".pao", "");
+                    imgBibliotheks[i].Source = bibliotekManager.getURLFile(fileNames[i].Replace(".pao", "-150x150.png"));
+                    textsBibliotheks[i].Text = fileNames[i].Replace(".pao", "");
                 }
                 else 
                 {
