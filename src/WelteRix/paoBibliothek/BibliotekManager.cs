@@ -103,12 +103,12 @@ namespace WelteRix.paoBibliothek
         JArray array = (JArray) obj["result"];
        totalScores = (int)obj["scoresTotal"];
        
-        List<string> r = new List<string>();
+        List<string> fileNames = new List<string>();
         for (int i = 0; i < array.Count; i++)
         {
-            r.Add((string)array[i]);
+            fileNames.Add((string)array[i]);
         }
-        return r;
+        return fileNames;
     }
 	
 	public async Task<bool> updateSongListRequestingNewTockenIfNecesary() {
@@ -238,9 +238,8 @@ namespace WelteRix.paoBibliothek
 			
 			
 			//delete connections warnings. Only reads the json answer.
-			    String json_answer = content;
-			    int jsonIndex = json_answer.IndexOf("{");
-			    return json_answer.Substring(jsonIndex);
+			    int jsonIndex = content.IndexOf("{");
+			    return content.Substring(jsonIndex);
 		}
 		
 		
