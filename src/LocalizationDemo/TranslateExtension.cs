@@ -7,7 +7,7 @@ using Xamarin.Forms.Xaml;
 namespace LocalizationDemo
 {
     /// <summary>
-    /// Textos traducidos: transltR(key) en el codigo y {local:Translate Text=key} en el XAML.
+    /// Textos traducidos: translate(key) en el codigo y {local:Translate Text=key} en el XAML.
     /// Una clave desconocida se devuelve tal cual.
     /// </summary>
     [ContentProperty("Text")]
@@ -19,10 +19,10 @@ namespace LocalizationDemo
 
         public object ProvideValue(IServiceProvider serviceProvider)
         {
-            return transltR(Text);
+            return translate(Text);
         }
 
-        public string transltR(string key)
+        public string translate(string key)
         {
             if (key == null)
             {

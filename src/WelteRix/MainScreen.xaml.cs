@@ -245,7 +245,7 @@ namespace WelteRix
                                 errorMessage += ", ";
                             }
                         }
-                        await DisplayAlert(translateExtension.transltR("Error"), translateExtension.transltR("InvalidFormat") + errorMessage, "Ok");
+                        await DisplayAlert(translateExtension.translate("Error"), translateExtension.translate("InvalidFormat") + errorMessage, "Ok");
                     }
                 }
             }
@@ -371,7 +371,7 @@ namespace WelteRix
         {
             if (paoInterfaceBuilder.isPao)
             {
-                Device.OpenUri(new Uri(translateExtension.transltR("linkPAO")));
+                Device.OpenUri(new Uri(translateExtension.translate("linkPAO")));
             }
             else
             {
@@ -441,7 +441,7 @@ namespace WelteRix
                 Label label = new Label
                 {
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
-                    Text = translateExt.transltR("Loading"),
+                    Text = translateExt.translate("Loading"),
                     TextColor = Color.LightGreen
                 };
 

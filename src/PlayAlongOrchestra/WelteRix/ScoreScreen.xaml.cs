@@ -748,7 +748,7 @@ namespace WelteRix
 
         private void moveTempo(object sender, EventArgs args)
         {
-            labelTempo1.Text = translateExt.transltR("Tempo") + "  " + scoreViewerField.getMusicXMLDataReader().getTempoValue((int)sliderTempo.Value) + "%";
+            labelTempo1.Text = translateExt.translate("Tempo") + "  " + scoreViewerField.getMusicXMLDataReader().getTempoValue((int)sliderTempo.Value) + "%";
             scoreViewerField.setRefreshDrawingCacheData(true);
         }
 

@@ -42,7 +42,7 @@ namespace WelteRix
             scoreScreen = contentPage;
             Label outputLabel = new Label
 			{
-				Text = translateExt.transltR("Output"),
+				Text = translateExt.translate("Output"),
 				FontAttributes = FontAttributes.Bold,
                 TextColor = headerFontColor,
                 VerticalTextAlignment = TextAlignment.Center,
@@ -53,13 +53,13 @@ namespace WelteRix
 					VerticalOptions=LayoutOptions.CenterAndExpand,
 					WidthRequest=210
 				};
-			btnOutputHeader.Items.Add (translateExt.transltR("System Synth"));
+			btnOutputHeader.Items.Add (translateExt.translate("System Synth"));
 			btnOutputHeader.Items.Add ("Soundfonts");
 			btnOutputHeader.Items.Add ("MidiUSB");
 			btnOutputHeader.SelectedIndex = outputMode;
 			btnOutputHeader.TextColor = Color.FromHex(fileManagerPlatform.getColorText());
             Button checkSoundfonts = new Button {
-				Text = translateExt.transltR("Check Soundfonts"),
+				Text = translateExt.translate("Check Soundfonts"),
 				BackgroundColor = Color.FromRgba(160,160,160,80),
 				TextColor = Color.White,
 				WidthRequest = 200,
@@ -70,7 +70,7 @@ namespace WelteRix
 				await Navigation.PushModalAsync(profile);
 			};
 			Button doneBtn = new Button {
-				Text = translateExt.transltR("Done"),
+				Text = translateExt.translate("Done"),
 				BackgroundColor = Color.FromRgba(160,160,160,80),
 				TextColor = Color.White,
 				WidthRequest = 120,
@@ -115,7 +115,7 @@ namespace WelteRix
 			//-----------------FIXED HEADER----------------
 
 			Label headerTrack = new Label {
-				Text = translateExt.transltR("Track"),
+				Text = translateExt.translate("Track"),
 				WidthRequest = 50,
 				HorizontalTextAlignment = TextAlignment.Center,
 				FontAttributes = FontAttributes.Bold,
@@ -124,7 +124,7 @@ namespace WelteRix
 			};
 
 			Label headerName = new Label {
-				Text = translateExt.transltR("Name"),
+				Text = translateExt.translate("Name"),
 				WidthRequest = 120,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -132,7 +132,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerInstrument = new Label {
-				Text = translateExt.transltR("Instrument"),
+				Text = translateExt.translate("Instrument"),
 				WidthRequest = 230,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -140,7 +140,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerVolume = new Label {
-				Text = translateExt.transltR("Volume"),
+				Text = translateExt.translate("Volume"),
 				WidthRequest = 110,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -148,7 +148,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerPan = new Label {
-				Text = translateExt.transltR("Pan"),
+				Text = translateExt.translate("Pan"),
 				WidthRequest = 110,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -156,7 +156,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerChannel = new Label {
-				Text = translateExt.transltR("Channel"),
+				Text = translateExt.translate("Channel"),
 				WidthRequest = 80,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -164,7 +164,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerSolo = new Label {
-				Text = translateExt.transltR("Solo"),
+				Text = translateExt.translate("Solo"),
 				WidthRequest = 80,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -172,7 +172,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerMute = new Label {
-				Text = translateExt.transltR("Mute"),
+				Text = translateExt.translate("Mute"),
 				WidthRequest = 80,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -180,7 +180,7 @@ namespace WelteRix
 				VerticalTextAlignment = TextAlignment.Center
 			};
 			Label headerShow = new Label {
-				Text = translateExt.transltR("Show"),
+				Text = translateExt.translate("Show"),
 				WidthRequest = 80,
 				HorizontalTextAlignment = TextAlignment.Center,
                 FontAttributes = FontAttributes.Bold,

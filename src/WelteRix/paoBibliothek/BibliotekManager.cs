@@ -77,7 +77,7 @@ namespace WelteRix.paoBibliothek
 		if(isStatusError(txtRequest)) {
 		    String message = getErrorMessage(txtRequest);
 		    if(message==null) {
-		        message = translateExtension.transltR("Default error authenticating");
+		        message = translateExtension.translate("Default error authenticating");
 		    }
         		return message;
 		}
@@ -94,7 +94,7 @@ namespace WelteRix.paoBibliothek
         {
             String message = getErrorMessage(txtRequest);
             if(message==null) {
-                message = message = translateExtension.transltR("Default error authenticating");
+                message = message = translateExtension.translate("Default error authenticating");
             }
             return null;
         }
@@ -150,7 +150,7 @@ namespace WelteRix.paoBibliothek
         if(isStatusError(txtRequest)) {
             String message = getErrorMessage(txtRequest);
             if(message==null) {
-                message = translateExtension.transltR("Default error authenticating");
+                message = translateExtension.translate("Default error authenticating");
             }
             return message;
         }
@@ -196,7 +196,7 @@ namespace WelteRix.paoBibliothek
 	    JObject result = (JObject) o["result"];
         string status = (string) result["code"];
 	    if(status.Equals("EAccessDenied")) {
-		    return translateExtension.transltR("EACCESSDENIED");
+		    return translateExtension.translate("EACCESSDENIED");
 		}
         return null;
     }

@@ -19,7 +19,7 @@ namespace WelteRix.xamarinFormsCustomComponents
             txtForte.IsVisible = false;
 
             Label txtDropBox = mainScreen.FindByName<Label>("labelDropbox");
-            txtDropBox.Text = translateExt.transltR("Online-Library");
+            txtDropBox.Text = translateExt.translate("Online-Library");
 
             Image bgButton1 = mainScreen.FindByName<Image>("btnOption1");
             bgButton1.Source = "bgBorderPAO.png";

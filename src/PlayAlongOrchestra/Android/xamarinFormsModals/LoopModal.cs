@@ -13,7 +13,7 @@ namespace WelteRix.xamarinFormsModals
         public LoopModal (INavigation navigation, Boolean loopActivated, int loopStart, int loopEnd, ScoreScreen contentPage)
         {
             Label lblLoop = new Label {
-                Text = translateExt.transltR ("Loop"),
+                Text = translateExt.translate ("Loop"),
                 HorizontalOptions = LayoutOptions.Center,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White
@@ -29,13 +29,13 @@ namespace WelteRix.xamarinFormsModals
             };
             Label lblCheckbox = new Label {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
-                Text = translateExt.transltR ("Enable Loop"),
+                Text = translateExt.translate ("Enable Loop"),
                 TextColor = Color.White
             };
             Label lblStart = new Label {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = 60,
-                Text = translateExt.transltR ("Start") + ":",
+                Text = translateExt.translate ("Start") + ":",
                 TextColor = Color.White
             };
             CustomEntry txtInputStart = new CustomEntry {
@@ -48,7 +48,7 @@ namespace WelteRix.xamarinFormsModals
             Label lblEnd = new Label {
                 VerticalOptions = LayoutOptions.CenterAndExpand,
                 WidthRequest = 60,
-                Text = translateExt.transltR ("End") + ":",
+                Text = translateExt.translate ("End") + ":",
                 TextColor = Color.White
             };
             CustomEntry txtInputEnd = new CustomEntry {
@@ -59,7 +59,7 @@ namespace WelteRix.xamarinFormsModals
                 TextColor = Color.Black,
             };
             this.scoreScreen = contentPage;
-            Button btnOK = new Button { Text = translateExt.transltR ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnOK = new Button { Text = translateExt.translate ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
 
             btnOK.Clicked += async (s, e) => {
                 String aux =lblStart.Text;
@@ -70,7 +70,7 @@ namespace WelteRix.xamarinFormsModals
                 scoreScreen.onLoopDialogClosed (loopActivated, loopStart, loopEnd);
             };
 
-            Button btnCancel = new Button { Text = translateExt.transltR ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnCancel = new Button { Text = translateExt.translate ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
             btnCancel.Clicked += async (s, e) => {
                 await navigation.PopModalAsync ();
             };

@@ -15,7 +15,7 @@ namespace WelteRix.xamarinFormsModals
 
 
             Label lblLoop = new Label {
-                Text = translateExt.transltR ("Metronome options"),
+                Text = translateExt.translate ("Metronome options"),
                 HorizontalOptions = LayoutOptions.Center,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White
@@ -23,16 +23,16 @@ namespace WelteRix.xamarinFormsModals
 
 
             Picker picker = new Picker ();
-            picker.Items.Add (translateExt.transltR ("Metronome disabled"));
-            picker.Items.Add (translateExt.transltR ("Metronome only during count-in"));
-            picker.Items.Add (translateExt.transltR ("Metronome during count-in and while playing"));
+            picker.Items.Add (translateExt.translate ("Metronome disabled"));
+            picker.Items.Add (translateExt.translate ("Metronome only during count-in"));
+            picker.Items.Add (translateExt.translate ("Metronome during count-in and while playing"));
             picker.SelectedIndex = metronomeMode - 1;
             picker.WidthRequest = 400;
             picker.TextColor = Color.White;
             picker.BackgroundColor = Color.Transparent;
 
             this.scoreScreen = contentPage;
-            Button btnOK = new Button { Text = translateExt.transltR ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnOK = new Button { Text = translateExt.translate ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
 
             btnOK.Clicked += async (s, e) => {
                 await navigation.PopModalAsync ();
@@ -44,7 +44,7 @@ namespace WelteRix.xamarinFormsModals
 
 
 
-            Button btnCancel = new Button { Text = translateExt.transltR ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnCancel = new Button { Text = translateExt.translate ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
             btnCancel.Clicked += async (s, e) => {
                 await navigation.PopModalAsync ();
             };

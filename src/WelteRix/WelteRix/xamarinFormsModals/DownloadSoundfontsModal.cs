@@ -38,7 +38,7 @@ namespace WelteRix.xamarinFormsModals
         {
             NavigationPage.SetHasNavigationBar(this, false);
 
-            lblTitle = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.transltR("Progress") + ": 0%", TextColor = Color.LightGreen };
+            lblTitle = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.translate("Progress") + ": 0%", TextColor = Color.LightGreen };
             lblSoundfonts = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
             lblTotalFiles = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
             activityIndicator = new ActivityIndicator { Color = Color.LightGreen, IsVisible = false, IsRunning = false, VerticalOptions = LayoutOptions.CenterAndExpand };
@@ -53,7 +53,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button cancelButton = new Button
             {
-                Text = translateExt.transltR("Cancel"),
+                Text = translateExt.translate("Cancel"),
                 BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8),
                 HorizontalOptions = LayoutOptions.Center,
                 TextColor = Color.Black,
@@ -104,7 +104,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button btnDownload = new Button
             {
-                Text = translateExt.transltR("Download Soundfonts"),
+                Text = translateExt.translate("Download Soundfonts"),
                 HorizontalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
                 TextColor = Color.White,
@@ -114,7 +114,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button btnDone = new Button
             {
-                Text = translateExt.transltR("Done"),
+                Text = translateExt.translate("Done"),
                 HorizontalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
                 TextColor = Color.White,
@@ -167,7 +167,7 @@ namespace WelteRix.xamarinFormsModals
 
             Label lblPath = new Label()
             {
-                Text = "  SF2 " + translateExt.transltR("Path"),
+                Text = "  SF2 " + translateExt.translate("Path"),
                 HorizontalOptions = LayoutOptions.Start,
                 FontAttributes = FontAttributes.Bold | FontAttributes.Italic,
                 TextColor = Color.LightGray
@@ -243,9 +243,9 @@ namespace WelteRix.xamarinFormsModals
                 foreach (string sf2File in sf2Files)
                 {
                     progressVal = (int)((curSF2File) * 100.0 / soundfontsFiles);
-                    lblTitle.Text = translateExt.transltR("Progress") + ": " + progressVal + "%";
+                    lblTitle.Text = translateExt.translate("Progress") + ": " + progressVal + "%";
                     lblSoundfonts.Text = sf2File;
-                    lblTotalFiles.Text = translateExt.transltR("File") + ": " + curSF2File + "/" + sf2Files.Count;
+                    lblTotalFiles.Text = translateExt.translate("File") + ": " + curSF2File + "/" + sf2Files.Count;
                     byte[] bytesFile = await downloadSoundfontsToDownload(sf2File);
                     if (fileManagerPlatform.isCancel())
                     {
@@ -348,7 +348,7 @@ namespace WelteRix.xamarinFormsModals
 
         public void updateProgress(long receivedBytes, long totalBytes)
         {
-            lblTitle.Text = translateExt.transltR("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / (float)totalBytes * (100.0f / soundfontsFiles))))) + "%";
+            lblTitle.Text = translateExt.translate("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / (float)totalBytes * (100.0f / soundfontsFiles))))) + "%";
         }
     }
 }

@@ -40,7 +40,7 @@ namespace WelteRix.xamarinFormsModals
                 TextColor = Color.White
             };
 
-            Button btnOK = new Button { Text = translateExt.transltR("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8) };
+            Button btnOK = new Button { Text = translateExt.translate("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8) };
             btnOK.Clicked += async (s, e) =>
             {
                 await Navigation.PopAsync();

@@ -79,7 +79,7 @@ namespace WelteRix.xamarinFormsModals
             {
                 bgModal = paoIB.getBGPao();
             }
-            Title = translateExt.transltR("Library");
+            Title = translateExt.translate("Library");
             this.BackgroundImage = bgModal;
             this.Content = new ScrollView { Content = listLayout };
         }

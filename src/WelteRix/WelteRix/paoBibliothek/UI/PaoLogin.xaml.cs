@@ -56,7 +56,7 @@ namespace WelteRix
 
         private void openBibliothek()
         {
-            Device.OpenUri(new Uri(translateExt.transltR("linkPAOMembership")));
+            Device.OpenUri(new Uri(translateExt.translate("linkPAOMembership")));
         }
 
         private void login(Object sender, EventArgs args)
@@ -80,7 +80,7 @@ namespace WelteRix
                 else
                 {
                     bibliotekManager.logout();
-                    error = translateExt.transltR("SUBSCRIPTION NOT ACTIVE");
+                    error = translateExt.translate("SUBSCRIPTION NOT ACTIVE");
 
                 }
             }
@@ -90,7 +90,7 @@ namespace WelteRix
             });
             if (error != null)
             {
-                await this.DisplayAlert(translateExt.transltR("Error"), error, translateExt.transltR("Ok"), translateExt.transltR("Cancel"));
+                await this.DisplayAlert(translateExt.translate("Error"), error, translateExt.translate("Ok"), translateExt.translate("Cancel"));
             }
         }
 
@@ -132,7 +132,7 @@ namespace WelteRix
         {
             if(stackLayout2 == null)
             {
-                Label label = new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.transltR("Loading"), TextColor = Color.LightGreen };
+                Label label = new Label { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.translate("Loading"), TextColor = Color.LightGreen };
                 ActivityIndicator activityIndicator = new ActivityIndicator { Color = Color.LightGreen, IsVisible = true, IsRunning = true, VerticalOptions = LayoutOptions.CenterAndExpand };
                 
                 if (paoInterfaceBuilder.isPao)

@@ -72,7 +72,7 @@ namespace WelteRix.paoBibliothek.UI
                     textsBibliotheks[i].Text = "";
                 }
             }
-            lblPage1.Text = translateExt.transltR("PageNumer")  + (bibliotekManager.getCurPage() + 1) + " / " + ( bibliotekManager.getPages() + 1);
+            lblPage1.Text = translateExt.translate("PageNumer")  + (bibliotekManager.getCurPage() + 1) + " / " + ( bibliotekManager.getPages() + 1);
         }
 
         private async void openScore(Image imgScore, Label labelBibliothek) 
@@ -125,7 +125,7 @@ namespace WelteRix.paoBibliothek.UI
             {
                 var lblPage = new Label
                 {
-                    Text = translateExt.transltR("Loading"),
+                    Text = translateExt.translate("Loading"),
                     HorizontalOptions = LayoutOptions.CenterAndExpand,
                     TextColor = Color.LightGreen
                 };
