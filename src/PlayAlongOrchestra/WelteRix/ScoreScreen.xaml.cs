@@ -2,6 +2,7 @@ namespace WelteRix
 {
     using WelteRix.environmentModels;
     using WelteRix.platform;
+    using WelteRix.utilities;
     using WelteRix.sf2;
     using WelteRix.xamarinFormsCustomComponents;
     using WelteRix.xamarinFormsDrawingSkia;
@@ -47,7 +48,7 @@ namespace WelteRix
         // ACTIVA O DESACTIVA EL LOOP
         private bool loopActivated;
 
-        private int metronomeMode = 1;
+        private int metronomeMode = Constants.NOT_USE_METRONOME;
 
         private int volumeMetronome = 127;
 
@@ -57,7 +58,7 @@ namespace WelteRix
 
         private Label labelZoom;
 
-        private Label labelTempo1;
+        private Label labelTempo;
 
         private Slider sliderVolume;
 
@@ -65,7 +66,7 @@ namespace WelteRix
 
         private StackLayout stkLayout;
 
-        private Image ChangeCursor1;
+        private Image changeCursor;
 
         private Image playButtonOptions1;
 
@@ -127,7 +128,7 @@ namespace WelteRix
 
 
             //FRAGMENTO DE CODIGO PARA EL CONTROL DEL TEMPO
-            labelTempo1 = this.FindByName<Label>("LabelTempo");
+            labelTempo = this.FindByName<Label>("LabelTempo");
             sliderTempo = this.FindByName<Slider>("SliderTempo");
             sliderTempo.Maximum = 150;
             sliderTempo.Value = 50;
@@ -199,7 +200,7 @@ namespace WelteRix
 
 
             //BOTON DE CAMBIAR CURSOR AUTOMATICO
-            ChangeCursor1 = this.FindByName<Image>("ChangeCursor");
+            changeCursor = this.FindByName<Image>("ChangeCursor");
             TapGestureRecognizer tapChangeCursor = new TapGestureRecognizer
             {
                 Command = new Command(() =>
@@ -208,7 +209,7 @@ namespace WelteRix
                 }),
                 NumberOfTapsRequired = 1
             };
-            ChangeCursor1.GestureRecognizers.Add(tapChangeCursor);
+            changeCursor.GestureRecognizers.Add(tapChangeCursor);
 
 
             //OTROS GESTOS DE RECONOCIMIENTO PANTALLA PAGINA DE SCORE
@@ -252,8 +253,8 @@ namespace WelteRix
 
 
             //BOTON MOVER HACIA EL ELEMENTO ANTERIOR
-            Image btnPlayToNext = this.FindByName<Image>("btnPlay1");
-            TapGestureRecognizer tapbtnPlayToNext = new TapGestureRecognizer                  //Los gestos sobre una image button hay que añadirle un reconocedor de gestos
+            Image btnPlayToPrevious = this.FindByName<Image>("btnPlay1");
+            TapGestureRecognizer tapBtnPlayToPrevious = new TapGestureRecognizer                  //Los gestos sobre una image button hay que añadirle un reconocedor de gestos
             {
                 Command = new Command(() =>
                 {
@@ -261,12 +262,12 @@ namespace WelteRix
                 }),
                 NumberOfTapsRequired = 1
             };
-            btnPlayToNext.GestureRecognizers.Add(tapbtnPlayToNext);                              //Una vez hemos creado un reconocedor de gestos se le añade al componente
+            btnPlayToPrevious.GestureRecognizers.Add(tapBtnPlayToPrevious);                              //Una vez hemos creado un reconocedor de gestos se le añade al componente
 
 
             //BOTON MOVER HACIA EL SIGUIENTE ELEMENTO
-            Image btnPlayToEnd = this.FindByName<Image>("btnPlay6");                              //Asociado al id=btnPlay6
-            TapGestureRecognizer tapbtnPlayToEnd = new TapGestureRecognizer
+            Image btnPlayToNext = this.FindByName<Image>("btnPlay6");                              //Asociado al id=btnPlay6
+            TapGestureRecognizer tapBtnPlayToNext = new TapGestureRecognizer
             {
                 Command = new Command(() =>
                 {
@@ -274,7 +275,7 @@ namespace WelteRix
                 }),
                 NumberOfTapsRequired = 1
             };
-            btnPlayToEnd.GestureRecognizers.Add(tapbtnPlayToEnd);
+            btnPlayToNext.GestureRecognizers.Add(tapBtnPlayToNext);
 
 
             //BOTON ATRAS ASOCIADO A BACK_PRESSED
@@ -345,7 +346,7 @@ namespace WelteRix
             // PARSEAMOS LA SOUNDFONT
             soundfontParser = new SF2();
 
-            if (outputMode == 1)
+            if (outputMode == Constants.PLAY_MODE_FLUID_SYNTH)
             {
                 Task task = Task.Run(() => this.updatePresetsAsociated());
                 task.Wait();
@@ -581,18 +582,18 @@ namespace WelteRix
         {
             byte note = 76;
             //Si esta reproduciendo con Softsynth cambiamos la nota de referencia del metronomo
-            if (outputMode == 0)
+            if (outputMode == Constants.PLAY_MODE_OS_SYNTH)
             {
                 note = 33;
             }
 
             bool isUpEnabled = false;
             bool isDownEnabled = false;
-            if (metronomeMode == 2 || metronomeMode == 4)
+            if (metronomeMode == Constants.USE_METRONOME_ONLY_AT_START || metronomeMode == Constants.USE_METRONOME_AT_START_AND_DURING_SONG)
             {
                 isUpEnabled = true;
             }
-            if (metronomeMode == 3 || metronomeMode == 4)
+            if (metronomeMode == Constants.USE_METRONOME_DURING_SONG || metronomeMode == Constants.USE_METRONOME_AT_START_AND_DURING_SONG)
             {
                 isDownEnabled = true;
             }
@@ -612,7 +613,7 @@ namespace WelteRix
 
             if (loopActivated)
             {
-                scoreViewerField.getMidiPlayer().playLoop(midiFile, loopStart - 1, loopEnd - 1, scoreViewerField.getDursMeasures(), 480, scoreViewerField.getTempos(), scoreViewerField.getMeasuresPlayOrder(), outputMode, scoreViewerField.getScore());
+                scoreViewerField.getMidiPlayer().playLoop(midiFile, loopStart - 1, loopEnd - 1, scoreViewerField.getDursMeasures(), Constants.TQN, scoreViewerField.getTempos(), scoreViewerField.getMeasuresPlayOrder(), outputMode, scoreViewerField.getScore());
             }
             else
             {
@@ -748,7 +749,7 @@ namespace WelteRix
 
         private void moveTempo(object sender, EventArgs args)
         {
-            labelTempo1.Text = translateExt.translate("Tempo") + "  " + scoreViewerField.getMusicXMLDataReader().getTempoValue((int)sliderTempo.Value) + "%";
+            labelTempo.Text = translateExt.translate("Tempo") + "  " + scoreViewerField.getMusicXMLDataReader().getTempoValue((int)sliderTempo.Value) + "%";
             scoreViewerField.setRefreshDrawingCacheData(true);
         }
 
@@ -765,16 +766,16 @@ namespace WelteRix
             {
                 if (pAOInterfaceBuilder.isPao)
                 {
-                    ChangeCursor1.Source = "cursor_on_pao.png";
+                    changeCursor.Source = "cursor_on_pao.png";
                 }
                 else
                 {
-                    ChangeCursor1.Source = "cursor_on.png";
+                    changeCursor.Source = "cursor_on.png";
                 }
             }
             else
             {
-                ChangeCursor1.Source = "cursor_out.png";
+                changeCursor.Source = "cursor_out.png";
             }
         }
 
