@@ -25,8 +25,8 @@ namespace WelteRix
         private PAOInterfaceBuilder paoInterfaceBuilder=new PAOInterfaceBuilder();
         private LocalizationDemo.TranslateExtension translateExtension = new LocalizationDemo.TranslateExtension();
         private BibliotekManager bibliotekManager = new BibliotekManager();
-        private StackLayout stackLayout2;
-        private Grid gridContainer0;
+        private StackLayout loadingLayout;
+        private Grid gridContainer;
         private bool isOpeningDropbox = false;
 
         public MainScreen()
@@ -108,7 +108,7 @@ namespace WelteRix
                 NumberOfTapsRequired = 1
             });
 
-            gridContainer0 = this.FindByName<Grid>("btnContainer");
+            gridContainer = this.FindByName<Grid>("btnContainer");
 
             refreshRecent();
             playIntroSound();
@@ -155,57 +155,57 @@ namespace WelteRix
         private void refreshRecent()
         {
             Label label1 = this.FindByName<Label>("label01");
-            Image btnRecent1 = this.FindByName<Image>("imgRecent1");
+            Image imgRecent1 = this.FindByName<Image>("imgRecent1");
             label1.Text = "-----";
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("file1"))
             {
                 string fileName1 = Xamarin.Forms.Application.Current.Properties["file1"].ToString();
                 label1.Text = fileManager.removeFileExtension(fileName1);
 
-                changeIcon(btnRecent1, fileName1);
+                changeIcon(imgRecent1, fileName1);
             }
 
             Label label2 = this.FindByName<Label>("label02");
-            Image btnRecent2 = this.FindByName<Image>("imgRecent2");
+            Image imgRecent2 = this.FindByName<Image>("imgRecent2");
             label2.Text = "-----";
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("file2"))
             {
                 string fileName2 = Xamarin.Forms.Application.Current.Properties["file2"].ToString();
                 label2.Text = fileManager.removeFileExtension(fileName2);
 
-                changeIcon(btnRecent2, fileName2);
+                changeIcon(imgRecent2, fileName2);
             }
 
             Label label3 = this.FindByName<Label>("label03");
-            Image btnRecent3 = this.FindByName<Image>("imgRecent3");
+            Image imgRecent3 = this.FindByName<Image>("imgRecent3");
             label3.Text = "-----";
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("file3"))
             {
                 string fileName3 = Xamarin.Forms.Application.Current.Properties["file3"].ToString();
                 label3.Text = fileManager.removeFileExtension(fileName3);
 
-                changeIcon(btnRecent3, fileName3);
+                changeIcon(imgRecent3, fileName3);
             }
 
         }
 
-        private void changeIcon(Image btnRecent1, String fileName)
+        private void changeIcon(Image imgRecent, String fileName)
         {
             if (fileManager.isForteFile(fileName))
             {
-                btnRecent1.Source = LibraryModal.FORTE_FILE_IMAGE;
+                imgRecent.Source = LibraryModal.FORTE_FILE_IMAGE;
             }
             else if (fileManager.isMidiFile(fileName))
             {
-                btnRecent1.Source = LibraryModal.MIDI_FILE_IMAGE;
+                imgRecent.Source = LibraryModal.MIDI_FILE_IMAGE;
             }
             else if (fileManager.isMusicXMLFile(fileName))
             {
-                btnRecent1.Source = LibraryModal.XML_FILE_IMAGE;
+                imgRecent.Source = LibraryModal.XML_FILE_IMAGE;
             }
             else if (fileManager.isPAOFile(fileName))
             {
-                btnRecent1.Source = LibraryModal.PAO_FILE_IMAGE;
+                imgRecent.Source = LibraryModal.PAO_FILE_IMAGE;
             }
         }
 
@@ -255,9 +255,9 @@ namespace WelteRix
             }
         }
 
-        public void saveRecentFile(String fileName, byte[] data1)
+        public void saveRecentFile(String fileName, byte[] data)
         {
-            if (!isAlreadySaved(fileName, data1))
+            if (!isAlreadySaved(fileName, data))
             {
 
                 if (Xamarin.Forms.Application.Current.Properties.ContainsKey("file2") && Xamarin.Forms.Application.Current.Properties.ContainsKey("data2"))
@@ -272,19 +272,19 @@ namespace WelteRix
                     Xamarin.Forms.Application.Current.Properties["data2"] = Xamarin.Forms.Application.Current.Properties["data1"];
                 }
                 Xamarin.Forms.Application.Current.Properties["file1"] = fileName;
-                Xamarin.Forms.Application.Current.Properties["data1"] = data1;
+                Xamarin.Forms.Application.Current.Properties["data1"] = data;
                 Xamarin.Forms.Application.Current.SavePropertiesAsync();
                 refreshRecent();
             }
         }
 
-        private bool isAlreadySaved(String fileName, byte[] data1)
+        private bool isAlreadySaved(String fileName, byte[] data)
         {
             if (Xamarin.Forms.Application.Current.Properties.ContainsKey("file1") && Xamarin.Forms.Application.Current.Properties.ContainsKey("data1"))
             {
                 string currendFile = Xamarin.Forms.Application.Current.Properties["file1"].ToString();
                 byte[] currendData = (byte[])Xamarin.Forms.Application.Current.Properties["data1"];
-                if (currendFile.Equals(fileName) && data1.Length == currendData.Length)
+                if (currendFile.Equals(fileName) && data.Length == currendData.Length)
                 {
                     return true;
                 }
@@ -294,7 +294,7 @@ namespace WelteRix
             {
                 string currendFile = Xamarin.Forms.Application.Current.Properties["file2"].ToString();
                 byte[] currendData = (byte[])Xamarin.Forms.Application.Current.Properties["data2"];
-                if (currendFile.Equals(fileName) && data1.Length == currendData.Length)
+                if (currendFile.Equals(fileName) && data.Length == currendData.Length)
                 {
                     return true;
                 }
@@ -304,7 +304,7 @@ namespace WelteRix
             {
                 string currendFile = Xamarin.Forms.Application.Current.Properties["file3"].ToString();
                 byte[] currendData = (byte[])Xamarin.Forms.Application.Current.Properties["data3"];
-                if (currendFile.Equals(fileName) && data1.Length == currendData.Length)
+                if (currendFile.Equals(fileName) && data.Length == currendData.Length)
                 {
                     return true;
                 }
@@ -315,12 +315,12 @@ namespace WelteRix
 
         private void openRecent(int N)
         {
-            String fn = "file" + N;
-            String fd = "data" + N;
-            if (Xamarin.Forms.Application.Current.Properties.ContainsKey(fn) && Xamarin.Forms.Application.Current.Properties.ContainsKey(fd))
+            String fileKey = "file" + N;
+            String dataKey = "data" + N;
+            if (Xamarin.Forms.Application.Current.Properties.ContainsKey(fileKey) && Xamarin.Forms.Application.Current.Properties.ContainsKey(dataKey))
             {
-                string recentFile = Xamarin.Forms.Application.Current.Properties[fn].ToString();
-                byte[] dataFile = (byte[])Xamarin.Forms.Application.Current.Properties[fd];
+                string recentFile = Xamarin.Forms.Application.Current.Properties[fileKey].ToString();
+                byte[] dataFile = (byte[])Xamarin.Forms.Application.Current.Properties[dataKey];
                 Task task = new Task(() =>
                 {
                     openFile(false, recentFile, dataFile);
@@ -348,8 +348,8 @@ namespace WelteRix
             {
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    ScoreScreen sc1 = new ScoreScreen(score, softSynth);
-                    Navigation.PushAsync(sc1);
+                    ScoreScreen scoreScreen = new ScoreScreen(score, softSynth);
+                    Navigation.PushAsync(scoreScreen);
 
                     if (save == true)
                     {
@@ -385,14 +385,14 @@ namespace WelteRix
             {
                 player.Stop();
             }
-            LibraryModal lb1 = new LibraryModal(this, null, softSynth);
-            Navigation.PushAsync(lb1);
+            LibraryModal libraryModal = new LibraryModal(this, null, softSynth);
+            Navigation.PushAsync(libraryModal);
         }
 
         private void openHelp()
         {
-            HelpModal hp1 = new HelpModal(paoInterfaceBuilder.isPao);
-            Navigation.PushAsync(hp1);
+            HelpModal helpModal = new HelpModal(paoInterfaceBuilder.isPao);
+            Navigation.PushAsync(helpModal);
         }
 
         public async void openDropbox()
@@ -420,8 +420,8 @@ namespace WelteRix
                         player.Stop();
                     }
 
-                    DropboxModal dp1 = new DropboxModal(this, softSynth);
-                    await Navigation.PushAsync(dp1);
+                    DropboxModal dropboxModal = new DropboxModal(this, softSynth);
+                    await Navigation.PushAsync(dropboxModal);
                 }
                 isOpeningDropbox = false;
             }
@@ -436,7 +436,7 @@ namespace WelteRix
 
         private void showLoadingMessage()
         {
-            if (stackLayout2 == null)
+            if (loadingLayout == null)
             {
                 Label label = new Label
                 {
@@ -459,29 +459,29 @@ namespace WelteRix
                     activityIndicator.Color = paoInterfaceBuilder.getPAOColor();
                 }
 
-                StackLayout stackLayout1 = new StackLayout
+                StackLayout messageLayout = new StackLayout
                 {
                     Children = { label, activityIndicator },
                     VerticalOptions = LayoutOptions.CenterAndExpand
                 };
 
-                this.stackLayout2 = new StackLayout
+                this.loadingLayout = new StackLayout
                 {
-                    Children = { stackLayout1 },
+                    Children = { messageLayout },
                     VerticalOptions = LayoutOptions.FillAndExpand,
                     BackgroundColor = Color.FromRgba(0, 0, 0, 130)
                 };
 
-                this.gridContainer0.Children.Add(stackLayout2);
+                this.gridContainer.Children.Add(loadingLayout);
 
             }
 
-            stackLayout2.IsVisible = true;
+            loadingLayout.IsVisible = true;
         }
 
         private void removeLoadingMessage()
         {
-            stackLayout2.IsVisible = false;
+            loadingLayout.IsVisible = false;
         }
 
         private LocalizationDemo.TranslateExtension translateExt = new LocalizationDemo.TranslateExtension();
