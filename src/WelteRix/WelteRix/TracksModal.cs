@@ -1,5 +1,7 @@
 using WelteRix.sf2;
 using WelteRix.viewers;
+using WelteRix.utilities;
+using WelteRix.musicxmlUtilities;
 using System.Collections.Generic;
 using Xamarin.Forms;
 
@@ -8,7 +10,7 @@ namespace WelteRix
 	class TracksModal : ContentPage
 	{
 		private int outputMode;
-		private Picker btnOutputHeader;
+		private Picker pickerOutput;
 		private string bgModal = "background2.png";
 		List<Preset> presetsList;
 		private SF2 soundfontParser;
@@ -34,11 +36,11 @@ namespace WelteRix
 			this.scoreViewerField = scoreViewerField;
 			Color headerFontColor = Color.White;
 			scoreParts = scoreViewerField.getScore ().partlist.getScoreParts ();
-            StackLayout lay1 = new StackLayout();
-            lay1.BackgroundColor = Color.FromRgba(0, 0, 0, 160);
-            lay1.VerticalOptions = LayoutOptions.StartAndExpand;
-            lay1.HorizontalOptions = LayoutOptions.FillAndExpand;
-            lay1.Orientation = StackOrientation.Vertical;
+            StackLayout tracksLayout = new StackLayout();
+            tracksLayout.BackgroundColor = Color.FromRgba(0, 0, 0, 160);
+            tracksLayout.VerticalOptions = LayoutOptions.StartAndExpand;
+            tracksLayout.HorizontalOptions = LayoutOptions.FillAndExpand;
+            tracksLayout.Orientation = StackOrientation.Vertical;
             scoreScreen = contentPage;
             Label outputLabel = new Label
 			{
@@ -49,15 +51,15 @@ namespace WelteRix
 				HorizontalTextAlignment = TextAlignment.Center,
 				WidthRequest = 90
             };
-			btnOutputHeader = new Picker{
+			pickerOutput = new Picker{
 					VerticalOptions=LayoutOptions.CenterAndExpand,
 					WidthRequest=210
 				};
-			btnOutputHeader.Items.Add (translateExt.translate("System Synth"));
-			btnOutputHeader.Items.Add ("Soundfonts");
-			btnOutputHeader.Items.Add ("MidiUSB");
-			btnOutputHeader.SelectedIndex = outputMode;
-			btnOutputHeader.TextColor = Color.FromHex(fileManagerPlatform.getColorText());
+			pickerOutput.Items.Add (translateExt.translate("System Synth"));
+			pickerOutput.Items.Add ("Soundfonts");
+			pickerOutput.Items.Add ("MidiUSB");
+			pickerOutput.SelectedIndex = outputMode;
+			pickerOutput.TextColor = Color.FromHex(fileManagerPlatform.getColorText());
             Button checkSoundfonts = new Button {
 				Text = translateExt.translate("Check Soundfonts"),
 				BackgroundColor = Color.FromRgba(160,160,160,80),
@@ -66,8 +68,8 @@ namespace WelteRix
 				HeightRequest = 50
 			};
 			checkSoundfonts.Clicked += async (s,e) => {
-				var profile = new WelteRix.xamarinFormsModals.DownloadSoundfontsModal();
-				await Navigation.PushModalAsync(profile);
+				var downloadSoundfontsModal = new WelteRix.xamarinFormsModals.DownloadSoundfontsModal();
+				await Navigation.PushModalAsync(downloadSoundfontsModal);
 			};
 			Button doneBtn = new Button {
 				Text = translateExt.translate("Done"),
@@ -105,12 +107,12 @@ namespace WelteRix
 				HeightRequest = 50
 			};
 			outputLayout.Children.Add (outputLabel);
-			outputLayout.Children.Add (btnOutputHeader);
+			outputLayout.Children.Add (pickerOutput);
 			outputLayout.Children.Add (checkSoundfonts);
 			outputLayout.Children.Add (doneBtn);
-			lay1.Children.Add (outputLayout);
-			btnOutputHeader.BackgroundColor = Color.Transparent;
-			btnOutputHeader.SelectedIndexChanged+=myPickerSelectedIndexChanged;
+			tracksLayout.Children.Add (outputLayout);
+			pickerOutput.BackgroundColor = Color.Transparent;
+			pickerOutput.SelectedIndexChanged+=myPickerSelectedIndexChanged;
 
 			//-----------------FIXED HEADER----------------
 
@@ -203,7 +205,7 @@ namespace WelteRix
 			headerTracksLayout.Children.Add (headerMute);
 			headerTracksLayout.Children.Add (headerShow);
 
-			lay1.Children.Add (headerTracksLayout);
+			tracksLayout.Children.Add (headerTracksLayout);
 
 			//-----------------SCROLLABLE----------------
 			if (scoreViewerField != null && (scoreViewerField.getScore ().partlist != null)) {
@@ -239,12 +241,12 @@ namespace WelteRix
 						TextColor= Color.FromHex(fileManagerPlatform.getColorText())
 					};
 					CustomSlider sliderVolume = new CustomSlider {
-						Maximum = 100,
+						Maximum = MusicXMLConstants.MAX_VOLUME,
 						WidthRequest = 110
 					};
 					CustomSlider sliderPan = new CustomSlider {
-						Minimum = -180,
-						Maximum = 180,
+						Minimum = -MusicXMLConstants.MAX_PAN,
+						Maximum = MusicXMLConstants.MAX_PAN,
 						WidthRequest = 110
 					};
 					Label channel = new Label {
@@ -303,7 +305,7 @@ namespace WelteRix
 					trackLayout.Children.Add (customCheckboxMute);
 					trackLayout.Children.Add (customCheckboxShow);
 
-					lay1.Children.Add (trackLayout);
+					tracksLayout.Children.Add (trackLayout);
 					pickerInstrument.BackgroundColor = Color.Transparent;
 					count++;
 				} 
@@ -313,7 +315,7 @@ namespace WelteRix
 				BackgroundColor = Color.Transparent,
                 VerticalOptions = LayoutOptions.StartAndExpand,
                 HorizontalOptions = LayoutOptions.FillAndExpand,
-                Content = lay1,
+                Content = tracksLayout,
                 Orientation = ScrollOrientation.Both
 			};
 			StackLayout centralLay = new StackLayout
@@ -470,8 +472,8 @@ namespace WelteRix
 			indexSelectedChange ();
 		}
 		private async void indexSelectedChange(){
-			int outputIndex = btnOutputHeader.SelectedIndex;
-			if (outputIndex == 1) {
+			int outputIndex = pickerOutput.SelectedIndex;
+			if (outputIndex == Constants.PLAY_MODE_FLUID_SYNTH) {
                 presetsList = await scoreViewerField.getMidiPlayer().getPresetListAllSoundfonts();
 			} else {
 				presetsList = soundfontParser.getGeneralMidiInstrumentsOrdered ();
@@ -497,8 +499,8 @@ namespace WelteRix
 					Preset preset = presetsList[pickerInstrument.SelectedIndex];
 					scoreViewerField.getMusicXMLDataWriter ().setVolume (scorePart, (int)sliderVolume.Value);
 					scoreViewerField.getMusicXMLDataWriter ().setPan (scorePart, (int)sliderPan.Value);
-					scoreViewerField.getMusicXMLDataWriter ().setMidiProgram (scorePart, (int)preset.program+1);
-					scoreViewerField.getMusicXMLDataWriter ().setMidiBank (scorePart, (int)preset.bank+1);
+					scoreViewerField.getMusicXMLDataWriter ().setMidiProgram (scorePart, preset.program+1);
+					scoreViewerField.getMusicXMLDataWriter ().setMidiBank (scorePart, preset.bank+1);
 					scorePart.playMode=(int)playModes.normal;
 				} 
 
@@ -511,7 +513,7 @@ namespace WelteRix
 				scorePart.show=customCheckboxShow.Checked == true;
 
 			}
-            scoreScreen.onTracksModalClosed(btnOutputHeader.SelectedIndex, presetsList);
+            scoreScreen.onTracksModalClosed(pickerOutput.SelectedIndex, presetsList);
 		}
 
 
