@@ -16,8 +16,8 @@ namespace WelteRix.xamarinFormsModals
         private PAOInterfaceBuilder paoIB = new PAOInterfaceBuilder();
 
         ActivityIndicator activityIndicator;
-        Grid grid1;
-        StackLayout stackLayout2;
+        Grid gridContainer;
+        StackLayout loadingLayout;
         Label lblTitle;
         Label lblSoundfonts;
         Label lblTotalFiles;
@@ -65,14 +65,14 @@ namespace WelteRix.xamarinFormsModals
                 fileManagerPlatform.setCancel(true);
             };
 
-            stackLayout2 = new StackLayout()
+            loadingLayout = new StackLayout()
             {
                 Children = { lblTitle,lblSoundfonts,lblTotalFiles,activityIndicator, cancelButton },
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            stackLayout2 = new StackLayout()
+            loadingLayout = new StackLayout()
             {
-                Children = { stackLayout2 },
+                Children = { loadingLayout },
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.FromRgba(0, 0, 0, 130)
             };
@@ -190,7 +190,7 @@ namespace WelteRix.xamarinFormsModals
                 BackgroundColor = Color.Transparent
             };
 
-            StackLayout stackLayout1 = new StackLayout
+            StackLayout contentLayout = new StackLayout
             {
                 Children = { layoutTitle, stLayout, lblPath, stackPath, listView },
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -204,23 +204,23 @@ namespace WelteRix.xamarinFormsModals
             }
             Image imgBackground = new Image { Source = bgModal, Aspect = Aspect.Fill };
 
-            grid1 = new Grid
+            gridContainer = new Grid
             {
                 Children = {
                         imgBackground,
-                        stackLayout1
+                        contentLayout
                     },
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
             BackgroundImage = bgModal;
-            Content = grid1;
+            Content = gridContainer;
 
             btnDownload.Clicked += async (sender, e) =>
             {
                 activityIndicator.IsRunning = true;
                 activityIndicator.IsVisible = true;
-                grid1.Children.Add(stackLayout2);
+                gridContainer.Children.Add(loadingLayout);
                 fileManagerPlatform.setCancel(false);
                 sf2Files = await querySoundfontsToDownload();
 
@@ -253,12 +253,11 @@ namespace WelteRix.xamarinFormsModals
                     }
                     this.fileManagerPlatform.saveFile(sf2File, bytesFile);
                     curSF2File++;
-                    var toShow = await fileManagerPlatform.getFileList();
-                    listView.ItemsSource = toShow;
+                    listView.ItemsSource = await fileManagerPlatform.getFileList();
                 }
                 activityIndicator.IsRunning = false;
                 activityIndicator.IsVisible = false;
-                grid1.Children.Remove(stackLayout2);
+                gridContainer.Children.Remove(loadingLayout);
             };
 
             btnDone.Clicked += async (sender, e) =>
@@ -329,8 +328,7 @@ namespace WelteRix.xamarinFormsModals
             HttpResponseMessage response = await client.GetAsync(url);
             if (response.IsSuccessStatusCode)
             {
-                var dataString = await response.Content.ReadAsStringAsync();
-                return dataString;
+                return await response.Content.ReadAsStringAsync();
             }
             return null;
         }
@@ -342,13 +340,12 @@ namespace WelteRix.xamarinFormsModals
         /// <returns>Arreglo de bytes que representa el archivo SF2.</returns>
         private async Task<byte[]> downloadSoundfontsToDownload(string sf2File)
         {
-            byte[] bytes = await fileManagerPlatform.downloadSoundfontsToDownload(sf2File, this);
-            return bytes;
+            return await fileManagerPlatform.downloadSoundfontsToDownload(sf2File, this);
         }
 
         public void updateProgress(long receivedBytes, long totalBytes)
         {
-            lblTitle.Text = translateExt.translate("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / (float)totalBytes * (100.0f / soundfontsFiles))))) + "%";
+            lblTitle.Text = translateExt.translate("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / totalBytes * (100.0f / soundfontsFiles))))) + "%";
         }
     }
 }
