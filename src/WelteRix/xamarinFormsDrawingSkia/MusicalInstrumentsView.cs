@@ -35,7 +35,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
         private PAOInterfaceBuilder paoInterfaceBuilder = new PAOInterfaceBuilder();
 
         private SKCanvasView instrumentsView;
-        private SKPaint blacPaing = new SKPaint() {
+        private SKPaint blackPaint = new SKPaint() {
             Style = SKPaintStyle.Fill,
             Color = new SKColor(0, 0, 0, 120),
             IsAntialias = true,
@@ -61,14 +61,13 @@ namespace WelteRix.xamarinFormsDrawingSkia {
             float factrMiniX = this.zoomMiniInstrument;
             yInstrumentStart = (int)(instrument_heigth * factrMiniX);
 
-            int yMiniInstrumentStart = yInstrumentStart;
             canvas.Translate(-scrollX, 0);
             canvas.Scale(zoom, zoom);
             drawInstrument(canvas, instrumentsView, yInstrumentStart, 0);
             canvas.Scale(1 / zoom, 1 / zoom);
             canvas.Translate(scrollX, 0);
 
-            float escala_flecha = (yInstrumentStart * (float)zoom) / imgFlecha.Height;
+            float escala_flecha = (yInstrumentStart * zoom) / imgFlecha.Height;
             xDesp = imgFlecha.Width * escala_flecha;
             xStartMini = xDesp * 3;
 
@@ -85,13 +84,12 @@ namespace WelteRix.xamarinFormsDrawingSkia {
 
             // zonas oscurecidas
             float widthMini = instrumentsView.CanvasSize.Width - (xStartMini + xDesp);
-            float offsetXInstrument = (widthMini * (scrollX) / (instrument_width * (float)zoom));
+            float offsetXInstrument = (widthMini * (scrollX) / (instrument_width * zoom));
 
-            var color = new SKColor(0, 0, 0, 120);
-            blacPaing.Color = color;
-            canvas.DrawRect(new SKRect(xStartMini, 0, xStartMini + offsetXInstrument, yInstrumentStart * zoom), blacPaing);
+            blackPaint.Color = new SKColor(0, 0, 0, 120);
+            canvas.DrawRect(new SKRect(xStartMini, 0, xStartMini + offsetXInstrument, yInstrumentStart * zoom), blackPaint);
             canvas.DrawRect(new SKRect(xStartMini + offsetXInstrument + widthVisible, 0,
-                instrumentsView.CanvasSize.Width - xDesp, yInstrumentStart * zoom), blacPaing);
+                instrumentsView.CanvasSize.Width - xDesp, yInstrumentStart * zoom), blackPaint);
             // flechas
             dibujarFlechas(canvas, instrumentsView, yInstrumentStart, escala_flecha);
             int altoActual = (int)((instrument_heigth + yInstrumentStart) * zoom);
@@ -118,10 +116,9 @@ namespace WelteRix.xamarinFormsDrawingSkia {
         private void dibujar_piano(SKCanvas canvas, int yStart) {
             int x_start = 0;
             // color tecla
-            var color = new SKColor(0, 210, 0);
-            blacPaing.Color = color;
+            blackPaint.Color = new SKColor(0, 210, 0);
             if (paoInterfaceBuilder.isPao) {
-                blacPaing.Color = new SKColor(216, 161, 107);
+                blackPaint.Color = new SKColor(216, 161, 107);
             }
             // mientras dura la animacion se actualiza cada vez que se dibuja
             notasTocadas = scoreViewerField.getNotasTocadas();
@@ -161,7 +158,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
             int indexTecla = notasTocadas.IndexOf(nota);
 
             if (indexTecla >= 0) {
-                canvas.DrawCircle(x + imgTeclaBlanca.Width / 2, y + 4 * imgTeclaBlanca.Height / 5, 5, blacPaing);
+                canvas.DrawCircle(x + imgTeclaBlanca.Width / 2, y + 4 * imgTeclaBlanca.Height / 5, 5, blackPaint);
             }
         }
 
@@ -171,7 +168,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
             int indexTecla = notasTocadas.IndexOf(nota);
 
             if (indexTecla >= 0) {
-                canvas.DrawCircle(x + imgTeclaNegra.Width / 2, y + imgTeclaNegra.Height / 2, 5, blacPaing);
+                canvas.DrawCircle(x + imgTeclaNegra.Width / 2, y + imgTeclaNegra.Height / 2, 5, blackPaint);
             }
         }
 
@@ -208,7 +205,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
 
             if (y < yInstrumentStart * zoom) {
 
-                float desplazamientoClick = (instrument_width * (float)zoom) / 30;
+                float desplazamientoClick = (instrument_width * zoom) / 30;
 
                 if (!moved) {
                     if (x >= xDesp && x <= xDesp * 2 && zoom > MIN_ZOOM) {
@@ -239,7 +236,7 @@ namespace WelteRix.xamarinFormsDrawingSkia {
 
                 // limites
                 scrollX = Math.Max(0, scrollX);
-                scrollX = Math.Min((instrument_width * (float)zoom - instrumentsView.CanvasSize.Width), scrollX);
+                scrollX = Math.Min((instrument_width * zoom - instrumentsView.CanvasSize.Width), scrollX);
             }
 
             // guardar el zoom en local si ha cambiado
