@@ -62,7 +62,6 @@ namespace WelteRix.xamarinFormsModals
             Button btnOK = new Button { Text = translateExt.translate ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
 
             btnOK.Clicked += async (s, e) => {
-                String aux =lblStart.Text;
                 await navigation.PopModalAsync ();
                 loopActivated = checkbox.Checked.Value;
                 loopStart = int.TryParse (txtInputStart.Text, out int start) ? start : loopStart;

@@ -1,5 +1,6 @@
 using System;
 using LocalizationDemo;
+using WelteRix.utilities;
 using Xamarin.Forms;
 
 namespace WelteRix.xamarinFormsModals
@@ -14,7 +15,7 @@ namespace WelteRix.xamarinFormsModals
         {
 
 
-            Label lblLoop = new Label {
+            Label lblMetronome = new Label {
                 Text = translateExt.translate ("Metronome options"),
                 HorizontalOptions = LayoutOptions.Center,
                 FontAttributes = FontAttributes.Bold,
@@ -38,7 +39,7 @@ namespace WelteRix.xamarinFormsModals
                 await navigation.PopModalAsync ();
                 metronomeMode = picker.SelectedIndex + 1;
                 if (metronomeMode == 3) 
-                    metronomeMode = 4;
+                    metronomeMode = Constants.USE_METRONOME_AT_START_AND_DURING_SONG;
                 scoreScreen.onMetronomeModalClosed (metronomeMode);
             };
 
@@ -56,7 +57,7 @@ namespace WelteRix.xamarinFormsModals
             var mainLayout = new StackLayout {
                 Children =
                 {
-                    lblLoop,
+                    lblMetronome,
                     picker,
                     buttonsLayout
                 },
