@@ -51,57 +51,57 @@ namespace WelteRix.xamarinFormsCustomComponents
             mainScreen.Title = "Play Along Orchestra";
         }
 
-        public void buildScoreScreen(ContentPage mainScreen)
+        public void buildScoreScreen(ContentPage scoreScreen)
         {
-            Image imgPlayButton = mainScreen.FindByName<Image>("btnPlayBack");
+            Image imgPlayButton = scoreScreen.FindByName<Image>("btnPlayBack");
             imgPlayButton.Source = "play04.png";
 
-            Image btnPlay5 = mainScreen.FindByName<Image>("btnPlay5");
+            Image btnPlay5 = scoreScreen.FindByName<Image>("btnPlay5");
             btnPlay5.Source = "play05.png";
 
-            Image btnPlay6 = mainScreen.FindByName<Image>("btnPlay6");
+            Image btnPlay6 = scoreScreen.FindByName<Image>("btnPlay6");
             btnPlay6.Source = "play06.png";
 
-            Image playButtonOptions = mainScreen.FindByName<Image>("playButtonOptions");
+            Image playButtonOptions = scoreScreen.FindByName<Image>("playButtonOptions");
             playButtonOptions.Source = "play4_options.png";
 
-            Image metButtonOptions = mainScreen.FindByName<Image>("metronomeButtonOptions");
+            Image metButtonOptions = scoreScreen.FindByName<Image>("metronomeButtonOptions");
             metButtonOptions.Source = "metronome_options01.png";
 
-            Image mixerButton = mainScreen.FindByName<Image>("mixerButton");
+            Image mixerButton = scoreScreen.FindByName<Image>("mixerButton");
             mixerButton.Source = "tracks01.png";
 
-            Image btnPlay2 = mainScreen.FindByName<Image>("btnPlay2");
+            Image btnPlay2 = scoreScreen.FindByName<Image>("btnPlay2");
             btnPlay2.Source = "play02.png";
 
-            Image btnPlay1 = mainScreen.FindByName<Image>("btnPlay1");
+            Image btnPlay1 = scoreScreen.FindByName<Image>("btnPlay1");
             btnPlay1.Source = "play01.png";
 
-            Image btnBack = mainScreen.FindByName<Image>("btnBack");
+            Image btnBack = scoreScreen.FindByName<Image>("btnBack");
             btnBack.Source = "back001.png";
 
-            Image imgSonido = mainScreen.FindByName<Image>("imgSonido");
+            Image imgSonido = scoreScreen.FindByName<Image>("imgSonido");
             imgSonido.Source = "sonido_pao.png";
                 
-            Image btnMetronome = mainScreen.FindByName<Image>("metronomeBtn");
+            Image btnMetronome = scoreScreen.FindByName<Image>("metronomeBtn");
             btnMetronome.Source = "metronome_options01.png";
 
-            Button loopButton = mainScreen.FindByName<Button>("loopButton");
+            Button loopButton = scoreScreen.FindByName<Button>("loopButton");
             loopButton.Image = "loop_pao.png";
 
-            Image changeCursorPAO = mainScreen.FindByName<Image>("ChangeCursor");
+            Image changeCursorPAO = scoreScreen.FindByName<Image>("ChangeCursor");
             changeCursorPAO.Source = "cursor_on_pao.png";
 
-            Image pianoButton = mainScreen.FindByName<Image>("pianoButton");
+            Image pianoButton = scoreScreen.FindByName<Image>("pianoButton");
             pianoButton.Source = "piano_pao.png";
 
-            Label titleLabel = mainScreen.FindByName<Label>("lblTitle");
+            Label titleLabel = scoreScreen.FindByName<Label>("lblTitle");
             titleLabel.Text = "PlayAlong Orchestra";
 
-            StackLayout stackLy = mainScreen.FindByName<StackLayout>("stackLy");
+            StackLayout stackLy = scoreScreen.FindByName<StackLayout>("stackLy");
             stackLy.BackgroundColor = Color.Black;
 
-            StackLayout stackLyTitle = mainScreen.FindByName<StackLayout>("stackLyTitle");
+            StackLayout stackLyTitle = scoreScreen.FindByName<StackLayout>("stackLyTitle");
             stackLyTitle.BackgroundColor = Color.Black;
         }
 

@@ -40,8 +40,7 @@ namespace WelteRix
         {
             get
             {
-                bool? value = (GetValue(CheckedProperty) == null) ? (bool?)null : (bool)GetValue(CheckedProperty);
-                return value;
+                return (GetValue(CheckedProperty) == null) ? (bool?)null : (bool)GetValue(CheckedProperty);
             }
             set
             {
