@@ -1,5 +1,6 @@
 using System;
 using LocalizationDemo;
+using WelteRix.utilities;
 using Xamarin.Forms;
 
 namespace WelteRix.xamarinFormsModals
@@ -14,8 +15,8 @@ namespace WelteRix.xamarinFormsModals
         {
 
 
-            Label lblLoop = new Label {
-                Text = translateExt.transltR ("Metronome options"),
+            Label lblMetronome = new Label {
+                Text = translateExt.translate ("Metronome options"),
                 HorizontalOptions = LayoutOptions.Center,
                 FontAttributes = FontAttributes.Bold,
                 TextColor = Color.White
@@ -23,28 +24,28 @@ namespace WelteRix.xamarinFormsModals
 
 
             Picker picker = new Picker ();
-            picker.Items.Add (translateExt.transltR ("Metronome disabled"));
-            picker.Items.Add (translateExt.transltR ("Metronome only during count-in"));
-            picker.Items.Add (translateExt.transltR ("Metronome during count-in and while playing"));
+            picker.Items.Add (translateExt.translate ("Metronome disabled"));
+            picker.Items.Add (translateExt.translate ("Metronome only during count-in"));
+            picker.Items.Add (translateExt.translate ("Metronome during count-in and while playing"));
             picker.SelectedIndex = metronomeMode - 1;
             picker.WidthRequest = 400;
             picker.TextColor = Color.White;
             picker.BackgroundColor = Color.Transparent;
 
             this.scoreScreen = contentPage;
-            Button btnOK = new Button { Text = translateExt.transltR ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnOK = new Button { Text = translateExt.translate ("Ok"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
 
             btnOK.Clicked += async (s, e) => {
                 await navigation.PopModalAsync ();
                 metronomeMode = picker.SelectedIndex + 1;
                 if (metronomeMode == 3) 
-                    metronomeMode = 4;
+                    metronomeMode = Constants.USE_METRONOME_AT_START_AND_DURING_SONG;
                 scoreScreen.onMetronomeModalClosed (metronomeMode);
             };
 
 
 
-            Button btnCancel = new Button { Text = translateExt.transltR ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
+            Button btnCancel = new Button { Text = translateExt.translate ("Cancel"), WidthRequest = 100, BackgroundColor = Color.FromRgb (0.8, 0.8, 0.8) };
             btnCancel.Clicked += async (s, e) => {
                 await navigation.PopModalAsync ();
             };
@@ -56,7 +57,7 @@ namespace WelteRix.xamarinFormsModals
             var mainLayout = new StackLayout {
                 Children =
                 {
-                    lblLoop,
+                    lblMetronome,
                     picker,
                     buttonsLayout
                 },

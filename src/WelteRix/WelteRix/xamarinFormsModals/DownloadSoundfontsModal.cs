@@ -16,8 +16,8 @@ namespace WelteRix.xamarinFormsModals
         private PAOInterfaceBuilder paoIB = new PAOInterfaceBuilder();
 
         ActivityIndicator activityIndicator;
-        Grid grid1;
-        StackLayout stackLayout2;
+        Grid gridContainer;
+        StackLayout loadingLayout;
         Label lblTitle;
         Label lblSoundfonts;
         Label lblTotalFiles;
@@ -38,7 +38,7 @@ namespace WelteRix.xamarinFormsModals
         {
             NavigationPage.SetHasNavigationBar(this, false);
 
-            lblTitle = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.transltR("Progress") + ": 0%", TextColor = Color.LightGreen };
+            lblTitle = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = translateExt.translate("Progress") + ": 0%", TextColor = Color.LightGreen };
             lblSoundfonts = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
             lblTotalFiles = new Label() { HorizontalOptions = LayoutOptions.CenterAndExpand, Text = "", TextColor = Color.LightGreen };
             activityIndicator = new ActivityIndicator { Color = Color.LightGreen, IsVisible = false, IsRunning = false, VerticalOptions = LayoutOptions.CenterAndExpand };
@@ -53,7 +53,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button cancelButton = new Button
             {
-                Text = translateExt.transltR("Cancel"),
+                Text = translateExt.translate("Cancel"),
                 BackgroundColor = Color.FromRgb(0.8, 0.8, 0.8),
                 HorizontalOptions = LayoutOptions.Center,
                 TextColor = Color.Black,
@@ -65,14 +65,14 @@ namespace WelteRix.xamarinFormsModals
                 fileManagerPlatform.setCancel(true);
             };
 
-            stackLayout2 = new StackLayout()
+            loadingLayout = new StackLayout()
             {
                 Children = { lblTitle,lblSoundfonts,lblTotalFiles,activityIndicator, cancelButton },
                 VerticalOptions = LayoutOptions.CenterAndExpand
             };
-            stackLayout2 = new StackLayout()
+            loadingLayout = new StackLayout()
             {
-                Children = { stackLayout2 },
+                Children = { loadingLayout },
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 BackgroundColor = Color.FromRgba(0, 0, 0, 130)
             };
@@ -104,7 +104,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button btnDownload = new Button
             {
-                Text = translateExt.transltR("Download Soundfonts"),
+                Text = translateExt.translate("Download Soundfonts"),
                 HorizontalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
                 TextColor = Color.White,
@@ -114,7 +114,7 @@ namespace WelteRix.xamarinFormsModals
 
             Button btnDone = new Button
             {
-                Text = translateExt.transltR("Done"),
+                Text = translateExt.translate("Done"),
                 HorizontalOptions = LayoutOptions.Start,
                 BackgroundColor = Color.FromRgba(160, 160, 160, TRANSPARENCY_GRAY),
                 TextColor = Color.White,
@@ -167,7 +167,7 @@ namespace WelteRix.xamarinFormsModals
 
             Label lblPath = new Label()
             {
-                Text = "  SF2 " + translateExt.transltR("Path"),
+                Text = "  SF2 " + translateExt.translate("Path"),
                 HorizontalOptions = LayoutOptions.Start,
                 FontAttributes = FontAttributes.Bold | FontAttributes.Italic,
                 TextColor = Color.LightGray
@@ -190,7 +190,7 @@ namespace WelteRix.xamarinFormsModals
                 BackgroundColor = Color.Transparent
             };
 
-            StackLayout stackLayout1 = new StackLayout
+            StackLayout contentLayout = new StackLayout
             {
                 Children = { layoutTitle, stLayout, lblPath, stackPath, listView },
                 HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -204,23 +204,23 @@ namespace WelteRix.xamarinFormsModals
             }
             Image imgBackground = new Image { Source = bgModal, Aspect = Aspect.Fill };
 
-            grid1 = new Grid
+            gridContainer = new Grid
             {
                 Children = {
                         imgBackground,
-                        stackLayout1
+                        contentLayout
                     },
                 HorizontalOptions = LayoutOptions.FillAndExpand,
             };
 
             BackgroundImage = bgModal;
-            Content = grid1;
+            Content = gridContainer;
 
             btnDownload.Clicked += async (sender, e) =>
             {
                 activityIndicator.IsRunning = true;
                 activityIndicator.IsVisible = true;
-                grid1.Children.Add(stackLayout2);
+                gridContainer.Children.Add(loadingLayout);
                 fileManagerPlatform.setCancel(false);
                 sf2Files = await querySoundfontsToDownload();
 
@@ -243,9 +243,9 @@ namespace WelteRix.xamarinFormsModals
                 foreach (string sf2File in sf2Files)
                 {
                     progressVal = (int)((curSF2File) * 100.0 / soundfontsFiles);
-                    lblTitle.Text = translateExt.transltR("Progress") + ": " + progressVal + "%";
+                    lblTitle.Text = translateExt.translate("Progress") + ": " + progressVal + "%";
                     lblSoundfonts.Text = sf2File;
-                    lblTotalFiles.Text = translateExt.transltR("File") + ": " + curSF2File + "/" + sf2Files.Count;
+                    lblTotalFiles.Text = translateExt.translate("File") + ": " + curSF2File + "/" + sf2Files.Count;
                     byte[] bytesFile = await downloadSoundfontsToDownload(sf2File);
                     if (fileManagerPlatform.isCancel())
                     {
@@ -253,12 +253,11 @@ namespace WelteRix.xamarinFormsModals
                     }
                     this.fileManagerPlatform.saveFile(sf2File, bytesFile);
                     curSF2File++;
-                    var toShow = await fileManagerPlatform.getFileList();
-                    listView.ItemsSource = toShow;
+                    listView.ItemsSource = await fileManagerPlatform.getFileList();
                 }
                 activityIndicator.IsRunning = false;
                 activityIndicator.IsVisible = false;
-                grid1.Children.Remove(stackLayout2);
+                gridContainer.Children.Remove(loadingLayout);
             };
 
             btnDone.Clicked += async (sender, e) =>
@@ -329,8 +328,7 @@ namespace WelteRix.xamarinFormsModals
             HttpResponseMessage response = await client.GetAsync(url);
             if (response.IsSuccessStatusCode)
             {
-                var dataString = await response.Content.ReadAsStringAsync();
-                return dataString;
+                return await response.Content.ReadAsStringAsync();
             }
             return null;
         }
@@ -342,13 +340,12 @@ namespace WelteRix.xamarinFormsModals
         /// <returns>Arreglo de bytes que representa el archivo SF2.</returns>
         private async Task<byte[]> downloadSoundfontsToDownload(string sf2File)
         {
-            byte[] bytes = await fileManagerPlatform.downloadSoundfontsToDownload(sf2File, this);
-            return bytes;
+            return await fileManagerPlatform.downloadSoundfontsToDownload(sf2File, this);
         }
 
         public void updateProgress(long receivedBytes, long totalBytes)
         {
-            lblTitle.Text = translateExt.transltR("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / (float)totalBytes * (100.0f / soundfontsFiles))))) + "%";
+            lblTitle.Text = translateExt.translate("Progress") + ": " + ((int)(progressVal + ((int)((float)receivedBytes / totalBytes * (100.0f / soundfontsFiles))))) + "%";
         }
     }
 }
