@@ -1,5 +1,5 @@
 // Stand-in for the app's port of java.io's streams (namespace streams): InputStream and ByteArrayInputStream,
-// as SoftSynth hands a soundbank's bytes to MidiSystem.readSoundbank.
+// as SoftSynth hands a soundbank's bytes to MidiSystem.getSoundbank.
 using System;
 
 namespace streams

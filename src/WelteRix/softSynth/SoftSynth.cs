@@ -4,14 +4,14 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using com.sun.media.sound0;
+using com.sun.media.sound;
 using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.environmentModels;
 using WelteRix.sf2;
 using WelteRix.xamarinFormsDrawingSkia;
 using WelteRix.softSynth.sound;
-using javax.sound.midi0;
+using javax.sound.midi;
 using streams;
 
 namespace WelteRix.softSynth
@@ -37,7 +37,7 @@ namespace WelteRix.softSynth
         {
             byte[] bytes = ExtractResource("__Florestan_Basic_GM_GS.sf2");
             InputStream inputStream = new ByteArrayInputStream((sbyte[])(object)bytes);
-            Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+            Soundbank soundbank = MidiSystem.getSoundbank(inputStream);
             synth.loadAllInstruments(soundbank);
         }
         public byte[] ExtractResource(string filename)
@@ -101,7 +101,7 @@ namespace WelteRix.softSynth
                byte[] bytes = await midiPlayer.getByteArrayFromFile(sf2);
                sbyte[] sbyttes = (sbyte[])(object)bytes;
                InputStream inputStream = new ByteArrayInputStream(sbyttes);
-               Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+               Soundbank soundbank = MidiSystem.getSoundbank(inputStream);
                synth.loadAllInstruments(soundbank);
            }
 
@@ -208,7 +208,7 @@ namespace WelteRix.softSynth
             }
             if (midiEvent.getMidiEvent() == 0xe0)
             {
-                channels[midiEvent.getMidiChannel()].writePitchBend(midiEvent.getParameter1().Value);
+                channels[midiEvent.getMidiChannel()].setPitchBend(midiEvent.getParameter1().Value);
 
             }
             if (midiEvent.getMidiEvent() == 0xc0)
@@ -218,7 +218,7 @@ namespace WelteRix.softSynth
             }
             if (midiEvent.getMidiEvent() == 0xA0)
             {
-                channels[midiEvent.getMidiChannel()].writePolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
+                channels[midiEvent.getMidiChannel()].setPolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
             if (midiEvent.getMidiEvent() == 0xb0)

@@ -1,6 +1,6 @@
-using com.sun.media.sound0;
+using com.sun.media.sound;
 using java.util.logging;
-using javax.sound.sampled0;
+using javax.sound.sampled;
 using streams;
 using System;
 using System.Collections.Generic;

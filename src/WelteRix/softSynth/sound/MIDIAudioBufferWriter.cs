@@ -1,5 +1,5 @@
 using Android.Media;
-using javax.sound.sampled0;
+using javax.sound.sampled;
 using System;
 using System.Collections.Generic;
 
@@ -12,10 +12,10 @@ namespace WelteRix.softSynth.sound
         private static Dictionary<long, AudioTrack> tracks = new Dictionary<long, AudioTrack>();
         private static long lastId;
 
-        public static long nOpen(javax.sound.sampled0.AudioFormat format, int bufferSize)
+        public static long nOpen(javax.sound.sampled.AudioFormat format, int bufferSize)
 		{
-			int sampleRate = (int)format.readSampleRate();
-			ChannelOut channels = format.readChannels() == 1 ? ChannelOut.Mono : ChannelOut.Stereo;
+			int sampleRate = (int)format.getSampleRate();
+			ChannelOut channels = format.getChannels() == 1 ? ChannelOut.Mono : ChannelOut.Stereo;
 			bufferSize = Math.Max(bufferSize, AudioTrack.GetMinBufferSize(sampleRate, channels, Encoding.Pcm16bit));
 			AudioTrack track = new AudioTrack(Stream.Music, sampleRate, channels, Encoding.Pcm16bit, bufferSize, AudioTrackMode.Stream);
 			lock (tracks)
@@ -27,13 +27,13 @@ namespace WelteRix.softSynth.sound
 
 		public static void nStart(long id)
 		{
-			readTrack(id).Play();
+			getTrack(id).Play();
 		}
 
 		// Blocks while the line's buffer is full: the bytes go at the real-time rate.
 		public static int nWrite(long id, sbyte[] b, int off, int len)
 		{
-			return readTrack(id).Write((byte[])(object)b, off, len);
+			return getTrack(id).Write((byte[])(object)b, off, len);
 		}
 
 		// isSource as in MIDIAudioBufferModel: every line here plays, so the line of the id closes either way;
@@ -50,7 +50,7 @@ namespace WelteRix.softSynth.sound
 			track.Release();
 		}
 
-		private static AudioTrack readTrack(long id)
+		private static AudioTrack getTrack(long id)
 		{
 			lock (tracks)
 				return tracks[id];

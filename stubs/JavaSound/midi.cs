@@ -1,11 +1,11 @@
 // Stand-in for the app's port of Java Sound's javax.sound.midi: MidiChannel, Soundbank (a MeltySynth SoundFont),
-// MidiSystem.readSoundbank and MidiUnavailableException.
+// MidiSystem.getSoundbank and MidiUnavailableException.
 using System;
 using System.IO;
 using MeltySynth;
 using streams;
 
-namespace javax.sound.midi0
+namespace javax.sound.midi
 {
     public interface MidiChannel
     {
@@ -18,9 +18,9 @@ namespace javax.sound.midi0
         void controlChange(int controller, int value);
 
         // bend: 0..16383, 8192 the centre
-        void writePitchBend(int bend);
+        void setPitchBend(int bend);
 
-        void writePolyPressure(int noteNumber, int pressure);
+        void setPolyPressure(int noteNumber, int pressure);
     }
 
     public class Soundbank
@@ -36,7 +36,7 @@ namespace javax.sound.midi0
     public class MidiSystem
     {
         // Reads a SoundFont 2 soundbank to the end of the stream.
-        public static Soundbank readSoundbank(InputStream stream)
+        public static Soundbank getSoundbank(InputStream stream)
         {
             MemoryStream data = new MemoryStream();
             sbyte[] b = new sbyte[65536];

@@ -2,7 +2,7 @@
 // TargetDataLine interfaces and MIDIAudioBufferModel name.
 using System;
 
-namespace javax.sound.sampled0
+namespace javax.sound.sampled
 {
     public interface Line
     {
@@ -71,14 +71,14 @@ namespace javax.sound.sampled0
             this.bigEndian = bigEndian;
         }
 
-        public AudioFormat_Encoding readEncoding() { return encoding; }
+        public AudioFormat_Encoding getEncoding() { return encoding; }
 
-        public float readSampleRate() { return sampleRate; }
+        public float getSampleRate() { return sampleRate; }
 
-        public int readSampleSizeInBits() { return sampleSizeInBits; }
+        public int getSampleSizeInBits() { return sampleSizeInBits; }
 
-        public int readChannels() { return channels; }
+        public int getChannels() { return channels; }
 
-        public bool readBigEndian() { return bigEndian; }
+        public bool isBigEndian() { return bigEndian; }
     }
 }

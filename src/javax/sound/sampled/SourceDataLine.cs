@@ -1,4 +1,4 @@
-namespace javax.sound.sampled0
+namespace javax.sound.sampled
 {
     public interface SourceDataLine : DataLine, Line
     {

@@ -7,18 +7,18 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using java.util.logging;
-using javax.sound.midi0;
-using javax.sound.sampled0;
+using javax.sound.midi;
+using javax.sound.sampled;
 using MeltySynth;
 using WelteRix.softSynth.sound;
 
-namespace com.sun.media.sound0
+namespace com.sun.media.sound
 {
     // While open, a background thread renders the synthesizers in blocks of 10 ms and writes them to the output line,
     // whose writes take the real-time rate; channel messages sound from the next block.
     public class SoftSynthesizer
     {
-        private static readonly Logger logger = Logger.getLogger("com.sun.media.sound0.SoftSynthesizer");
+        private static readonly Logger logger = Logger.getLogger("com.sun.media.sound.SoftSynthesizer");
 
         // one MeltySynth synthesizer per loaded soundbank, in load order (the first is the default soundbank);
         // locked while rendering and while a channel sends to them
@@ -41,8 +41,8 @@ namespace com.sun.media.sound0
         {
             if (active)
                 return;
-            AudioFormat format = readFormat();
-            sampleRate = (int)format.readSampleRate();
+            AudioFormat format = getFormat();
+            sampleRate = (int)format.getSampleRate();
             string path = Environment.GetEnvironmentVariable("WELTERIX_SOUNDBANK") ?? "/usr/share/sounds/sf2/TimGM6mb.sf2";
             if (File.Exists(path))
                 loadAllInstruments(new Soundbank(new SoundFont(path)));
@@ -64,15 +64,15 @@ namespace com.sun.media.sound0
         }
 
         // The device's 16-bit signed little-endian stereo format, at 44100 Hz where it leaves the rate open.
-        private AudioFormat readFormat()
+        private AudioFormat getFormat()
         {
             List<object> formats = new List<object>();
             MIDIAudioBufferModel.nGetFormats(0, 0, true, formats);
             foreach (AudioFormat f in formats)
-                if (f.readEncoding().ToString() == "PCM_SIGNED" && f.readSampleSizeInBits() == 16 && f.readChannels() == 2 && !f.readBigEndian())
+                if (f.getEncoding().ToString() == "PCM_SIGNED" && f.getSampleSizeInBits() == 16 && f.getChannels() == 2 && !f.isBigEndian())
                 {
-                    float rate = f.readSampleRate() > 0 ? f.readSampleRate() : 44100F;
-                    return new AudioFormat(f.readEncoding(), rate, 16, 2, 4, rate, false);
+                    float rate = f.getSampleRate() > 0 ? f.getSampleRate() : 44100F;
+                    return new AudioFormat(f.getEncoding(), rate, 16, 2, 4, rate, false);
                 }
             throw new MidiUnavailableException("no 16-bit stereo PCM format on the audio device");
         }
@@ -193,12 +193,12 @@ namespace com.sun.media.sound0
             send(0xB0, controller, value);
         }
 
-        public void writePitchBend(int bend)
+        public void setPitchBend(int bend)
         {
             send(0xE0, bend & 0x7F, bend >> 7);
         }
 
-        public void writePolyPressure(int noteNumber, int pressure)
+        public void setPolyPressure(int noteNumber, int pressure)
         {
             send(0xA0, noteNumber, pressure);
         }
