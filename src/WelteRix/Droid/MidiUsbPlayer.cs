@@ -182,13 +182,13 @@ namespace WelteRix.Droid {
                     UsbEndpoint endpoint = usbInterface.GetEndpoint(j);
 
                     // Entrada
-                    if ((int)endpoint.Direction == 0x80) {
+                    if (endpoint.Direction == UsbAddressing.In) {
                         this.intf = usbInterface;
                         this.endpointEntrada = endpoint;
                     }
 
                     // Salida
-                    if ((int)endpoint.Direction == 0x00) {
+                    if (endpoint.Direction == UsbAddressing.Out) {
                         this.intf = usbInterface;
                         this.endpointSalida = endpoint;
                     }

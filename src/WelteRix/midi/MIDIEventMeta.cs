@@ -23,7 +23,7 @@ namespace WelteRix.midi
 
         public MIDIEventMeta()
         {
-            this.event1 = (byte)0xFF;
+            this.event1 = MIDIConstants.MetaEvent;
         }
 
         public byte? getType()

@@ -197,7 +197,7 @@ namespace WelteRix.midi
                 MIDIEventChannel midiEventChannel = new MIDIEventChannel((byte)firstEventByte, (byte)secondEventByte, null);
                 midiEventChannel.setDeltaTime(deltaTime);
 
-                if (midiEventChannel.getMidiEvent() != 0xC0 && midiEventChannel.getMidiEvent() != 0xD0)
+                if (midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventProgramChange && midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventChannelAftertouch)
                 {
                     midiEventChannel.setParameter2(stream[startindex]);
                     startindex += 1;
@@ -241,10 +241,10 @@ namespace WelteRix.midi
                 midiEventSysCommon.setDeltaTime(deltaTime);
                 midiEventSysCommon.setEvent((byte)firstEventByte);
 
-                if (firstEventByte == 0xf1 || firstEventByte == 0xf3) {
+                if (firstEventByte == MIDIConstants.SysCommonMIDITimeCodeQuarterFrame || firstEventByte == MIDIConstants.SysCommonSongSelect) {
                     midiEventSysCommon.setParam1(stream[startindex]);
                     startindex += 1;
-                } else if (firstEventByte == 0xf2) {
+                } else if (firstEventByte == MIDIConstants.SysCommonSongPositionPointer) {
                     midiEventSysCommon.setParam1(stream[startindex]);
                     startindex += 1;
                     midiEventSysCommon.setParam2(stream[startindex]);
@@ -317,7 +317,7 @@ namespace WelteRix.midi
                     {
                         track[indexTrack].getEvent().Add(getEndOfTrackEvent());
                     }
-                    if ((int?)track[indexTrack].getEvent()[indexEvent].getEvent() == 0xf4 && indexEvent + 1 < track[indexTrack].getEvent().Count)
+                    if (track[indexTrack].getEvent()[indexEvent].getEvent() == MIDIConstants.emptyMidiEvent && indexEvent + 1 < track[indexTrack].getEvent().Count)
                     {
                         track[indexTrack].getEvent()[indexEvent + 1].setDeltaTime(
                                  track[indexTrack].getEvent()[indexEvent].getDeltaTime()
@@ -356,7 +356,7 @@ namespace WelteRix.midi
         {
             MIDIEventMeta eventMeta = new MIDIEventMeta();
             eventMeta.setDeltaTime(0);
-            eventMeta.setType(0x2F);
+            eventMeta.setType(MIDIConstants.MetaEventEndOfTrack);
             return eventMeta;
         }
 

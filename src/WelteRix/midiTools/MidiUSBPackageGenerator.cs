@@ -62,7 +62,7 @@ namespace WelteRix.midiTools
 			byte[] data = package.getData();
 			byte status = data[1];
 			byte? parameter2 = null;
-			if ((status & 0xf0) != 0xC0 && (status & 0xf0) != 0xD0)
+			if ((status & 0xf0) != MIDIConstants.ChannelEventProgramChange && (status & 0xf0) != MIDIConstants.ChannelEventChannelAftertouch)
 			{
 				parameter2 = data[3];
 			}

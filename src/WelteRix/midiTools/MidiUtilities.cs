@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WelteRix.midi;
+using WelteRix.utilities;
 
 
 namespace WelteRix.midiTools
@@ -12,8 +13,8 @@ namespace WelteRix.midiTools
 		public void separateChannels(MIDIFile midiFile)
 		{
 			// Calculo el factor global del archivo para mantenerlo a una perTicksQuarterNote de 480
-			double factor = 480d / (short)midiFile.getTimeDivisions();
-			midiFile.setTimeDivisions((short)480);
+			double factor = (double)Constants.TQN / (short)midiFile.getTimeDivisions();
+			midiFile.setTimeDivisions(Constants.TQN);
 
 
 			// Recorro todos los TRACKS para separar los canales en cada uno.
@@ -237,7 +238,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)0);
+			MEC.setParameter1(MIDIConstants.MSBBankSelect);
 			MEC.setParameter2((byte)bank);
 			return MEC;
 		}
@@ -247,7 +248,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)10);
+			MEC.setParameter1(MIDIConstants.MSBPan);
 			MEC.setParameter2((byte)pan);
 			return MEC;
 		}
@@ -257,7 +258,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)7);
+			MEC.setParameter1(MIDIConstants.MSBChangeVolume);
 			MEC.setParameter2((byte)volume);
 			return MEC;
 		}

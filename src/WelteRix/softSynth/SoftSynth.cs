@@ -165,7 +165,7 @@ namespace WelteRix.softSynth
                     if (MIDIConstants.isChannelEvent((byte)midiEvent.getEvent()))
                     {
                         MIDIEventChannel channelEvent = (MIDIEventChannel)midiEvent;
-                        if (channelEvent.getMidiEvent() == 192)
+                        if (channelEvent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange)
                         {
                             foreach (Preset p in presets)
                             {
@@ -196,32 +196,32 @@ namespace WelteRix.softSynth
         }
         void playEvent(MIDIEventChannel midiEvent,MidiChannel[] channels)
         {
-            if (midiEvent.getMidiEvent() == 0x90)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteOn)
             {
                 channels[midiEvent.getMidiChannel()].noteOn(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0x80)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteOff)
             {
                 channels[midiEvent.getMidiChannel()].noteOff((int)midiEvent.getParameter1().Value, (int)midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xe0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventPitchBend)
             {
                 channels[midiEvent.getMidiChannel()].setPitchBend(midiEvent.getParameter1().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xc0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange)
             {
                 channels[midiEvent.getMidiChannel()].programChange((int)midiEvent.getParameter1().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xA0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteAftertouch)
             {
                 channels[midiEvent.getMidiChannel()].setPolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xb0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventController)
             {
                 channels[midiEvent.getMidiChannel()].controlChange(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 

@@ -182,7 +182,7 @@ namespace WelteRix.sf2
                         return i;
                     }
                 }
-                if(this.isPercussionPreset(preset) && (channel-1) == 9){
+                if(this.isPercussionPreset(preset) && (channel-1) == MIDIConstants.percussionChannel){
                     return i;
                 }
             }

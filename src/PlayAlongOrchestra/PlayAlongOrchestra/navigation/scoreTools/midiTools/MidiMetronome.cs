@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using WelteRix.midi;
+using WelteRix.utilities;
 
 namespace WelteRix.midiTools
 {
@@ -12,7 +13,7 @@ namespace WelteRix.midiTools
         List<int> measureNumberTimes;
         MidiUtilities midiutilites;
         List<int> orderMeasures;
-        byte beatNote = 76;
+        byte beatNote = MIDIConstants.metronomeBeat;
 
 
         public MidiMetronome(List<time> times, List<int> measureNumberTimes, List<double> durationMeasures, List<int> orderMeasures)
@@ -29,7 +30,7 @@ namespace WelteRix.midiTools
         public MIDIFile getStartMetronome(int measureN, int volume, double durCurrentPos)
         {
             MIDIFile midiFile = new MIDIFile();
-            midiFile.setTimeDivisions((short)480);
+            midiFile.setTimeDivisions(Constants.TQN);
             midiFile.setTrack(new List<MIDITrack>());
 
             MIDITrack midiTrack = new MIDITrack();
@@ -64,7 +65,7 @@ namespace WelteRix.midiTools
             //Beat
             for (int i = 0; i <= beats; i++)
             {
-                byte eventType = 0x90;
+                byte eventType = MIDIConstants.ChannelEventNoteOn;
                 long durSend = 1920 / beatsType;
 
                 if (durSend > durToEndMeasure)
@@ -72,7 +73,7 @@ namespace WelteRix.midiTools
                     durSend = durToEndMeasure;
                 }
 
-                lastMidiSendEvent = new MIDIEventChannel(eventType, 0x9, beatNote, (byte)volume);
+                lastMidiSendEvent = new MIDIEventChannel(eventType, MIDIConstants.percussionChannel, beatNote, (byte)volume);
                 if (i == 0)
                 {
                     lastMidiSendEvent.setDeltaTime(5);
@@ -176,7 +177,7 @@ namespace WelteRix.midiTools
 
         private MIDIEventChannel createMidiBeatEvent(long durSend, int volume)
         {
-            MIDIEventChannel midiMetEvent = new MIDIEventChannel((byte)0x90, (byte)0x9, beatNote, (byte)volume);//Note on
+            MIDIEventChannel midiMetEvent = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, MIDIConstants.percussionChannel, beatNote, (byte)volume);//Note on
             midiMetEvent.setDeltaTime(durSend);
             return midiMetEvent;
 

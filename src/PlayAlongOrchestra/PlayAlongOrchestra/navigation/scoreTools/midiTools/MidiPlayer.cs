@@ -37,7 +37,7 @@ namespace WelteRix.midiTools
         private bool metronomeTrack;
         private int metronomeMeasure;
         private int volumeMetronome = 127;
-        private byte byteNote = 76;
+        private byte byteNote = MIDIConstants.metronomeBeat;
 
         private double currentPos;
         private long startPos;
@@ -200,7 +200,7 @@ namespace WelteRix.midiTools
                 {
                     long time = absoluteTimes[i][j];
                     // la vuelta acaba en endPos: alli solo se apagan las notas que suenan hasta el final
-                    if (loop && (time > endPos || time == endPos && !(isNoteEvent(events[j]) && ((MIDIEventChannel)events[j]).getMidiEvent() == 0x80)))
+                    if (loop && (time > endPos || time == endPos && !(isNoteEvent(events[j]) && ((MIDIEventChannel)events[j]).getMidiEvent() == MIDIConstants.ChannelEventNoteOff)))
                         break;
                     if (time <= startPos && !isNoteEvent(events[j]))
                     {
@@ -231,7 +231,7 @@ namespace WelteRix.midiTools
             if (midiEvent.getEvent() == null || !MIDIConstants.isChannelEvent((byte)midiEvent.getEvent()))
                 return false;
             byte type = ((MIDIEventChannel)midiEvent).getMidiEvent();
-            return type == 0x80 || type == 0x90 || type == 0xA0;
+            return type == MIDIConstants.ChannelEventNoteOff || type == MIDIConstants.ChannelEventNoteOn || type == MIDIConstants.ChannelEventNoteAftertouch;
         }
 
         /// <summary>
