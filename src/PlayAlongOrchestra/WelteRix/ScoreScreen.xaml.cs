@@ -601,7 +601,7 @@ namespace WelteRix
             scoreViewerField.getMidiPlayer().setMetronomeData(scoreViewerField.getTimes(), scoreViewerField.getMeasureNumberTimes(), scoreViewerField.getDursMeasures(), scoreViewerField.getMeasuresPlayOrder());
             scoreViewerField.getMidiPlayer().setMetronomeConfig(isUpEnabled, isDownEnabled, scoreViewerField.getCurMeasure());
             scoreViewerField.getMidiPlayer().setVolumeMetronome(volumeMetronome);
-            scoreViewerField.getMidiPlayer().setByteNote(note);
+            scoreViewerField.getMidiPlayer().setBeatNote(note);
 
 
 

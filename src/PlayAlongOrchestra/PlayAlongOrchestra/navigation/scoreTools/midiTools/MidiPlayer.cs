@@ -37,7 +37,7 @@ namespace WelteRix.midiTools
         private bool metronomeTrack;
         private int metronomeMeasure;
         private int volumeMetronome = 127;
-        private byte byteNote = MIDIConstants.metronomeBeat;
+        private byte beatNote = MIDIConstants.metronomeBeat;
 
         private double currentPos;
         private long startPos;
@@ -69,7 +69,7 @@ namespace WelteRix.midiTools
             this.dursMeasures = dursMeasures;
             this.playOrder = playOrder;
             midiMetronome = new MidiMetronome(times, measureNumberTimes, dursMeasures, playOrder);
-            midiMetronome.setBeatNote(byteNote);
+            midiMetronome.setBeatNote(beatNote);
         }
 
         public void setMetronomeConfig(bool metronomeStart, bool metronomeTrack, int metronomeMeasure)
@@ -84,12 +84,12 @@ namespace WelteRix.midiTools
             this.volumeMetronome = volumeMetronome;
         }
 
-        public void setByteNote(byte byteNote)
+        public void setBeatNote(byte beatNote)
         {
-            this.byteNote = byteNote;
+            this.beatNote = beatNote;
             if (midiMetronome != null)
             {
-                midiMetronome.setBeatNote(byteNote);
+                midiMetronome.setBeatNote(beatNote);
             }
         }
 
