@@ -14,25 +14,19 @@ namespace WelteRix.Droid {
         public IntPtr initFluidsynth() {
             IntPtr methodID = JNIEnv.GetStaticMethodID(class_ref, "initFluidsynth", "()Ljava/lang/String;");
 
-            IntPtr obj_value = JNIEnv.CallStaticObjectMethod(class_ref, methodID);
-
-            return obj_value;
+            return JNIEnv.CallStaticObjectMethod(class_ref, methodID);
         }
 
         public int loadSong(string songPath, int miliseconds) {
             IntPtr methodID = JNIEnv.GetStaticMethodID(class_ref, "loadSong", "(Ljava/lang/String;I)I");
 
-            int obj_value = JNIEnv.CallStaticIntMethod(class_ref, methodID, new JValue(new Java.Lang.String(songPath)), new JValue(miliseconds));
-
-            return obj_value;
+            return JNIEnv.CallStaticIntMethod(class_ref, methodID, new JValue(new Java.Lang.String(songPath)), new JValue(miliseconds));
         }
 
         public int isPlaying() {
             IntPtr methodID = JNIEnv.GetStaticMethodID(class_ref, "isPlaying", "()I");
 
-            int obj_value = JNIEnv.CallStaticIntMethod(class_ref, methodID);
-
-            return obj_value;
+            return JNIEnv.CallStaticIntMethod(class_ref, methodID);
         }
 
         public void pauseAudio() {
@@ -51,9 +45,9 @@ namespace WelteRix.Droid {
         }
 
         // usado para asignar los soundfonts antes de iniciarse el sinte (se llama antes de nativeInit)
-        public void setSoundfonts(string js) {
+        public void setSoundfonts(string cfgPath) {
             IntPtr methodID = JNIEnv.GetStaticMethodID(class_ref, "setSoundfonts", "(Ljava/lang/String;)V");
-            JNIEnv.CallStaticVoidMethod(class_ref, methodID, new JValue(new Java.Lang.String(js)));
+            JNIEnv.CallStaticVoidMethod(class_ref, methodID, new JValue(new Java.Lang.String(cfgPath)));
         }
 
         public void nativeInit() {
@@ -79,8 +73,7 @@ namespace WelteRix.Droid {
 
         public double getCurrentPosition() {
             IntPtr methodID = JNIEnv.GetStaticMethodID(class_ref, "getCurrentPosition", "()D");
-            double current_position = JNIEnv.CallStaticDoubleMethod(class_ref, methodID);
-            return current_position;
+            return JNIEnv.CallStaticDoubleMethod(class_ref, methodID);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace WelteRix.Droid {
         // inicializa fluidsynth
         public void initSynth() {
             this.fluidsynth = new FluidsynthJNI();
-            IntPtr nombreSf2 = fluidsynth.initFluidsynth();
+            fluidsynth.initFluidsynth();
         }
 
         // los presets usados en la partitura que esta actualmente en pantalla, se usan para no cargar todos los sonidos
@@ -41,7 +41,7 @@ namespace WelteRix.Droid {
             saveCFGSoundfontsFilteredFile();
             fluidsynth.nativeQuit();
             fluidsynth.setSoundfonts(getCFGPathFiltered());
-            IntPtr name = Android.Runtime.JNIEnv.FindClass(typeof(FluidsynthJNI));
+            Android.Runtime.JNIEnv.FindClass(typeof(FluidsynthJNI));
             fluidsynth.nativeInit();
             fluidsynth.setCurrentPosition(0);
 

@@ -101,7 +101,6 @@ namespace WelteRix.Droid {
                 for (int i = indexPackage; i < midiPackagesReproduccion.Count; i++) {
                     MIDIPackage curPackage = midiPackagesReproduccion[i];
                     long espera = curPackage.getDeltaTime();
-                    byte[] aux = curPackage.getData();
                     // en caso de que quede tiempo de espera esperamos.
                     // si ya se ha parado la reproduccion no reproducimos mas
                     // si es muy largo el tiempo divido en trozos para que el boton de parar responda

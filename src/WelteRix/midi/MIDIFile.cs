@@ -181,20 +181,20 @@ namespace WelteRix.midi
                 secondEventByte = firstEventByte;
                 firstEventByte = (byte)lastEvent.getEvent();
 
-                if (!MIDIConstants.isChannelEvent((byte)firstEventByte))
+                if (!MIDIConstants.isChannelEvent(firstEventByte))
                 {
                     throw new InvalidProgramException("Expected channel event when no specified event, found: " + firstEventByte);
                 }
             }
 
-            if (MIDIConstants.isChannelEvent((byte)firstEventByte))
+            if (MIDIConstants.isChannelEvent(firstEventByte))
             {
                 if (secondEventByte == null)
                 {
                     secondEventByte = stream[startindex];
                     startindex += 1;
                 }
-                MIDIEventChannel midiEventChannel = new MIDIEventChannel((byte)firstEventByte, (byte)secondEventByte, null);
+                MIDIEventChannel midiEventChannel = new MIDIEventChannel(firstEventByte, (byte)secondEventByte, null);
                 midiEventChannel.setDeltaTime(deltaTime);
 
                 if (midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventProgramChange && midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventChannelAftertouch)
@@ -205,7 +205,7 @@ namespace WelteRix.midi
 
                 returns.Add(midiEventChannel);
             }
-            else if (MIDIConstants.isMetaEvent((byte)firstEventByte))
+            else if (MIDIConstants.isMetaEvent(firstEventByte))
             {
                 MIDIEventMeta midiEventMeta = new MIDIEventMeta();
                 midiEventMeta.setDeltaTime(deltaTime);
@@ -221,11 +221,11 @@ namespace WelteRix.midi
                 startindex += metaLength;
                 returns.Add(midiEventMeta);
             }
-            else if (MIDIConstants.isSysExEvent((byte)firstEventByte))
+            else if (MIDIConstants.isSysExEvent(firstEventByte))
             {
                 MIDIEventSysEx midiEventSysEx = new MIDIEventSysEx();
                 midiEventSysEx.setDeltaTime(deltaTime);
-                midiEventSysEx.setEvent((byte)firstEventByte);
+                midiEventSysEx.setEvent(firstEventByte);
 
                 output = readVariableLenght(stream, startindex);
                 startindex = (int)output[1];
@@ -235,11 +235,11 @@ namespace WelteRix.midi
                 startindex += sysExLength;
                 returns.Add(midiEventSysEx);
             }
-            else if (MIDIConstants.isSystemCommonMessage((byte)firstEventByte))
+            else if (MIDIConstants.isSystemCommonMessage(firstEventByte))
             {
                 MIDIEventSysCommon midiEventSysCommon = new MIDIEventSysCommon();
                 midiEventSysCommon.setDeltaTime(deltaTime);
-                midiEventSysCommon.setEvent((byte)firstEventByte);
+                midiEventSysCommon.setEvent(firstEventByte);
 
                 if (firstEventByte == MIDIConstants.SysCommonMIDITimeCodeQuarterFrame || firstEventByte == MIDIConstants.SysCommonSongSelect) {
                     midiEventSysCommon.setParam1(stream[startindex]);
@@ -252,11 +252,11 @@ namespace WelteRix.midi
                 }
                 returns.Add(midiEventSysCommon);
             }
-            else if (MIDIConstants.isSystemRealTimeMessage((byte)firstEventByte))
+            else if (MIDIConstants.isSystemRealTimeMessage(firstEventByte))
             {
                 MIDIEventSysRealTime midiEventSysRealTime = new MIDIEventSysRealTime();
                 midiEventSysRealTime.setDeltaTime(deltaTime);
-                midiEventSysRealTime.setEvent((byte)firstEventByte);
+                midiEventSysRealTime.setEvent(firstEventByte);
                 returns.Add(midiEventSysRealTime);
             }
             else

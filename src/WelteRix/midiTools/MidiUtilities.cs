@@ -191,26 +191,22 @@ namespace WelteRix.midiTools
 		{			
 			double frameTicks = frames.getTicksPerFrame() * frames.getFrameRate() * 60;
 			double bpm = getBPMFromMidiTempo(tempo);
-			int TQL = (int)((frameTicks / bpm));
-
-			return TQL;
+			return (int)((frameTicks / bpm));
 		}
 		public int getBPMFromMidiTempo(string tempo)
 		{			
-			int i = StrTempoToIntTempo(tempo);
-			return 60000000 / i;
+			return 60000000 / StrTempoToIntTempo(tempo);
 
 		}
 		public int StrTempoToIntTempo(String tempo)
 		{
 			char[] tempoPart = tempo.ToCharArray();
-			return (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[0]) * 256 * 256 + (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[1]) * 256 + (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[2]);
+			return MIDIConstants.getPositiveByteValue((byte)tempoPart[0]) * 256 * 256 + MIDIConstants.getPositiveByteValue((byte)tempoPart[1]) * 256 + MIDIConstants.getPositiveByteValue((byte)tempoPart[2]);
 		}
 
 		public string getMidiTempoFromBPM(int BPM)
 		{
-			int i = 60000000 / BPM;
-			return IntTempoToStringTempo(i);
+			return IntTempoToStringTempo(60000000 / BPM);
 		}
 		public string IntTempoToStringTempo(int tempo)
 		{

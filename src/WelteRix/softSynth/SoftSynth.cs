@@ -9,6 +9,7 @@ using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.environmentModels;
 using WelteRix.sf2;
+using WelteRix.utilities;
 using WelteRix.xamarinFormsDrawingSkia;
 using WelteRix.softSynth.sound;
 using javax.sound.midi;
@@ -99,27 +100,24 @@ namespace WelteRix.softSynth
            {
 
                byte[] bytes = await midiPlayer.getByteArrayFromFile(sf2);
-               sbyte[] sbyttes = (sbyte[])(object)bytes;
-               InputStream inputStream = new ByteArrayInputStream(sbyttes);
+               InputStream inputStream = new ByteArrayInputStream((sbyte[])(object)bytes);
                Soundbank soundbank = MidiSystem.getSoundbank(inputStream);
                synth.loadAllInstruments(soundbank);
            }
 
            currentPlayPosition = 0;
            playing = true;
-           MidiChannel[] ch = synth.channels;
-           MidiChannel[] channels = ch;
+           MidiChannel[] channels = synth.channels;
            List<MIDIPackage> packages = packageGenerator.generateMidiPackages(midiToPlay);
 
 
 
             foreach (MIDIPackage package in packages)
             {
-                int minumTimeSleep = 100;
                 long time = package.getDeltaTime();
                 while (time > 0 && playing)
                 {
-                    long currentTimeSleep = Math.Min(time, minumTimeSleep);
+                    long currentTimeSleep = Math.Min(time, Constants.MAX_TIME_MIDI_PACKG);
                     await Task.Delay((int)currentTimeSleep);
                     currentPlayPosition += currentTimeSleep;
                     time -= currentTimeSleep;
@@ -169,10 +167,7 @@ namespace WelteRix.softSynth
                         {
                             foreach (Preset p in presets)
                             {
-                                int? paramater = channelEvent.getParameter1();
-                                int? parameter2 = (int?)paramater;
-                                int? preasetValue = p.program;
-                                if (parameter2 == preasetValue && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
+                                if (channelEvent.getParameter1() == p.program && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
                                 {
                                     sf2Files.Add(p.Soundfont_path);
                                     alreadyLoadedsf2Files.Add(p.Soundfont_path);
@@ -203,7 +198,7 @@ namespace WelteRix.softSynth
             }
             if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteOff)
             {
-                channels[midiEvent.getMidiChannel()].noteOff((int)midiEvent.getParameter1().Value, (int)midiEvent.getParameter2().Value);
+                channels[midiEvent.getMidiChannel()].noteOff(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
             if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventPitchBend)
@@ -213,7 +208,7 @@ namespace WelteRix.softSynth
             }
             if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange)
             {
-                channels[midiEvent.getMidiChannel()].programChange((int)midiEvent.getParameter1().Value);
+                channels[midiEvent.getMidiChannel()].programChange(midiEvent.getParameter1().Value);
 
             }
             if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteAftertouch)

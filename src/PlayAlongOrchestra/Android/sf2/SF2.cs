@@ -95,7 +95,6 @@ namespace WelteRix.sf2
                             bool has_ended = false;
                             for (int k = 0; k < 20; k++) {
                                 byte tempByte = inputFile [counter++];
-                                char t = (char)tempByte;
                                 if (tempByte == 0x00) {
                                     has_ended = true;
                                 }
@@ -166,8 +165,7 @@ namespace WelteRix.sf2
                 channel = int.Parse (midiInstrument.midichannel);
 
             // From the program and the bank, get the index in the complete preset list.
-            int ind = this.getPresetByProgramAndBank (presetList, program, bank, channel);
-            return ind;
+            return this.getPresetByProgramAndBank (presetList, program, bank, channel);
         }
 
         public int getPresetByProgramAndBank (List<Preset> presetList, int program, int bank, int channel)
