@@ -101,7 +101,6 @@ namespace WelteRix.Droid {
                 for (int i = indexPackage; i < midiPackagesReproduccion.Count; i++) {
                     MIDIPackage curPackage = midiPackagesReproduccion[i];
                     long espera = curPackage.getDeltaTime();
-                    byte[] aux = curPackage.getData();
                     // en caso de que quede tiempo de espera esperamos.
                     // si ya se ha parado la reproduccion no reproducimos mas
                     // si es muy largo el tiempo divido en trozos para que el boton de parar responda
@@ -182,13 +181,13 @@ namespace WelteRix.Droid {
                     UsbEndpoint endpoint = usbInterface.GetEndpoint(j);
 
                     // Entrada
-                    if ((int)endpoint.Direction == 0x80) {
+                    if (endpoint.Direction == UsbAddressing.In) {
                         this.intf = usbInterface;
                         this.endpointEntrada = endpoint;
                     }
 
                     // Salida
-                    if ((int)endpoint.Direction == 0x00) {
+                    if (endpoint.Direction == UsbAddressing.Out) {
                         this.intf = usbInterface;
                         this.endpointSalida = endpoint;
                     }

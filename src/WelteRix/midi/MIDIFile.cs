@@ -181,23 +181,23 @@ namespace WelteRix.midi
                 secondEventByte = firstEventByte;
                 firstEventByte = (byte)lastEvent.getEvent();
 
-                if (!MIDIConstants.isChannelEvent((byte)firstEventByte))
+                if (!MIDIConstants.isChannelEvent(firstEventByte))
                 {
                     throw new InvalidProgramException("Expected channel event when no specified event, found: " + firstEventByte);
                 }
             }
 
-            if (MIDIConstants.isChannelEvent((byte)firstEventByte))
+            if (MIDIConstants.isChannelEvent(firstEventByte))
             {
                 if (secondEventByte == null)
                 {
                     secondEventByte = stream[startindex];
                     startindex += 1;
                 }
-                MIDIEventChannel midiEventChannel = new MIDIEventChannel((byte)firstEventByte, (byte)secondEventByte, null);
+                MIDIEventChannel midiEventChannel = new MIDIEventChannel(firstEventByte, (byte)secondEventByte, null);
                 midiEventChannel.setDeltaTime(deltaTime);
 
-                if (midiEventChannel.getMidiEvent() != 0xC0 && midiEventChannel.getMidiEvent() != 0xD0)
+                if (midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventProgramChange && midiEventChannel.getMidiEvent() != MIDIConstants.ChannelEventChannelAftertouch)
                 {
                     midiEventChannel.setParameter2(stream[startindex]);
                     startindex += 1;
@@ -205,7 +205,7 @@ namespace WelteRix.midi
 
                 returns.Add(midiEventChannel);
             }
-            else if (MIDIConstants.isMetaEvent((byte)firstEventByte))
+            else if (MIDIConstants.isMetaEvent(firstEventByte))
             {
                 MIDIEventMeta midiEventMeta = new MIDIEventMeta();
                 midiEventMeta.setDeltaTime(deltaTime);
@@ -221,11 +221,11 @@ namespace WelteRix.midi
                 startindex += metaLength;
                 returns.Add(midiEventMeta);
             }
-            else if (MIDIConstants.isSysExEvent((byte)firstEventByte))
+            else if (MIDIConstants.isSysExEvent(firstEventByte))
             {
                 MIDIEventSysEx midiEventSysEx = new MIDIEventSysEx();
                 midiEventSysEx.setDeltaTime(deltaTime);
-                midiEventSysEx.setEvent((byte)firstEventByte);
+                midiEventSysEx.setEvent(firstEventByte);
 
                 output = readVariableLenght(stream, startindex);
                 startindex = (int)output[1];
@@ -235,16 +235,16 @@ namespace WelteRix.midi
                 startindex += sysExLength;
                 returns.Add(midiEventSysEx);
             }
-            else if (MIDIConstants.isSystemCommonMessage((byte)firstEventByte))
+            else if (MIDIConstants.isSystemCommonMessage(firstEventByte))
             {
                 MIDIEventSysCommon midiEventSysCommon = new MIDIEventSysCommon();
                 midiEventSysCommon.setDeltaTime(deltaTime);
-                midiEventSysCommon.setEvent((byte)firstEventByte);
+                midiEventSysCommon.setEvent(firstEventByte);
 
-                if (firstEventByte == 0xf1 || firstEventByte == 0xf3) {
+                if (firstEventByte == MIDIConstants.SysCommonMIDITimeCodeQuarterFrame || firstEventByte == MIDIConstants.SysCommonSongSelect) {
                     midiEventSysCommon.setParam1(stream[startindex]);
                     startindex += 1;
-                } else if (firstEventByte == 0xf2) {
+                } else if (firstEventByte == MIDIConstants.SysCommonSongPositionPointer) {
                     midiEventSysCommon.setParam1(stream[startindex]);
                     startindex += 1;
                     midiEventSysCommon.setParam2(stream[startindex]);
@@ -252,11 +252,11 @@ namespace WelteRix.midi
                 }
                 returns.Add(midiEventSysCommon);
             }
-            else if (MIDIConstants.isSystemRealTimeMessage((byte)firstEventByte))
+            else if (MIDIConstants.isSystemRealTimeMessage(firstEventByte))
             {
                 MIDIEventSysRealTime midiEventSysRealTime = new MIDIEventSysRealTime();
                 midiEventSysRealTime.setDeltaTime(deltaTime);
-                midiEventSysRealTime.setEvent((byte)firstEventByte);
+                midiEventSysRealTime.setEvent(firstEventByte);
                 returns.Add(midiEventSysRealTime);
             }
             else
@@ -317,7 +317,7 @@ namespace WelteRix.midi
                     {
                         track[indexTrack].getEvent().Add(getEndOfTrackEvent());
                     }
-                    if ((int?)track[indexTrack].getEvent()[indexEvent].getEvent() == 0xf4 && indexEvent + 1 < track[indexTrack].getEvent().Count)
+                    if (track[indexTrack].getEvent()[indexEvent].getEvent() == MIDIConstants.emptyMidiEvent && indexEvent + 1 < track[indexTrack].getEvent().Count)
                     {
                         track[indexTrack].getEvent()[indexEvent + 1].setDeltaTime(
                                  track[indexTrack].getEvent()[indexEvent].getDeltaTime()
@@ -356,7 +356,7 @@ namespace WelteRix.midi
         {
             MIDIEventMeta eventMeta = new MIDIEventMeta();
             eventMeta.setDeltaTime(0);
-            eventMeta.setType(0x2F);
+            eventMeta.setType(MIDIConstants.MetaEventEndOfTrack);
             return eventMeta;
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WelteRix.midi;
+using WelteRix.utilities;
 
 
 namespace WelteRix.midiTools
@@ -12,8 +13,8 @@ namespace WelteRix.midiTools
 		public void separateChannels(MIDIFile midiFile)
 		{
 			// Calculo el factor global del archivo para mantenerlo a una perTicksQuarterNote de 480
-			double factor = 480d / (short)midiFile.getTimeDivisions();
-			midiFile.setTimeDivisions((short)480);
+			double factor = (double)Constants.TQN / (short)midiFile.getTimeDivisions();
+			midiFile.setTimeDivisions(Constants.TQN);
 
 
 			// Recorro todos los TRACKS para separar los canales en cada uno.
@@ -190,26 +191,22 @@ namespace WelteRix.midiTools
 		{			
 			double frameTicks = frames.getTicksPerFrame() * frames.getFrameRate() * 60;
 			double bpm = getBPMFromMidiTempo(tempo);
-			int TQL = (int)((frameTicks / bpm));
-
-			return TQL;
+			return (int)((frameTicks / bpm));
 		}
 		public int getBPMFromMidiTempo(string tempo)
 		{			
-			int i = StrTempoToIntTempo(tempo);
-			return 60000000 / i;
+			return 60000000 / StrTempoToIntTempo(tempo);
 
 		}
 		public int StrTempoToIntTempo(String tempo)
 		{
 			char[] tempoPart = tempo.ToCharArray();
-			return (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[0]) * 256 * 256 + (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[1]) * 256 + (int)MIDIConstants.getPositiveByteValue((byte)tempoPart[2]);
+			return MIDIConstants.getPositiveByteValue((byte)tempoPart[0]) * 256 * 256 + MIDIConstants.getPositiveByteValue((byte)tempoPart[1]) * 256 + MIDIConstants.getPositiveByteValue((byte)tempoPart[2]);
 		}
 
 		public string getMidiTempoFromBPM(int BPM)
 		{
-			int i = 60000000 / BPM;
-			return IntTempoToStringTempo(i);
+			return IntTempoToStringTempo(60000000 / BPM);
 		}
 		public string IntTempoToStringTempo(int tempo)
 		{
@@ -237,7 +234,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)0);
+			MEC.setParameter1(MIDIConstants.MSBBankSelect);
 			MEC.setParameter2((byte)bank);
 			return MEC;
 		}
@@ -247,7 +244,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)10);
+			MEC.setParameter1(MIDIConstants.MSBPan);
 			MEC.setParameter2((byte)pan);
 			return MEC;
 		}
@@ -257,7 +254,7 @@ namespace WelteRix.midiTools
 			MEC.setDeltaTime(0);
 			MEC.setEvent((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE);
 			MEC.setMidiChannel((byte)channel);
-			MEC.setParameter1((byte)7);
+			MEC.setParameter1(MIDIConstants.MSBChangeVolume);
 			MEC.setParameter2((byte)volume);
 			return MEC;
 		}

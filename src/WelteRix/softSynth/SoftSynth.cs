@@ -4,14 +4,15 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
-using com.sun.media.sound0;
+using com.sun.media.sound;
 using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.environmentModels;
 using WelteRix.sf2;
+using WelteRix.utilities;
 using WelteRix.xamarinFormsDrawingSkia;
 using WelteRix.softSynth.sound;
-using javax.sound.midi0;
+using javax.sound.midi;
 using streams;
 
 namespace WelteRix.softSynth
@@ -37,7 +38,7 @@ namespace WelteRix.softSynth
         {
             byte[] bytes = ExtractResource("__Florestan_Basic_GM_GS.sf2");
             InputStream inputStream = new ByteArrayInputStream((sbyte[])(object)bytes);
-            Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+            Soundbank soundbank = MidiSystem.getSoundbank(inputStream);
             synth.loadAllInstruments(soundbank);
         }
         public byte[] ExtractResource(string filename)
@@ -99,27 +100,24 @@ namespace WelteRix.softSynth
            {
 
                byte[] bytes = await midiPlayer.getByteArrayFromFile(sf2);
-               sbyte[] sbyttes = (sbyte[])(object)bytes;
-               InputStream inputStream = new ByteArrayInputStream(sbyttes);
-               Soundbank soundbank = MidiSystem.readSoundbank(inputStream);
+               InputStream inputStream = new ByteArrayInputStream((sbyte[])(object)bytes);
+               Soundbank soundbank = MidiSystem.getSoundbank(inputStream);
                synth.loadAllInstruments(soundbank);
            }
 
            currentPlayPosition = 0;
            playing = true;
-           MidiChannel[] ch = synth.channels;
-           MidiChannel[] channels = ch;
+           MidiChannel[] channels = synth.channels;
            List<MIDIPackage> packages = packageGenerator.generateMidiPackages(midiToPlay);
 
 
 
             foreach (MIDIPackage package in packages)
             {
-                int minumTimeSleep = 100;
                 long time = package.getDeltaTime();
                 while (time > 0 && playing)
                 {
-                    long currentTimeSleep = Math.Min(time, minumTimeSleep);
+                    long currentTimeSleep = Math.Min(time, Constants.MAX_TIME_MIDI_PACKG);
                     await Task.Delay((int)currentTimeSleep);
                     currentPlayPosition += currentTimeSleep;
                     time -= currentTimeSleep;
@@ -165,14 +163,11 @@ namespace WelteRix.softSynth
                     if (MIDIConstants.isChannelEvent((byte)midiEvent.getEvent()))
                     {
                         MIDIEventChannel channelEvent = (MIDIEventChannel)midiEvent;
-                        if (channelEvent.getMidiEvent() == 192)
+                        if (channelEvent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange)
                         {
                             foreach (Preset p in presets)
                             {
-                                int? paramater = channelEvent.getParameter1();
-                                int? parameter2 = (int?)paramater;
-                                int? preasetValue = p.program;
-                                if (parameter2 == preasetValue && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
+                                if (channelEvent.getParameter1() == p.program && !alreadyLoadedsf2Files.Contains(p.Soundfont_path))
                                 {
                                     sf2Files.Add(p.Soundfont_path);
                                     alreadyLoadedsf2Files.Add(p.Soundfont_path);
@@ -196,32 +191,32 @@ namespace WelteRix.softSynth
         }
         void playEvent(MIDIEventChannel midiEvent,MidiChannel[] channels)
         {
-            if (midiEvent.getMidiEvent() == 0x90)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteOn)
             {
                 channels[midiEvent.getMidiChannel()].noteOn(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0x80)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteOff)
             {
-                channels[midiEvent.getMidiChannel()].noteOff((int)midiEvent.getParameter1().Value, (int)midiEvent.getParameter2().Value);
+                channels[midiEvent.getMidiChannel()].noteOff(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xe0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventPitchBend)
             {
-                channels[midiEvent.getMidiChannel()].writePitchBend(midiEvent.getParameter1().Value);
+                channels[midiEvent.getMidiChannel()].setPitchBend(midiEvent.getParameter1().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xc0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange)
             {
-                channels[midiEvent.getMidiChannel()].programChange((int)midiEvent.getParameter1().Value);
+                channels[midiEvent.getMidiChannel()].programChange(midiEvent.getParameter1().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xA0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventNoteAftertouch)
             {
-                channels[midiEvent.getMidiChannel()].writePolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
+                channels[midiEvent.getMidiChannel()].setPolyPressure(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 
             }
-            if (midiEvent.getMidiEvent() == 0xb0)
+            if (midiEvent.getMidiEvent() == MIDIConstants.ChannelEventController)
             {
                 channels[midiEvent.getMidiChannel()].controlChange(midiEvent.getParameter1().Value, midiEvent.getParameter2().Value);
 

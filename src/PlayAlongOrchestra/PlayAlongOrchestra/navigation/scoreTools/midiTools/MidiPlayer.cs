@@ -37,7 +37,7 @@ namespace WelteRix.midiTools
         private bool metronomeTrack;
         private int metronomeMeasure;
         private int volumeMetronome = 127;
-        private byte byteNote = 76;
+        private byte beatNote = MIDIConstants.metronomeBeat;
 
         private double currentPos;
         private long startPos;
@@ -69,7 +69,7 @@ namespace WelteRix.midiTools
             this.dursMeasures = dursMeasures;
             this.playOrder = playOrder;
             midiMetronome = new MidiMetronome(times, measureNumberTimes, dursMeasures, playOrder);
-            midiMetronome.setBeatNote(byteNote);
+            midiMetronome.setBeatNote(beatNote);
         }
 
         public void setMetronomeConfig(bool metronomeStart, bool metronomeTrack, int metronomeMeasure)
@@ -84,12 +84,12 @@ namespace WelteRix.midiTools
             this.volumeMetronome = volumeMetronome;
         }
 
-        public void setByteNote(byte byteNote)
+        public void setBeatNote(byte beatNote)
         {
-            this.byteNote = byteNote;
+            this.beatNote = beatNote;
             if (midiMetronome != null)
             {
-                midiMetronome.setBeatNote(byteNote);
+                midiMetronome.setBeatNote(beatNote);
             }
         }
 
@@ -200,7 +200,7 @@ namespace WelteRix.midiTools
                 {
                     long time = absoluteTimes[i][j];
                     // la vuelta acaba en endPos: alli solo se apagan las notas que suenan hasta el final
-                    if (loop && (time > endPos || time == endPos && !(isNoteEvent(events[j]) && ((MIDIEventChannel)events[j]).getMidiEvent() == 0x80)))
+                    if (loop && (time > endPos || time == endPos && !(isNoteEvent(events[j]) && ((MIDIEventChannel)events[j]).getMidiEvent() == MIDIConstants.ChannelEventNoteOff)))
                         break;
                     if (time <= startPos && !isNoteEvent(events[j]))
                     {
@@ -231,7 +231,7 @@ namespace WelteRix.midiTools
             if (midiEvent.getEvent() == null || !MIDIConstants.isChannelEvent((byte)midiEvent.getEvent()))
                 return false;
             byte type = ((MIDIEventChannel)midiEvent).getMidiEvent();
-            return type == 0x80 || type == 0x90 || type == 0xA0;
+            return type == MIDIConstants.ChannelEventNoteOff || type == MIDIConstants.ChannelEventNoteOn || type == MIDIConstants.ChannelEventNoteAftertouch;
         }
 
         /// <summary>
