@@ -83,7 +83,7 @@ namespace WelteRix.platform
 
         public void drawRectCursor(float xStart, float yStart, float xEnd, float yEnd)
         {
-            blacPaing.Color = cursorColor.WithAlpha((byte)30);
+            blacPaing.Color = cursorColor.WithAlpha(30);
             canvas.DrawRect(new SKRect(xStart, yStart, xEnd, yEnd), blacPaing);
             blacPaing.Color = new SKColor(0, 0, 0, 255);
         }
@@ -129,22 +129,22 @@ namespace WelteRix.platform
             }
             else
             {
-                if (typeFace == 0)
+                if (typeFace == TypefaceCanvas.NORMAL)
                 {
                     blacPaing.Typeface = robotoFont;
                 }
 
-                if (typeFace == 1)
+                if (typeFace == TypefaceCanvas.BOLD)
                 {
                     blacPaing.Typeface = robotoBoldFont;
                 }
 
-                if (typeFace == 2)
+                if (typeFace == TypefaceCanvas.ITALIC)
                 {
                     blacPaing.Typeface = robotoItalicFont;
                 }
 
-                if(typeFace == 3)
+                if(typeFace == TypefaceCanvas.ITALIC_BOLD)
                 {
                     blacPaing.Typeface = robotoItalicBoldFont;
                 }
@@ -182,7 +182,7 @@ namespace WelteRix.platform
             return (int)canvas.LocalClipBounds.Width;
         }
 
-        public void newPage(float v, int i)
+        public void newPage(float yStart, int numPage)
         {
         }
 
@@ -200,17 +200,17 @@ namespace WelteRix.platform
 
         private void allignText(int allignOriginal)
         {
-            if (allignOriginal == 0)
+            if (allignOriginal == TextAlignCanvas.LEFT)
             {
                 blacPaing.TextAlign = SKTextAlign.Left;
             }
 
-            if (allignOriginal == 1)
+            if (allignOriginal == TextAlignCanvas.CENTER)
             {
                 blacPaing.TextAlign = SKTextAlign.Center;
             }
 
-            if (allignOriginal == 2)
+            if (allignOriginal == TextAlignCanvas.RIGHT)
             {
                 blacPaing.TextAlign = SKTextAlign.Right;
             }

@@ -28,7 +28,7 @@ namespace WelteRix.environmentModels
         /// <summary>Text; allign is a TextAlignCanvas value, typeFace a TypefaceCanvas value</summary>
         void drawTextNormalSymbol(string val, float x, float y, float fontSize, int allign, int typeFace);
 
-        void newPage(float v, int i);
+        void newPage(float yStart, int numPage);
 
         void endPage();
 
