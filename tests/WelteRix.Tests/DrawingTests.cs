@@ -7,7 +7,7 @@ using SkiaSharp;
 using WelteRix.midi;
 using WelteRix.midiTools;
 using WelteRix.musicxmlUtilities;
-using WelteRix.plaform;
+using WelteRix.platform;
 using WelteRix.utilities;
 using WelteRix.viewers;
 using Xunit;

@@ -799,9 +799,9 @@ namespace WelteRix.viewers
 
 		private void drawKeySignature(key key1, float measureX, float measureY)
 		{
-			if (key1.açcidentals != null)
+			if (key1.accidentals != null)
 			{
-				foreach (accidental accidental in key1.açcidentals)
+				foreach (accidental accidental in key1.accidentals)
 				{
 					drawAccidental(accidental, measureX, measureY);
 				}

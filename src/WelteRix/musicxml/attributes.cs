@@ -62,7 +62,7 @@ public partial class key
     [XmlAttribute("default-y")] public decimal defaultY;
 
     /// <summary>The accidentals the key signature draws</summary>
-    [XmlIgnore] public List<accidental> açcidentals;
+    [XmlIgnore] public List<accidental> accidentals;
 
     /// <summary>The fifths of the key as an int, 0 (C major) when absent</summary>
     public int getFifthsInt()

@@ -1576,7 +1576,7 @@ namespace WelteRix.musicxmlUtilities
          */
         private void fillAccidentalsKey(clef clef, key previousKey, key newKey)
         {
-            newKey.açcidentals = new List<accidental>();
+            newKey.accidentals = new List<accidental>();
             if (clef != null)
             {
                 if (previousKey != null && ((previousKey.getFifthsInt() * newKey.getFifthsInt())) >= 0)
@@ -1588,7 +1588,7 @@ namespace WelteRix.musicxmlUtilities
                         accidental accidental = new accidental();
                         accidental.Value = accidentalvalue.natural;
                         accidental.defaulty = (decimal)-k1PositionsY[i] * 10;
-                        newKey.açcidentals.Add(accidental);
+                        newKey.accidentals.Add(accidental);
                     }
                 }
                 float[] kPositionsY = getKeyPositions(clef, newKey.getFifthsInt());
@@ -1604,7 +1604,7 @@ namespace WelteRix.musicxmlUtilities
                         accidental.Value = accidentalvalue.flat;
                     }
                     accidental.defaulty = (decimal)-kPositionsY[i] * 10;
-                    newKey.açcidentals.Add(accidental);
+                    newKey.accidentals.Add(accidental);
                 }
             }
         }
@@ -1923,9 +1923,9 @@ namespace WelteRix.musicxmlUtilities
                 if (type == typeof(key))
                 {
                     key key = (key)o;
-                    if (key.açcidentals != null)
+                    if (key.accidentals != null)
                     {
-                        notesWidth = KEY_SEPARATION + key.açcidentals.Count * ACCIDENTAL_WIDTH;
+                        notesWidth = KEY_SEPARATION + key.accidentals.Count * ACCIDENTAL_WIDTH;
                     }
                 }
 
@@ -3238,11 +3238,11 @@ namespace WelteRix.musicxmlUtilities
                 {
                     key key = (key)obj;
 
-                    if (key.açcidentals != null)
+                    if (key.accidentals != null)
                     {
-                        for (int i = 0; i < key.açcidentals.Count; i++)
+                        for (int i = 0; i < key.accidentals.Count; i++)
                         {
-                            key.açcidentals[i].defaultx = (decimal)(xStart + i * ACCIDENTAL_WIDTH);
+                            key.accidentals[i].defaultx = (decimal)(xStart + i * ACCIDENTAL_WIDTH);
                         }
                     }
                 }
