@@ -43,7 +43,7 @@ namespace WelteRix.musicxmlUtilities
                 </credit-words>
             </credit>
             */
-            formattedtext result = getCreditType("title");
+            formattedtext result = getCreditType(MusicXMLConstants.creditTitle);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.center);
             if (result == null && scorepartwise1.work != null && scorepartwise1.work.worktitle != null)
@@ -64,7 +64,7 @@ namespace WelteRix.musicxmlUtilities
                 </credit-words>
             </credit>
             */
-            formattedtext result = getCreditType("subtitle");
+            formattedtext result = getCreditType(MusicXMLConstants.creditSubTitle);
             if (result == null)
                 result = getCreditWordWithParams(2, topbottom.top, leftcenterright.center);
             if (result == null && scorepartwise1.work != null && scorepartwise1.work.worknumber != null && scorepartwise1.credit == null) {
@@ -78,16 +78,16 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getComposer()
         {
-            formattedtext result = getCreditType("composer");
+            formattedtext result = getCreditType(MusicXMLConstants.creditComposer);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.right);
             if (result == null)
-                result = getCreatorWithType("composer");
+                result = getCreatorWithType(MusicXMLConstants.creditComposer);
             if (result == null)
                 result = createFormatedText("");
 
             // Si existe opusnumber, se añade también
-            formattedtext opusNumber = getCreditType("opus number");
+            formattedtext opusNumber = getCreditType(MusicXMLConstants.creditOpus);
             if(opusNumber != null)
                 result = createFormatedText(result.Value + "\n" + opusNumber.Value);
             return result;
@@ -95,11 +95,11 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getPoet()
         {
-            formattedtext result = getCreditType("lyricist");
+            formattedtext result = getCreditType(MusicXMLConstants.creditLyricist);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.left);
             if (result == null)
-                result = getCreatorWithType("lyricist");
+                result = getCreatorWithType(MusicXMLConstants.creditLyricist);
             if (result == null)
                 result = createFormatedText("");
             return result;
@@ -107,7 +107,7 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getRights()
         {
-            formattedtext result = getCreditType("rights");
+            formattedtext result = getCreditType(MusicXMLConstants.creditRights);
             if(result == null && scorepartwise1.identification!=null && scorepartwise1.identification.rights!=null)
             {
                 String rigths = "";
@@ -220,8 +220,7 @@ namespace WelteRix.musicxmlUtilities
         public List<String> getPartNameMultiline(String partId)
         {
             String partName = getPartName(partId);
-            List<String> result = getMultilineText(partName);
-            return result;
+            return getMultilineText(partName);
         }
 
         public List<String> getMultilineText(String text)
@@ -250,7 +249,7 @@ namespace WelteRix.musicxmlUtilities
             if (note.type != null)
             {
                 int idx = MusicXMLConstants.musicXMLTypes.IndexOf(note.type.Value);
-                if (idx > 8)
+                if (idx > MusicXMLConstants.indexQuarter)
                     character = musicFontCharacterFinder.getCharacterHalfPercussionSymbolEquivalents(character);
             }
             return character;
@@ -408,7 +407,7 @@ namespace WelteRix.musicxmlUtilities
                                 }
 
                                 //fine
-                                if (dir.sound.fine != null && dir.sound.fine.Equals("yes"))
+                                if (dir.sound.fine != null && dir.sound.fine.Equals(MusicXMLConstants.YES))
                                 {
                                     //Si es el primer fine
                                     if (fineSound == -1)
@@ -640,9 +639,7 @@ namespace WelteRix.musicxmlUtilities
         {
             if (scorePart.midiinstrument != null && scorePart.midiinstrument.Length > 0)
             {
-                midiinstrument midiInstrument = scorePart.midiinstrument[0];
-                
-                return midiInstrument;
+                return scorePart.midiinstrument[0];
             }
             return null;
         }

@@ -1,6 +1,7 @@
 using System;
 using WelteRix;
 using WelteRix.midi;
+using WelteRix.utilities;
 namespace WelteRix.musicxmlUtilities
 {
     /// <summary>
@@ -25,7 +26,7 @@ namespace WelteRix.musicxmlUtilities
                 {
                     foreach(miscellaneousfield misField in scorePartwise.identification.miscellaneous)
                     {
-                        if(misField.name != null && misField.name.Equals("hide/show"))
+                        if(misField.name != null && misField.name.Equals(MusicXMLConstants.HIDE_SHOW_FIELD))
                         {
                             scorepart score_part = musicXMLReader.getPartInHeader(misField.Value);
                             if (score_part != null)
@@ -60,11 +61,11 @@ namespace WelteRix.musicxmlUtilities
         {
             bool playMelody = true;
             bool playAccompaniment = true;
-            if (playMode == 0)
+            if (playMode == Constants.PLAYM_ALONG_MODE)
             {
                 playAccompaniment = false;
             }
-            if (playMode == 1)
+            if (playMode == Constants.PLAYM_PART_MODE)
             {
                 playMelody = false;
             }
@@ -73,29 +74,29 @@ namespace WelteRix.musicxmlUtilities
             {
                 if (playMelody)
                 {
-                    s.playMode = 2;
+                    s.playMode = Constants.PLAY_MODE_SOLO;
                 }
                 else
                 {
-                    s.playMode = 1;
+                    s.playMode = Constants.PLAY_MODE_MUTE;
                 }
             }
             if (scorePartwise1.identification != null && scorePartwise1.identification.miscellaneous != null)
             {
                 foreach (miscellaneousfield misField in scorePartwise1.identification.miscellaneous)
                 {
-                    if (misField.name != null && misField.name.Equals("hide/show"))
+                    if (misField.name != null && misField.name.Equals(MusicXMLConstants.HIDE_SHOW_FIELD))
                     {
                         scorepart score_part = musicXMLReader.getPartInHeader(misField.Value);
                         if (score_part != null)
                         {
                             if (playAccompaniment)
                             {
-                                score_part.playMode = 2;
+                                score_part.playMode = Constants.PLAY_MODE_SOLO;
                             }
                             else
                             {
-                                score_part.playMode = 1;
+                                score_part.playMode = Constants.PLAY_MODE_MUTE;
                             }
                         }
                     }
