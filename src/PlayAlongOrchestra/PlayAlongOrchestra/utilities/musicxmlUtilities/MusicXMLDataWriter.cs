@@ -52,7 +52,7 @@ namespace WelteRix.musicxmlUtilities
             
             metronome = new metronome();
             metronome.Items = new object[2];
-            metronome.Items[0] = MusicXMLConstants.musicXMLTypes[8]; //Quarter
+            metronome.Items[0] = MusicXMLConstants.musicXMLTypes[MusicXMLConstants.indexQuarter]; //Quarter
             beatMinute = new perminute();
             beatMinute.Value = ((int)tempo).ToString();
             metronome.Items[1] = beatMinute;
@@ -128,8 +128,8 @@ namespace WelteRix.musicxmlUtilities
         public void createGroupScoreHeader(scorepartwise score){
             partlist pl;
 
-            setTitle(score, "<Title>");
-            setSoftware(score, "Forte Movil");
+            setTitle(score, Constants.defaultTitle);
+            setSoftware(score, Constants.softwareName);
 
             pl = new partlist();
             score.partlist = pl;
@@ -227,8 +227,8 @@ namespace WelteRix.musicxmlUtilities
             midiinstrument = new midiinstrument();
             midiinstrument.id = createInstrumentId(id);
             midiinstrument.midichannel = ((id % 16) + 1).ToString();
-            midiinstrument.midiprogram = ((int)0).ToString();
-            midiinstrument.midibank = ((int)0).ToString();
+            midiinstrument.midiprogram = MusicXMLConstants.defaultProgramNumber.ToString();
+            midiinstrument.midibank = MusicXMLConstants.defaultBank.ToString();
             midiinstrument.pan = 0;
             midiinstrument.volume = 100;
             midiinstruments = new midiinstrument[1];
@@ -480,7 +480,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 midiinstrument midi = dataReader.getMidiInstrument(scorePartTMP);
                 if (midi != null)
-                    midi.volume = (decimal)volume;
+                    midi.volume = volume;
             }
         }
 
@@ -491,7 +491,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 midiinstrument midi = dataReader.getMidiInstrument(scorePartTMP);
                 if (midi != null)
-                    midi.pan = (decimal)pan;
+                    midi.pan = pan;
             }
         }
 
@@ -502,7 +502,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 midiinstrument midi = dataReader.getMidiInstrument(scorePartTMP);
                 if (midi != null)
-                    midi.midiprogram = ((int)program).ToString();
+                    midi.midiprogram = program.ToString();
             }
         }
 
@@ -513,7 +513,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 midiinstrument midi = dataReader.getMidiInstrument(scorePartTMP);
                 if (midi != null)
-                    midi.midibank = ((int)bank).ToString();
+                    midi.midibank = bank.ToString();
             }
         }
 
@@ -547,8 +547,8 @@ namespace WelteRix.musicxmlUtilities
                 scoreInstrumentList.Add(scoreInstrument);
                 midiinstrument midiInstrument = new midiinstrument();
                 midiInstrument.id = InstrumentId;
-                midiInstrument.midichannel = ((int)10).ToString();
-                midiInstrument.midiprogram = ((int)0).ToString();
+                midiInstrument.midichannel = 10.ToString();
+                midiInstrument.midiprogram = MusicXMLConstants.defaultProgramNumber.ToString();
                 midiInstrument.midiunpitched = id.ToString();
                 midiInstrument.volume = 100;
                 midiInstrument.pan = 0;
