@@ -79,7 +79,7 @@ namespace WelteRix.musicxmlUtilities
             dataReader = new MusicXMLDataReader(score);
         
             var midiFile = new MIDIFile();
-            midiFile.setTimeDivisions((short) 480);
+            midiFile.setTimeDivisions(Constants.TQN);
             midiFile.setTrack(new List<MIDITrack>());
 
             var firstTrack = new MIDITrack();
@@ -107,7 +107,7 @@ namespace WelteRix.musicxmlUtilities
                 var alter2 = 0;
 
                 List<int> arpegiatoActual = null;
-                var durArpegiatoActual = (long) 480;
+                var durArpegiatoActual = (long) Constants.TQN;
                 var arpegioType = 0;
                 var tremolo = 0;
                 var stacato = 0;
@@ -151,7 +151,7 @@ namespace WelteRix.musicxmlUtilities
                     staffTracks[0].getEvent().Add(midiutilites.createTrackNameEvent(curTrackName));
                 }
 
-                if (partMidiChannel != 9)
+                if (partMidiChannel != MIDIConstants.percussionChannel)
                 {
                     if (dataReader.getMidiBank(xmlPart) <= 128)
                     {
@@ -160,7 +160,7 @@ namespace WelteRix.musicxmlUtilities
                                 partMidiChannel));
                     }
 
-                    var bankEv = new MIDIEventChannel((byte) 192, (byte) partMidiChannel,
+                    var bankEv = new MIDIEventChannel(MIDIConstants.ChannelEventProgramChange, (byte) partMidiChannel,
                         (byte) (Math.Max(dataReader.getMidiProgram(xmlPart), 1) - 1), null);
                     bankEv.setDeltaTime(0);
                     staffTracks[0].getEvent().Add(bankEv);
@@ -173,10 +173,10 @@ namespace WelteRix.musicxmlUtilities
                 var volumeEv = midiutilites.createVolumeEvent(volumeRate, partMidiChannel);
                 staffTracks[0].getEvent().Add(volumeEv);
 
-                var panEvent = MusicXMLPanTomidiPan(dataReader.getPan(xmlPart));
-                var panMidiEv = midiutilites.createPanEvent(panEvent, partMidiChannel);
+                var midiPan = MusicXMLPanTomidiPan(dataReader.getPan(xmlPart));
+                var panMidiEv = midiutilites.createPanEvent(midiPan, partMidiChannel);
                 staffTracks[0].getEvent().Add(panMidiEv);
-                var tqn = 480.0;
+                var tqn = (double) Constants.TQN;
                 var pizzicato = false;
                 foreach (var curMeasureNumber in measuresPlayOrder)
                 {
@@ -219,7 +219,7 @@ namespace WelteRix.musicxmlUtilities
 
                                 if (hasArcoArriba(note1))
                                 {
-                                    arpegioType = -1;
+                                    arpegioType = arpegioDown;
                                     arpegiatoActual = getArpegiateList(curMeasure, curPosition, curPartNumber, arpegioType);
                                 }
                             }
@@ -266,7 +266,7 @@ namespace WelteRix.musicxmlUtilities
                                     // arpegio
                                     if (arpegioType != 0)
                                         if (arpegiatoActual != null)
-                                            durEspGracia = arpegiatoActual.IndexOf(notePitch) * Convert.ToInt32(Math.Min(durArpegiatoActual, 480) / 8);
+                                            durEspGracia = arpegiatoActual.IndexOf(notePitch) * Convert.ToInt32(Math.Min(durArpegiatoActual, Constants.TQN) / factorArpegio);
 
                                     if (durEspGracia >= durNum)
                                         durEspGracia = (int) (durNum - 60);
@@ -276,10 +276,10 @@ namespace WelteRix.musicxmlUtilities
                                     if (pizzicato)
                                         durNum = durNum * 30 / 100;
 
-                                    var noteOnEv = new MIDIEventChannel((byte) 144, (byte) partMidiChannel,
+                                    var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) partMidiChannel,
                                         (byte) notePitch, (byte) 127);
                                     noteOnEv.setDeltaTime(timeLocal + durEspGracia);
-                                    var noteOffEv = new MIDIEventChannel((byte) 128, (byte) partMidiChannel,
+                                    var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) partMidiChannel,
                                         (byte) notePitch, (byte) 127);
                                     noteOffEv.setDeltaTime(timeLocal + durNum - 1);
 
@@ -306,27 +306,27 @@ namespace WelteRix.musicxmlUtilities
                                     // duracion de tremolo
 
                                     if (tremolo > 0)
-                                        createTremolo(480, tremolo, timeLocal, durNum, curStaff,
+                                        createTremolo(Constants.TQN, tremolo, timeLocal, durNum, curStaff,
                                             partMidiChannel, notePitch, staffTracks);
 
                                     var grupetoIncrease = getGrupeto(note1);
                                     if (grupetoIncrease != null)
                                     {
-                                        createGrupeto(notePitch, alter, alter2, durNum, 480,
+                                        createGrupeto(notePitch, alter, alter2, durNum, Constants.TQN,
                                             partMidiChannel, timeLocal, staffTracks, curStaff, grupetoIncrease);
                                     }
 
                                     var mordent = getMordent(note1);
                                     if (mordent != 0)
                                     {
-                                        createMordent(480, curStaff, staffTracks, durNum, timeLocal, notePitch,
+                                        createMordent(Constants.TQN, curStaff, staffTracks, durNum, timeLocal, notePitch,
                                             alter,
                                             alter2, partMidiChannel, mordent);
                                     }
 
                                     if (trino != 0)
                                     {
-                                        createTrino(480, trino, curStaff, staffTracks, durNum, timeLocal,
+                                        createTrino(Constants.TQN, trino, curStaff, staffTracks, durNum, timeLocal,
                                             notePitch,
                                             alter, alter2, partMidiChannel);
                                     }
@@ -341,7 +341,7 @@ namespace WelteRix.musicxmlUtilities
                                     if (glissandoNote != null && glissandoNote.GetType() != null)
                                         createGlissando(glissandosNumbers, glissandosNotes, glissandosDurs,
                                             notePitch, staffTracks, curStaff, glissandoNote.type, timeLocal,
-                                            alter2, 480, partMidiChannel, glissandoNote.getNumberInt());
+                                            alter2, Constants.TQN, partMidiChannel, glissandoNote.getNumberInt());
 
                                     var vibrato = getVibrato(note1);
                                     if (vibrato != null)
@@ -363,8 +363,8 @@ namespace WelteRix.musicxmlUtilities
 
                                         if (accentOff >= 0)
                                         {
-                                            var accentEnd = new MIDIEventChannel((byte) 176, (byte) partMidiChannel,
-                                                (byte) 11, (byte) accentOff);
+                                            var accentEnd = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) partMidiChannel,
+                                                MIDIConstants.MSBExpressionController, (byte) accentOff);
                                             accentEnd.setDeltaTime(timeLocal + durNum);
                                             staffTracks[curStaff].getEvent().Add(accentEnd);
                                             accentOff = -1;
@@ -390,7 +390,7 @@ namespace WelteRix.musicxmlUtilities
 
                         } else
                         {
-                            var curPitch = timeLocal + durAcum;
+                            var eventTime = timeLocal + durAcum;
                             if (xmlObj.GetType() == typeof(backup))
                             {
                                 var backup = (backup) xmlObj;
@@ -434,7 +434,7 @@ namespace WelteRix.musicxmlUtilities
                                     if (curPartNumber == 0)
                                     {
                                         var timeEv = MusicXMLTimeToMidiTime(curTime);
-                                        timeEv.setDeltaTime(curPitch);
+                                        timeEv.setDeltaTime(eventTime);
                                         firstTrack.getEvent().Add(timeEv);
 
                                     }
@@ -454,7 +454,7 @@ namespace WelteRix.musicxmlUtilities
                                     alter2 = alter;
                                     if (keyEv != null && track < staffTracks.Count)
                                     {
-                                        keyEv.setDeltaTime(curPitch);
+                                        keyEv.setDeltaTime(eventTime);
                                         staffTracks[track].getEvent().Add(keyEv);
                                     }
                                 }
@@ -466,7 +466,7 @@ namespace WelteRix.musicxmlUtilities
                                 // setea tempo
                                 if (dirObj.sound != null)
                                 {
-                                    parseSound(dirObj.sound, firstTrack, curPitch);
+                                    parseSound(dirObj.sound, firstTrack, eventTime);
                                 }
 
                                 if (dirObj.directiontype != null)
@@ -488,7 +488,7 @@ namespace WelteRix.musicxmlUtilities
                                                     {
                                                         var volAcentuation = musicXMLAcentuationToMidiAcentuation(curDynamic).Value;
                                                         accentOff = createAcentuation(volAcentuation, crescInitDurs,
-                                                            curStaff, curPitch, partMidiChannel, initsVols,
+                                                            curStaff, eventTime, partMidiChannel, initsVols,
                                                             staffTracks, curDynamic);
                                                     }
                                                 }
@@ -497,7 +497,7 @@ namespace WelteRix.musicxmlUtilities
                                                 {
                                                     // indica algun pedal
                                                     var pedal = (pedal) dirType.Items[j];
-                                                    createPedal(pedal.type, curPitch, curStaff, staffTracks, partMidiChannel);
+                                                    createPedal(pedal.type, eventTime, curStaff, staffTracks, partMidiChannel);
                                                 }
 
                                                 if (dirType.ItemsElementName[j] == ItemsChoiceType7.wedge)
@@ -506,19 +506,19 @@ namespace WelteRix.musicxmlUtilities
                                                     // Indica si el volumen aumenta o disminuye 
                                                     if (wedge.type.Equals(wedgetype.crescendo))
                                                     {
-                                                        crescInitDurs[curStaff] = curPitch;
+                                                        crescInitDurs[curStaff] = eventTime;
                                                         isCrescList[curStaff] = true;
                                                     }
 
                                                     if (wedge.type.Equals(wedgetype.diminuendo))
                                                     {
-                                                        crescInitDurs[curStaff] = curPitch;
+                                                        crescInitDurs[curStaff] = eventTime;
                                                         isCrescList[curStaff] = false;
                                                     }
 
                                                     if (wedge.type.Equals(wedgetype.stop))
                                                         createCrescendo(curStaff, crescInitDurs, initsVols,
-                                                            isCrescList, staffTracks, partMidiChannel, curPitch);
+                                                            isCrescList, staffTracks, partMidiChannel, eventTime);
                                                 }
 
                                                 if (dirType.ItemsElementName[j] == ItemsChoiceType7.words)
@@ -543,7 +543,7 @@ namespace WelteRix.musicxmlUtilities
                             if (xmlObj.GetType() == typeof(sound))
                             {
                                 var sound = (sound) xmlObj;
-                                parseSound(sound, firstTrack, curPitch);
+                                parseSound(sound, firstTrack, eventTime);
                             }
 
                         }
@@ -627,11 +627,11 @@ namespace WelteRix.musicxmlUtilities
         {
             var staccato = findInArticulations(note, ItemsChoiceType4.staccato);
             if (staccato != null)
-                return 1;
+                return MusicXMLMidiConversor.staccato;
 
             staccato = findInArticulations(note, ItemsChoiceType4.staccatissimo);
             if (staccato != null)
-                return 2;
+                return staccatissimo;
             return 0;
         }
 
@@ -641,8 +641,8 @@ namespace WelteRix.musicxmlUtilities
             if (arpegio != null)
             {
                 if (arpegio.direction.Equals(updown.down))
-                    return -1;
-                return 1;
+                    return arpegioDown;
+                return arpegioUp;
             }
 
             return 0;
@@ -770,10 +770,10 @@ namespace WelteRix.musicxmlUtilities
         {
             var accent = findInArticulations(note1, ItemsChoiceType4.accent);
             if (accent != null)
-                return 1;
+                return MusicXMLMidiConversor.accent;
             var strongAccent = findInArticulations(note1, ItemsChoiceType4.strongaccent);
             if (strongAccent != null)
-                return 2;
+                return MusicXMLMidiConversor.strongAccent;
             return 0;
         }
 
@@ -782,7 +782,7 @@ namespace WelteRix.musicxmlUtilities
             var vibrato = (placementtext) findInTechnicals(note1, ItemsChoiceType3.othertechnical);
             if (vibrato != null)
                 if (vibrato.Value != null)
-                    if (vibrato.Value.Equals("vibrato") || vibrato.Value.Equals("wide vibrato"))
+                    if (vibrato.Value.Equals(MusicXMLConstants.vibrato) || vibrato.Value.Equals(MusicXMLConstants.wideVibrato))
                         return vibrato.Value;
 
             return null;
@@ -863,19 +863,19 @@ namespace WelteRix.musicxmlUtilities
 
         private double getDivisionEquivalent(double divisionsToConvert, double divisionsActual)
         {
-            return divisionsToConvert * 480 / divisionsActual;
+            return divisionsToConvert * Constants.TQN / divisionsActual;
         }
 
         public double calcularDuracionCompas(time time, double divisions)
         {
             if (time.beats != null && time.beats.Length != 0 && time.beatType != null && time.beatType.Length != 0)
                 return double.Parse(time.beats[0]) * divisions * 4 / double.Parse(time.beatType[0]);
-            return 480;
+            return Constants.TQN;
         }
 
         private List<int> getArpegiateList(scorepartwisePartMeasure curMeasure, int curPos, int track, int arpegio)
         {
-            var lastArpMeasure = getconstIndex(curMeasure, curPos);
+            var lastArpMeasure = getFinalIndex(curMeasure, curPos);
 
             var list = new List<int>();
             for (var m = curPos; m < lastArpMeasure; m++)
@@ -903,7 +903,7 @@ namespace WelteRix.musicxmlUtilities
             return list;
         }
 
-        public int getconstIndex(scorepartwisePartMeasure curMeasure, int initialIndex)
+        public int getFinalIndex(scorepartwisePartMeasure curMeasure, int initialIndex)
         {
             var posFirstGrace = -1;
             for (var m = initialIndex; m < curMeasure.Items.Length; m++)
@@ -937,9 +937,9 @@ namespace WelteRix.musicxmlUtilities
         private void createGraceNote(int pitch, int channel, long duracionAcumulada, long durGraceToSend,
             List<MIDITrack> staffTracks, int curStaff)
         {
-            var noteOnEv = new MIDIEventChannel((byte) 144, (byte) channel, (byte) pitch, (byte) 127);
+            var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, (byte) pitch, (byte) 127);
             noteOnEv.setDeltaTime(duracionAcumulada);
-            var noteOffEv = new MIDIEventChannel((byte) 128, (byte) channel, (byte) noteOnEv.getParameter1(), (byte) 127);
+            var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) channel, (byte) noteOnEv.getParameter1(), (byte) 127);
             noteOffEv.setDeltaTime(duracionAcumulada + durGraceToSend);
 
             staffTracks[curStaff].getEvent().Add(noteOnEv);
@@ -976,14 +976,14 @@ namespace WelteRix.musicxmlUtilities
                     inc = 0;
 
                 //note on
-                var noteOnEv = new MIDIEventChannel((byte) 144, (byte) channel, (byte) pitch, (byte) 127);
+                var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, (byte) pitch, (byte) 127);
                 noteOnEv.setParameter1((byte) (noteOnEv.getParameter1() + inc));
                 noteOnEv.setDeltaTime(duracionAcumulada + resDur + fracDur * i);
 
                 staffTracks[curStaff].getEvent().Add(noteOnEv);
 
                 //note of
-                var noteOffEv = new MIDIEventChannel((byte) 128, (byte) channel, (byte) pitch, (byte) 127);
+                var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) channel, (byte) pitch, (byte) 127);
                 noteOffEv.setParameter1((byte) (noteOffEv.getParameter1() + inc));
                 noteOffEv.setDeltaTime(duracionAcumulada + resDur + fracDur * (i + 1));
                 staffTracks[curStaff].getEvent().Add(noteOffEv);
@@ -997,18 +997,18 @@ namespace WelteRix.musicxmlUtilities
             int channel, int pitch, List<MIDITrack> staffTracks)
         {
             var curTremolo = TQN / 2;
-            if (tremolo == 2)
+            if (tremolo == MusicXMLConstants.tremoloSemicorchea)
                 curTremolo = TQN / 4;
-            if (tremolo == 3)
+            if (tremolo == MusicXMLConstants.tremoloFusa)
                 curTremolo = TQN / 8;
             var tremolos = duration / curTremolo;
             for (var t = 0; t < tremolos; t++)
             {
                 if (t > 0)
                 {
-                    var noteOffEv = new MIDIEventChannel((byte) 144, (byte) channel, (byte) pitch, (byte) 127);
-                    noteOffEv.setDeltaTime(duracionAcumulada + curTremolo * t);
-                    staffTracks[curStaff].getEvent().Add(noteOffEv);
+                    var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, (byte) pitch, (byte) 127);
+                    noteOnEv.setDeltaTime(duracionAcumulada + curTremolo * t);
+                    staffTracks[curStaff].getEvent().Add(noteOnEv);
                 }
             }
 
@@ -1028,11 +1028,11 @@ namespace WelteRix.musicxmlUtilities
 
             for (var j = 0; j < trinos; j++)
             {
-                var noteOnEv = new MIDIEventChannel((byte) 144, (byte) channel, (byte) (pitch + alterCounter), (byte) 127);
+                var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, (byte) (pitch + alterCounter), (byte) 127);
                 noteOnEv.setDeltaTime(duracionAcumulada + durTrino * j);
                 staffTracks[curStaff].getEvent().Add(noteOnEv);
 
-                var noteOffEv = new MIDIEventChannel((byte) 128, (byte) channel, (byte) (pitch + alterCounter), (byte) 127);
+                var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) channel, (byte) (pitch + alterCounter), (byte) 127);
                 noteOffEv.setDeltaTime(duracionAcumulada + durTrino * (j + 1));
                 staffTracks[curStaff].getEvent().Add(noteOffEv);
 
@@ -1062,7 +1062,7 @@ namespace WelteRix.musicxmlUtilities
                 var tiempo = dur * j / 3;
 
                 //note off
-                var noteOffEv = new MIDIEventChannel((byte) 128, (byte) channel, curPitch, (byte) 127);
+                var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) channel, curPitch, (byte) 127);
                 noteOffEv.setDeltaTime(duracionAcumulada + tiempo);
                 staffTracks[curStaff].getEvent().Add(noteOffEv);
 
@@ -1071,7 +1071,7 @@ namespace WelteRix.musicxmlUtilities
                 if (j == 2) curPitch = (byte) pitch;
 
                 //note on
-                var noteOnEv = new MIDIEventChannel((byte) 144, (byte) channel, curPitch, (byte) 127);
+                var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, curPitch, (byte) 127);
                 noteOnEv.setDeltaTime(duracionAcumulada + tiempo);
                 staffTracks[curStaff].getEvent().Add(noteOnEv);
             }
@@ -1134,7 +1134,7 @@ namespace WelteRix.musicxmlUtilities
                     for (var k = 0; k < pitches.Count && timeActLocal < dur; k++)
                     {
                         //note on
-                        var noteOnEv = new MIDIEventChannel((byte) 144, (byte) channel, (byte) pitches[k], (byte) 127);
+                        var noteOnEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOn, (byte) channel, (byte) pitches[k], (byte) 127);
                         noteOnEv.setDeltaTime(glissandosDurs[idGliss] + timeActLocal);
                         staffTracks[curStaff].getEvent().Insert(countEvs, noteOnEv);
 
@@ -1142,7 +1142,7 @@ namespace WelteRix.musicxmlUtilities
                         glissandoPre = 0;
 
                         //note off
-                        var noteOffEv = new MIDIEventChannel((byte) 128, (byte) channel, (byte) pitches[k], (byte) 127);
+                        var noteOffEv = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte) channel, (byte) pitches[k], (byte) 127);
                         noteOffEv.setDeltaTime(glissandosDurs[idGliss] + timeActLocal);
                         staffTracks[curStaff].getEvent().Insert(countEvs, noteOffEv);
 
@@ -1169,7 +1169,7 @@ namespace WelteRix.musicxmlUtilities
                 if (k == pitchSteps)
                     pitchEv = 64;
 
-                var pitchEvtp = new MIDIEventChannel((byte) 224, (byte) channel, (byte) pitchEv, (byte) pitchEv);
+                var pitchEvtp = new MIDIEventChannel(MIDIConstants.ChannelEventPitchBend, (byte) channel, (byte) pitchEv, (byte) pitchEv);
                 var time = duracionAcumulada + duration * k / pitchSteps;
                 pitchEvtp.setDeltaTime(time);
                 staffTracks[curStaff].getEvent().Add(pitchEvtp);
@@ -1180,13 +1180,13 @@ namespace WelteRix.musicxmlUtilities
             int channel, List<MIDITrack> staffTracks)
         {
             var newVol = volInicioCrescendo[curStaff] + 24;
-            if (accent == 2)
+            if (accent == strongAccent)
                 newVol = volInicioCrescendo[curStaff] + 36;
 
             if (newVol > 127)
                 newVol = 127;
 
-            var accentEv = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 11, (byte) newVol);
+            var accentEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, (byte) newVol);
             accentEv.setDeltaTime(duracionAcumulada);
             staffTracks[curStaff].getEvent().Add(accentEv);
         }
@@ -1222,7 +1222,7 @@ namespace WelteRix.musicxmlUtilities
                                  (durActual - durInicioCrescendoODecrescendo[curStaff]) *
                                  k / eventosCrescendo;
 
-                    var accentEv = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 11, (byte) curVol);
+                    var accentEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, (byte) curVol);
                     accentEv.setDeltaTime(tiempo);
                     staffTracks[curStaff].getEvent().Add(accentEv);
                 }
@@ -1248,13 +1248,13 @@ namespace WelteRix.musicxmlUtilities
         {
             if (type.Equals(startstopchangecontinue.start))
             {
-                var pedalOn = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 64, (byte) 127);
+                var pedalOn = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MidiControllerDamperPedalSustain, MIDIConstants.pedalStart);
                 pedalOn.setDeltaTime(durActual);
                 staffTracks[curStaff].getEvent().Add(pedalOn);
             }
             else
             {
-                var pedalOff = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 64, (byte) 0);
+                var pedalOff = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MidiControllerDamperPedalSustain, MIDIConstants.pedalStop);
                 pedalOff.setDeltaTime(durActual);
                 staffTracks[curStaff].getEvent().Add(pedalOff);
             }
@@ -1275,7 +1275,7 @@ namespace WelteRix.musicxmlUtilities
                     volInicioCrescendo[curStaff] = volume;
                 }
 
-                var accentuationEv = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 11, volume);
+                var accentuationEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, volume);
                 accentuationEv.setDeltaTime(durActual);
                 staffTracks[curStaff].getEvent().Add(accentuationEv);
             }
@@ -1285,7 +1285,7 @@ namespace WelteRix.musicxmlUtilities
 
                 if (acentuationsList != null)
                 {
-                    var acentuationEv = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 11, (byte) acentuationsList[0]);
+                    var acentuationEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, (byte) acentuationsList[0]);
                     acentuationEv.setDeltaTime(durActual);
                     staffTracks[curStaff].getEvent().Add(acentuationEv);
                     return acentuationsList[1];
@@ -1302,13 +1302,13 @@ namespace WelteRix.musicxmlUtilities
             List<MIDITrack> staffTracks)
         {
             byte vibratoVal = 0;
-            if (vibratoType.Equals("wide vibrato")) vibratoVal = 127;
-            if (vibratoType.Equals("vibrato")) vibratoVal = 64;
-            var vibratoOn = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 1, vibratoVal);
+            if (vibratoType.Equals(MusicXMLConstants.wideVibrato)) vibratoVal = MIDIConstants.wideVibrato;
+            if (vibratoType.Equals(MusicXMLConstants.vibrato)) vibratoVal = MIDIConstants.vibrato;
+            var vibratoOn = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBModulationWheelorLever, vibratoVal);
             vibratoOn.setDeltaTime(duracionAcumulada);
             staffTracks[curStaff].getEvent().Add(vibratoOn);
 
-            var vibratoOff = new MIDIEventChannel((byte) 176, (byte) channel, (byte) 1, (byte) 0);
+            var vibratoOff = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBModulationWheelorLever, (byte) 0);
             vibratoOff.setDeltaTime(duracionAcumulada + duration);
             staffTracks[curStaff].getEvent().Add(vibratoOff);
         }
@@ -1324,15 +1324,15 @@ namespace WelteRix.musicxmlUtilities
 
             if (getNaturalNote(note1, fifths) == note1)
             {
-                if ((note1 % eventosCrescendo) == 11 || (note1 % eventosCrescendo) == 4) note1 += (increseNormal);
+                if ((note1 % 12) == 11 || (note1 % 12) == 4) note1 += (increseNormal);
                 else note1 += 2 * (increseNormal);
             }
             else
             {
-                if (increaseType == 3) note1 += (increseNormal);
+                if (increaseType == increseSharp) note1 += (increseNormal);
                 else note1 += -1 * (increseNormal);
 
-                if ((note1 % eventosCrescendo) == 11 || (note1 % eventosCrescendo) == 4) note1 += (increseNormal);
+                if ((note1 % 12) == 11 || (note1 % 12) == 4) note1 += (increseNormal);
                 else note1 += 2 * (increseNormal);
             }
 
@@ -1354,15 +1354,15 @@ namespace WelteRix.musicxmlUtilities
 
             if (getNaturalNote(note1, fifths) == note1) //si es una nota natural
             {
-                if ((note1 % eventosCrescendo) == 0 || (note1 % eventosCrescendo) == 5) note1 -= increseNormal;
+                if ((note1 % 12) == 0 || (note1 % 12) == 5) note1 -= increseNormal;
                 else note1 -= 2 * increseNormal;
             }
             else //si es una nota no natural
             {
-                if (increaseType == 3) note1 += increseNormal;
+                if (increaseType == increseSharp) note1 += increseNormal;
                 else note1 += -1 * increseNormal;
 
-                if ((note1 % eventosCrescendo) == 0 || (note1 % eventosCrescendo) == 5) note1 -= increseNormal;
+                if ((note1 % 12) == 0 || (note1 % 12) == 5) note1 -= increseNormal;
                 else note1 -= 2 * increseNormal;
             }
 
@@ -1386,12 +1386,12 @@ namespace WelteRix.musicxmlUtilities
         private int getNoteInFirstScale(int note1, int fifths)
         {
             note1 -= getIncreaseScaleKey(fifths);
-            return note1 % eventosCrescendo;
+            return note1 % 12;
         }
 
         private int getNaturalNote(int note1, int fifths)
         {
-            var nota = note1 % eventosCrescendo;
+            var nota = note1 % 12;
             for (var i = 0; i < numbersNote.Length; i++)
             {
                 if (numbersNote[i] == nota)
@@ -1477,14 +1477,14 @@ namespace WelteRix.musicxmlUtilities
 
         private int musicXMLModeToMidiMode(string mode)
         {
-            if (mode.Equals("major")) return 0;
-            return 1;
+            if (mode.Equals(MusicXMLConstants.major)) return MIDIConstants.major;
+            return MIDIConstants.minor;
         }
 
         private MIDIEventMeta MusicXMLTempoToMidiTempo(double tempo)
         {
             var tempoEv = new MIDIEventMeta();
-            tempoEv.setType(0x51);
+            tempoEv.setType(MIDIConstants.MetaEventSetTempo);
             tempoEv.setData(this.midiutilites.getMidiTempoFromBPM((int) tempo));
             return tempoEv;
         }
@@ -1495,7 +1495,7 @@ namespace WelteRix.musicxmlUtilities
         private MIDIEventMeta MusicXMLTimeToMidiTime(time time)
         {
             var timeEv = new MIDIEventMeta();
-            timeEv.setType(0x58);
+            timeEv.setType(MIDIConstants.MetaEventTimeSignature);
 
             byte beats = 4;
             if (time.beats != null && time.beats.Length != 0) beats = (byte) int.Parse(time.beats[0]);
@@ -1509,18 +1509,18 @@ namespace WelteRix.musicxmlUtilities
         private MIDIEventMeta MusicXMLKeyToMidiKey(key key)
         {
             var keyEv = new MIDIEventMeta();
-            keyEv.setType(0x59);
+            keyEv.setType(MIDIConstants.MetaEventKeySignature);
 
             var fifth = key.getFifthsInt();
-            var mode = "major";
+            var mode = MusicXMLConstants.major;
             foreach (var keyOptions in key.Items)
             {
                 if (keyOptions.GetType() == typeof(string))
                     mode = (string) keyOptions;
-                mode = "major";
+                mode = MusicXMLConstants.major;
             }
 
-            if (mode == null) mode = "major";
+            if (mode == null) mode = MusicXMLConstants.major;
 
             var scale = musicXMLModeToMidiMode(mode);
 
@@ -1535,7 +1535,7 @@ namespace WelteRix.musicxmlUtilities
         /// </summary>
         private int MusicXMLVolumeTomidiVolume(int volume)
         {
-            return volume * 127 / 100;
+            return volume * 127 / MusicXMLConstants.MAX_VOLUME;
         }
 
         /// <summary>
@@ -1543,8 +1543,8 @@ namespace WelteRix.musicxmlUtilities
         /// </summary>
         private int MusicXMLPanTomidiPan(int pan)
         {
-            pan = pan + 180;
-            return Math.Min(pan * 64 / 180, 127);
+            pan = pan + MusicXMLConstants.MAX_PAN;
+            return Math.Min(pan * 64 / MusicXMLConstants.MAX_PAN, 127);
         }
 
         /// <summary>
@@ -1572,7 +1572,7 @@ namespace WelteRix.musicxmlUtilities
                         result = numbersNote[i];
 
                 result = result + (int) pitch.alter;
-                result = eventosCrescendo * (Int32.Parse(pitch.octave) + 1) + result;
+                result = 12 * (Int32.Parse(pitch.octave) + 1) + result;
             }
 
             return result;
