@@ -113,7 +113,7 @@ namespace WelteRix.midiTools
                 {
                     if (eventIndex == track.getEvent().Count - 1 && tempChannel >= 0) //Añadir evento de notaOff al final de la pista
                     {
-                        MIDIEventChannel dummyNoteOff = new MIDIEventChannel(128, (byte)tempChannel, 60, 127);
+                        MIDIEventChannel dummyNoteOff = new MIDIEventChannel(MIDIConstants.ChannelEventNoteOff, (byte)tempChannel, 60, 127);
                         dummyNoteOff.setDeltaTime(ticksPerQuarter * 4);
                         track.getEvent().Add(dummyNoteOff);
                         tempChannel = -1;
@@ -156,7 +156,7 @@ namespace WelteRix.midiTools
                                 {
                                     tickDurationDecimal = (decimal)addAcum;
                                 }
-                                if (lastActiveChannel == 9)
+                                if (lastActiveChannel == MIDIConstants.percussionChannel)
                                 {
                                     decimal durPitch = (decimal)roundedDuration;
                                     if (activeNote.getDuration() < ticksPerQuarter)
@@ -243,7 +243,7 @@ namespace WelteRix.midiTools
 
                         partInHeader.midiinstrument[0].midichannel = (channelevent.getMidiChannel() + 1).ToString();
 
-                        if (channelevent.getMidiEvent() == 144 /*NoteOn*/)
+                        if (channelevent.getMidiEvent() == MIDIConstants.ChannelEventNoteOn /*NoteOn*/)
                         {
                             if (channelevent.getParameter2() == 0)
                             {
@@ -255,13 +255,13 @@ namespace WelteRix.midiTools
                                 nPitches++;
 
                                 bool addAsChord = tickAcum <= lastNoteStart && lastNoteChord;
-                                int pitchval = (int)channelevent.getParameter1().Value;
+                                int pitchval = channelevent.getParameter1().Value;
                                 pitch pitch = midiPitchToMusicXMLPitch(pitchval, true);
                                 note musicXMLNote = dataWriter.createNotePitch(voice, addAsChord, pitch);
                                 List<object> notesTemp = new List<object>(measure.Items);
                                 dataWriter.addNote(musicXMLNote, notesTemp, -1);
                                 measure.Items = notesTemp.ToArray();
-                                if (channelevent.getMidiChannel() == 9 /*Percussion*/)
+                                if (channelevent.getMidiChannel() == MIDIConstants.percussionChannel /*Percussion*/)
                                 {
                                     unpitched unpitch = dataWriter.pitchToUnpitched(pitch);
                                     dataWriter.setUnPitched(musicXMLNote, unpitch, (int)channelevent.getParameter1().Value, part.id);
@@ -288,36 +288,36 @@ namespace WelteRix.midiTools
                                 notesToAccumulate.Add(musicXMLNote);
                             }
                         }
-                        else if (channelevent.getMidiEvent() == 128 /*NoteOff*/)
+                        else if (channelevent.getMidiEvent() == MIDIConstants.ChannelEventNoteOff /*NoteOff*/)
                         {
                             removeNote(activeNotes, activeNoteOffs, pendingNoteOffs, channelevent, minimalDuration, notesOffBeforeRest, durAcumuladaBeforeRest, tickAcum);
                         }
-                        else if (channelevent.getMidiEvent() == 176 /*ControlChange*/)
+                        else if (channelevent.getMidiEvent() == MIDIConstants.ChannelEventController /*ControlChange*/)
                         {
-                            if (channelevent.getParameter1() == 120 || channelevent.getParameter1() == 123 /*AllSoundOff, AllNotesOff*/)
+                            if (channelevent.getParameter1() == MIDIConstants.MidiControllerAllSoundOff || channelevent.getParameter1() == MIDIConstants.MidiControllerAllNotesOff /*AllSoundOff, AllNotesOff*/)
                             {
                                 while (activeNoteOffs.Count > 0)
                                 {
                                     removeNote(activeNotes, activeNoteOffs, pendingNoteOffs, activeNoteOffs[0], minimalDuration, notesOffBeforeRest, durAcumuladaBeforeRest, tickAcum);
                                 }
                             }
-                            if (channelevent.getParameter1() == 7 && !volumeChanged /*ChannelVolume*/)
+                            if (channelevent.getParameter1() == MIDIConstants.MSBChangeVolume && !volumeChanged /*ChannelVolume*/)
                             {
                                 instrument.volume = midiVolumeToMusicXMLVolume((int)channelevent.getParameter2());
                                 volumeChanged = true;
                             }
-                            if (channelevent.getParameter1() == 10 && !panChanged /*ChannelPan*/)
+                            if (channelevent.getParameter1() == MIDIConstants.MSBPan && !panChanged /*ChannelPan*/)
                             {
                                 instrument.pan = midiPanToMusicXMLPan((int)channelevent.getParameter2());
                                 panChanged = true;
                             }
-                            if (channelevent.getParameter1() == 0 && !midibank /*BankSelect*/)
+                            if (channelevent.getParameter1() == MIDIConstants.MSBBankSelect && !midibank /*BankSelect*/)
                             {
                                 instrument.midibank = (channelevent.getParameter2() + 1).ToString();
                                 midibank = true;
                             }
                         }
-                        else if (channelevent.getMidiEvent() == 192 && !midiprogram /*ProgramChange*/)
+                        else if (channelevent.getMidiEvent() == MIDIConstants.ChannelEventProgramChange && !midiprogram /*ProgramChange*/)
                         {
                             instrument.midiprogram = (channelevent.getParameter1() + 1).ToString();
                             midiprogram = true;
@@ -329,7 +329,7 @@ namespace WelteRix.midiTools
                     {
                         /*MetaEvent*/
                         MIDIEventMeta metaevent = (MIDIEventMeta)midievent;
-                        if (metaevent.getType() == 1 /*TextEvent*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventText /*TextEvent*/)
                         {
                             string datatoAdd = metaevent.getData();
                             if (datatoAdd.Length >= 2 && datatoAdd.Substring(0, 2).Equals("@T"))
@@ -351,11 +351,11 @@ namespace WelteRix.midiTools
 
                                     if (!lyricistAdded)
                                     {
-                                        creditTypes.Add("composer");
+                                        creditTypes.Add(MusicXMLConstants.creditComposer);
                                     }
                                     else
                                     {
-                                        creditTypes.Add("lyricist");
+                                        creditTypes.Add(MusicXMLConstants.creditLyricist);
                                     }
                                     creditToAdd.credittype = creditTypes.ToArray();
                                     creditToAdd.Items = creditTexts.ToArray();
@@ -374,7 +374,7 @@ namespace WelteRix.midiTools
                                 }
                             }
                         }
-                        if (metaevent.getType() == 3 /*TrackName*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventTrackName /*TrackName*/)
                         {
                             string name = metaevent.getData();
                             name = name.Replace(" ", "");
@@ -395,7 +395,7 @@ namespace WelteRix.midiTools
                             }
                         }
                         if (tickAcum > 0
-                            && (metaevent.getType() == 5 /*Lyric*/ || metaevent.getType() == 1 /*TextEvent*/))
+                            && (metaevent.getType() == MIDIConstants.MetaEventLyrics /*Lyric*/ || metaevent.getType() == MIDIConstants.MetaEventText /*TextEvent*/))
                         {
                             if (metaevent.getData().Length > 0 && trackWithLyrics == -1)
                             {
@@ -405,23 +405,23 @@ namespace WelteRix.midiTools
                             }
                         }
 
-                        if (metaevent.getType() == 2 /*Copyright*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventCopyrightNotice /*Copyright*/)
                         {
                             dataWriter.addCopyRight(score, metaevent.getData(), false);
                         }
-                        if (metaevent.getType() == 88 /*TimeSignature*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventTimeSignature /*TimeSignature*/)
                         {
                             int index = findIndex(duracionesTime, tickAcum);
                             duracionesTime.Insert(index, tickAcum);
                             times.Insert(index, midiTimeSignatureToMusicXMLTimeSignature(metaevent, dataWriter));
                         }
-                        if (metaevent.getType() == 89 /*KeySignature*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventKeySignature /*KeySignature*/)
                         {
                             int index = findIndex(duracionesKeysForTrack, tickAcum);
                             duracionesKeysForTrack.Insert(index, tickAcum);
                             keysForTrack.Insert(index, midiKeyToMusicXMLKey(metaevent, dataWriter));
                         }
-                        if (metaevent.getType() == 81 /*SetTempo*/)
+                        if (metaevent.getType() == MIDIConstants.MetaEventSetTempo /*SetTempo*/)
                         {
                             int index = findIndex(duracionesBPMs, tickAcum);
                             duracionesBPMs.Insert(index, tickAcum);
@@ -505,48 +505,48 @@ namespace WelteRix.midiTools
                 int indexAdd = 0;
 
                 scorepart partInHeader = dataReader.getPartInHeader(score.part[i].id);
-                int misiMidiChannel = dataReader.getMidiChannel(partInHeader);
-                int misiMidiBank = dataReader.getMidiBank(partInHeader);
-                int misiMidiProgram = dataReader.getMidiProgram(partInHeader);
-                double misivolume = dataReader.getVolume(partInHeader);
-                double misipan = dataReader.getPan(partInHeader);
-                if (misiMidiBank != 0)
+                int partMidiChannel = dataReader.getMidiChannel(partInHeader);
+                int partMidiBank = dataReader.getMidiBank(partInHeader);
+                int partMidiProgram = dataReader.getMidiProgram(partInHeader);
+                double partVolume = dataReader.getVolume(partInHeader);
+                double partPan = dataReader.getPan(partInHeader);
+                if (partMidiBank != MusicXMLConstants.defaultBank)
                 {
-                    dataWriter.setChannelBank(score, dataReader, misiMidiBank, misiMidiChannel);
+                    dataWriter.setChannelBank(score, dataReader, partMidiBank, partMidiChannel);
                 }
-                if (misiMidiProgram != 0)
+                if (partMidiProgram != MusicXMLConstants.defaultProgramNumber)
                 {
-                    dataWriter.setChannelProgram(score, dataReader, misiMidiProgram, misiMidiChannel);
+                    dataWriter.setChannelProgram(score, dataReader, partMidiProgram, partMidiChannel);
                 }
-                if (misivolume != 100)
+                if (partVolume != MusicXMLConstants.defaultVolume)
                 {
-                    dataWriter.setChannelVolume(score, dataReader, (int)misivolume, misiMidiChannel);
+                    dataWriter.setChannelVolume(score, dataReader, (int)partVolume, partMidiChannel);
                 }
-                if (misipan != 0)
+                if (partPan != MusicXMLConstants.defaultPan)
                 {
-                    dataWriter.setChannelPan(score, dataReader, (int)misipan, misiMidiChannel);
+                    dataWriter.setChannelPan(score, dataReader, (int)partPan, partMidiChannel);
                 }
-                if (misiMidiChannel - 1 == 9)
+                if (partMidiChannel - 1 == MIDIConstants.percussionChannel)
                 {
                     dataWriter.addAllPercussions(partInHeader);
                 }
 
                 if (partInHeader.partname == null)
                 {
-                    if (misiMidiChannel - 1 == 9)
+                    if (partMidiChannel - 1 == MIDIConstants.percussionChannel)
                     {
                         dataWriter.setTrackName(partInHeader, "Percussion");
                         dataWriter.setMidiBank(partInHeader, 128);
                     }
                     else
                     {
-                        if (misiMidiProgram < instruments.Count)
+                        if (partMidiProgram < instruments.Count)
                         {
-                            dataWriter.setTrackName(partInHeader, instruments[misiMidiProgram].Preset_Name);
+                            dataWriter.setTrackName(partInHeader, instruments[partMidiProgram].Preset_Name);
                         }
                         else
                         {
-                            dataWriter.setTrackName(partInHeader, "Track" + i);
+                            dataWriter.setTrackName(partInHeader, Constants.defaultTrackName + i);
                         }
                     }
                 }
@@ -602,7 +602,7 @@ namespace WelteRix.midiTools
                                     atributtesToAdd.time = timesAdd.ToArray();
                                     measureDuration = dataWriter.calcularDuracionCompas(timeToInit, ticksPerQuarter);
                                     List<key> keysAdd = new List<key>();
-                                    keysAdd.Add(dataWriter.createKey(0, "major"));
+                                    keysAdd.Add(dataWriter.createKey(0, MusicXMLConstants.major));
                                     atributtesToAdd.key = keysAdd.ToArray();
                                     attributesAdded = atributtesToAdd;
                                 }
@@ -1121,22 +1121,22 @@ namespace WelteRix.midiTools
         {
             if (vibrato > 0 && vibrato <= 64)
             {
-                return "vibrato";
+                return MusicXMLConstants.vibrato;
             }
             if (vibrato > 64 && vibrato <= 127)
             {
-                return "wide vibrato";
+                return MusicXMLConstants.wideVibrato;
             }
             return null;
         }
 
         public string midiModeToMusicXMLMode(int mode)
         {
-            if (mode == 0)
+            if (mode == MIDIConstants.major)
             {
-                return "major";
+                return MusicXMLConstants.major;
             }
-            return "minor";
+            return MusicXMLConstants.minor;
         }
 
         public pitch midiPitchToMusicXMLPitch(int pitch, bool sostenido)
