@@ -54,7 +54,7 @@ namespace WelteRix.viewers
         private bool usePageDividers;
 
         private bool showAll;
-        private bool switchShowAll1;
+        private bool switchShowAllPending;
         private bool newSwitchAll = true;
 
         private int playOption; // Playa along, part or full score
@@ -104,8 +104,7 @@ namespace WelteRix.viewers
 
         private long currentTimeMillis()
         {
-            long time = DateTime.Now.Ticks / 10000;
-            return time;
+            return DateTime.Now.Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         public void prepareFrame()
@@ -151,10 +150,10 @@ namespace WelteRix.viewers
 
                 }
 
-                if (switchShowAll1)
+                if (switchShowAllPending)
                 {
                     switchShowAll();
-                    switchShowAll1 = false;
+                    switchShowAllPending = false;
                     pendingScore = score;
                 }
 
@@ -346,7 +345,7 @@ namespace WelteRix.viewers
                 float a = x0 - x1;
                 float b = y0 - y1;
 
-                int radio = (int)Math.Sqrt((double)(a * a + b * b));
+                int radio = (int)Math.Sqrt(a * a + b * b);
                
                 if (radio_anterior > -1)
                 {
@@ -486,7 +485,7 @@ namespace WelteRix.viewers
 
         public void setSwitchShowAll(bool switchShowAll)
         {
-            this.switchShowAll1 = true;
+            this.switchShowAllPending = true;
             this.newSwitchAll = switchShowAll;
         }
 
@@ -585,7 +584,7 @@ namespace WelteRix.viewers
 
         public bool isSwitchToAll()
         {
-            return switchShowAll1;
+            return switchShowAllPending;
         }
 
         public void setPageWidth(float pageWidth)
