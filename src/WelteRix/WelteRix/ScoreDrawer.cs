@@ -95,7 +95,7 @@ namespace WelteRix.viewers
 		public double drawCursor(double curPlayPosition)
 		{
 
-			double yCursor = 0;
+			double measureStartDuration = 0;
 			double startNextInstant = 0;
 			curMeasure = 0;
 			if (musicXMLGraphicsCalculator != null && musicXMLGraphicsCalculator.getMeasureRepresentations().Count > 0)
@@ -105,12 +105,12 @@ namespace WelteRix.viewers
 				{
 
 					curMeasure = i;
-					startNextInstant = yCursor + musicXMLGraphicsCalculator.getDurationsMeasures()[i];
+					startNextInstant = measureStartDuration + musicXMLGraphicsCalculator.getDurationsMeasures()[i];
 					if (startNextInstant > curPlayPosition)
 					{
 						break;
 					}
-					yCursor = startNextInstant;
+					measureStartDuration = startNextInstant;
 
 				}
 
@@ -127,12 +127,12 @@ namespace WelteRix.viewers
 					for (int i = 0; i < measureRepresentation.getMeasureData().Count; i++)
 					{
 
-						if (curPlayPosition >= yCursor + measureRepresentation.getDuracionesAcumuladas()[i])
+						if (curPlayPosition >= measureStartDuration + measureRepresentation.getDuracionesAcumuladas()[i])
 						{
-							List<object> obj2 = measureRepresentation.getMeasureData()[i];
-							if (obj2.Count > 0)
+							List<object> musicalEvents = measureRepresentation.getMeasureData()[i];
+							if (musicalEvents.Count > 0)
 							{
-								object obj = obj2[0];
+								object obj = musicalEvents[0];
 								if (obj.GetType() == typeof(note))
 								{
 									note note = (note)obj;
@@ -145,20 +145,20 @@ namespace WelteRix.viewers
 						}
 						else
 						{
-							nextInstantDuration = yCursor + measureRepresentation.getDuracionesAcumuladas()[i];
+							nextInstantDuration = measureStartDuration + measureRepresentation.getDuracionesAcumuladas()[i];
 							break;
 						}
 
 					}
 
-					previousInstantDuration = yCursor + measureRepresentation.getDuracionesAcumuladas()[curNoteIndex] - 0.05;
-					List<object> nota2 = measureRepresentation.getMeasureData()[curNoteIndex];
+					previousInstantDuration = measureStartDuration + measureRepresentation.getDuracionesAcumuladas()[curNoteIndex] - 0.05;
+					List<object> curMusicalEvents = measureRepresentation.getMeasureData()[curNoteIndex];
 					notasTocadas = new List<int>();
-					if (nota2.Count > 0)
+					if (curMusicalEvents.Count > 0)
 					{
 
 						decimal firstXnote = -1;
-						foreach (object obj in nota2)
+						foreach (object obj in curMusicalEvents)
 						{
 
 							if (obj.GetType() == typeof(note))
@@ -201,18 +201,18 @@ namespace WelteRix.viewers
 				{
 					xMeasureCursor += (decimal)measureRepresentation.getMeasures()[0].X;
 					yMeasureCursorStart = measureRepresentation.getMeasures()[0].Y;
-					int yStavesLength = measureRepresentation.getMeasures().Count - 1;
-					scorepartwisePartMeasure measure = measureRepresentation.getMeasures()[yStavesLength];
+					int lastMeasureIndex = measureRepresentation.getMeasures().Count - 1;
+					scorepartwisePartMeasure measure = measureRepresentation.getMeasures()[lastMeasureIndex];
 					int yMeasureCursorEndIndex = measure.YStaves.Count - 1;
 					yMeasureCursorEnd = measure.Y + measure.YStaves[yMeasureCursorEndIndex] + musicXMLGraphicsCalculator.getStaffLenght();
 				}
 
 				drawPerformer.drawRectCursor(
-					(float)((float)xMeasureCursor - musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2),
-					(float)(yMeasureCursorStart - 40),
+					((float)xMeasureCursor - musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2),
+					(float)(yMeasureCursorStart - LENGHT_NOTES_VERTICAL_LINE),
 					((float)xMeasureCursor +
 					musicXMLGraphicsCalculator.getNEGRA_WIDTH() * 2),
-					(float)(yMeasureCursorEnd + 40));
+					(float)(yMeasureCursorEnd + LENGHT_NOTES_VERTICAL_LINE));
 
 				return yMeasureCursorStart;
 
@@ -281,7 +281,7 @@ namespace WelteRix.viewers
 
         private void drawScrolling()
         {
-            float separationLines = 1.2f;
+            float shadeFactor = 1.2f;
             float actHeight = drawPerformer.getScrollYPos() / zoomLevel;
             heightScreen = drawPerformer.getHeightView();
             startY = (float)(heightScreen * actHeight / musicXMLGraphicsCalculator.getScoreHeight());
@@ -291,14 +291,14 @@ namespace WelteRix.viewers
                 , actHeight, pageWidth, actHeight + heightScreen, 224, 231, 233, 255);
             drawPerformer.drawRect(pageWidth - SCROLL_BAR_WIDTH / zoomLevel
 				, (actHeight + startY), pageWidth, (actHeight + startY) + heightSmall
-                , (byte)(224 / separationLines), (byte)(231 / separationLines), (byte)(233 / separationLines), 255);
+                , (byte)(224 / shadeFactor), (byte)(231 / shadeFactor), (byte)(233 / shadeFactor), 255);
         }
 
 		public float moveScoreAcordingScrollBar(float y)
 		{
 			float halfHeightSmall = (heightSmall / 2) * zoomLevel;
 			float startY = y - halfHeightSmall;
-			float Porcent = (float)startY / heightScreen;
+			float Porcent = startY / heightScreen;
 			float newPos = (float)(musicXMLGraphicsCalculator.getScoreHeight() * Porcent);
 			return newPos;
 		}
@@ -424,13 +424,13 @@ namespace WelteRix.viewers
 			scorepartwisePartMeasure firstMeasure = showableParts[0].measure[measureNumber];
 			scorepartwisePartMeasure lastMeasure = showableParts[showableParts.Count - 1].measure[measureNumber];
 
-			float y = (float)((firstMeasure.Y - 116) * zoomLevel);
+			float y = (float)((firstMeasure.Y - MusicXMLConstants.DEFAULT_SYSTEM_DISTANCE) * zoomLevel);
 			if (y > drawPerformer.getScrollYPos() + drawPerformer.getHeightView() * zoomLevel)
 			{
 				return false;
 			}
 
-			double y2 = (float)((lastMeasure.Y + ((musicXMLGraphicsCalculator.getStaffLenght() + 65) * 2)) * zoomLevel);
+			double y2 = (float)((lastMeasure.Y + ((musicXMLGraphicsCalculator.getStaffLenght() + MusicXMLConstants.STAFF_DISTANCE) * 2)) * zoomLevel);
 			if (y2 < drawPerformer.getScrollYPos())
 			{
 				return false;
@@ -448,7 +448,7 @@ namespace WelteRix.viewers
 			if (measure.NewPage)
 			{
 
-				float yStart = (float) measure.Y - 116;
+				float yStart = (float)(measure.Y - MusicXMLConstants.DEFAULT_SYSTEM_DISTANCE);
 
 				curPage += 1;
 				drawPerformer.endPage();
@@ -623,9 +623,9 @@ namespace WelteRix.viewers
 
             measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xMeasureStart, yMeasureStart, xMeasureStart, yMeasureEnd, BEAM_LINE_WIDTH));
             measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                musicFontCharacterFinder.getCharacterBracketSuperior(), xMeasureStart - 2, yMeasureStart + 4, FONT_SIZE_BRACKET, 1, 0));
+                musicFontCharacterFinder.getCharacterBracketSuperior(), xMeasureStart - 2, yMeasureStart + 4, FONT_SIZE_BRACKET, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
             measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                musicFontCharacterFinder.getCharacterBracketInferior(), xMeasureStart - 2, yMeasureEnd - 4, FONT_SIZE_BRACKET, 1, 0));
+                musicFontCharacterFinder.getCharacterBracketInferior(), xMeasureStart - 2, yMeasureEnd - 4, FONT_SIZE_BRACKET, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 		}
 
@@ -666,7 +666,7 @@ namespace WelteRix.viewers
                     name, (xMesure - 10 - groupSymbolsLength), (yMeasure + displacement + yStaffLength + 5),
                     FONT_SIZE_NUMBERS, getAllign(format), getTypeface(format)));
 
-				displacement += SCROLL_BAR_WIDTH;
+				displacement += 20;
 
 			}
 
@@ -702,7 +702,7 @@ namespace WelteRix.viewers
 			if (musicData.GetType() == typeof(note))
 			{
 				note note = (note)musicData;
-				float yStaffAdded = (float)measure.Y + (float)measure.YStaves[note.getStaffN() - 1];
+				float yStaffAdded = measure.Y + (float)measure.YStaves[note.getStaffN() - 1];
 				if (note.isRest())
 				{
 					drawRest(note, measure.X, yStaffAdded);
@@ -816,7 +816,7 @@ namespace WelteRix.viewers
 				if (symbol != null)
 				{
 					measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                        symbol, measureX + (float)accidental.defaultx, measureY - (float)accidental.defaulty, FONT_SIZE_ACCIDENTAL, 1, 0));
+                        symbol, measureX + (float)accidental.defaultx, measureY - (float)accidental.defaulty, FONT_SIZE_ACCIDENTAL, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 				}
 			}
 		}
@@ -907,7 +907,7 @@ namespace WelteRix.viewers
 		{
 
 			float width = NORMAL_LINE_WIDTH;
-			if (style.Equals("heavy"))
+			if (style.Equals(MusicXMLConstants.BarStyleHeavy))
 			{
 				width = BEAM_LINE_WIDTH;
 			}
@@ -950,7 +950,7 @@ namespace WelteRix.viewers
 
                 measureCacheDrawingOperations.getDrawTextNormalSymbolList().Add(new drawTextNormalSymbol(
                     repeat1.times, (measureX + xBarline), (measureY + barline1.Y - musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF()),
-                    FONT_SIZE_REPEATS, NORMAL_TEXT_WIDTH, TypefaceCanvas.NORMAL));
+                    FONT_SIZE_REPEATS, TextAlignCanvas.CENTER, TypefaceCanvas.NORMAL));
 
             }
 
@@ -970,16 +970,16 @@ namespace WelteRix.viewers
 			if(ending1.type.Equals(startstopdiscontinue.start)){
 
 				if(!ending1.divided)
-					measureCacheDrawingOperations.getDrawLineList().Add(new drawLine((float)endLine, actEndingY, (float)endLine, actEndingY + (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2), NORMAL_LINE_WIDTH));	
+					measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(endLine, actEndingY, endLine, actEndingY + (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2), NORMAL_LINE_WIDTH));	
 
 				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, actEndingX, actEndingY + (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2), NORMAL_LINE_WIDTH));	
-				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, (float)endLine, actEndingY, NORMAL_LINE_WIDTH));
+				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, endLine, actEndingY, NORMAL_LINE_WIDTH));
 
 				if(ending1.number != null)
 				{
                     string number = ending1.number + ".";
                     measureCacheDrawingOperations.getDrawTextNormalSymbolList().Add(new drawTextNormalSymbol(
-                        number, actTextEndingX, actTextEndingY, FONT_SIZE_ENDINGS, TypefaceCanvas.NORMAL, 0));
+                        number, actTextEndingX, actTextEndingY, FONT_SIZE_ENDINGS, TextAlignCanvas.LEFT, TypefaceCanvas.NORMAL));
 				}
 
 			}
@@ -987,7 +987,7 @@ namespace WelteRix.viewers
 			if(ending1.type.Equals(startstopdiscontinue.stop) && ending1.divided){
 
 				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, actEndingX, actEndingY + (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2), NORMAL_LINE_WIDTH));	
-				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, (float)endLine, actEndingY, NORMAL_LINE_WIDTH));
+				measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(actEndingX, actEndingY, endLine, actEndingY, NORMAL_LINE_WIDTH));
 
 			}
 
@@ -1090,7 +1090,7 @@ namespace WelteRix.viewers
 
                 measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                     symbol, measureX + (float)empty1.defaultx, measureY - (float)empty1.defaulty,
-                    FONT_SIZE_DYMANICS, NORMAL_TEXT_WIDTH, 0));
+                    FONT_SIZE_DYMANICS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 			}
 
@@ -1101,7 +1101,7 @@ namespace WelteRix.viewers
 			string symbol = musicFontCharacterFinder.getCharacterPedal(pedal1.type);
 			measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                 symbol, measureX + (float)pedal1.defaultx, measureY - (float)pedal1.defaulty,
-                FONT_SIZE_PEDAL, NORMAL_TEXT_WIDTH, 0));
+                FONT_SIZE_PEDAL, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 		}
 
 		private void drawCrescendo(wedge wedge1, float measureX, float measureY)
@@ -1120,16 +1120,16 @@ namespace WelteRix.viewers
 				float xCrescEnd = xCrescStart + (float)wedge1.spacelength;
 				float yCresc = measureY - (float)wedge1.defaulty;
 
-				wedgetype? t1 = wedge1.type;
+				wedgetype? wedgeType = wedge1.type;
 
-				if (t1.Equals(wedgetype.crescendo))
+				if (wedgeType.Equals(wedgetype.crescendo))
 				{
 
                     measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xCrescStart, yCresc - dis, xCrescEnd, yCresc - (LENGHT_CRESCENDO / 2), NORMAL_LINE_WIDTH));
                     measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xCrescStart, yCresc + dis, xCrescEnd, yCresc + (LENGHT_CRESCENDO / 2), NORMAL_LINE_WIDTH));
 
 				}
-				if (t1.Equals(wedgetype.diminuendo))
+				if (wedgeType.Equals(wedgetype.diminuendo))
 				{
 
 					if (wedge1.divided)
@@ -1141,18 +1141,18 @@ namespace WelteRix.viewers
                     measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xCrescStart, yCresc + (LENGHT_CRESCENDO / 2), xCrescEnd, yCresc + dis, NORMAL_LINE_WIDTH));
 
 				}
-				if (t1.Equals(wedgetype.stop))
+				if (wedgeType.Equals(wedgetype.stop))
 				{
 
 					xCrescEnd = measureX + (float)wedge1.defaultx;
 					xCrescStart = xCrescEnd - (float)wedge1.spacelength;
 
-					t1 = wedge1.otherType;
+					wedgeType = wedge1.otherType;
 
-					if (t1 != null)
+					if (wedgeType != null)
 					{
 
-						if (t1.Equals(wedgetype.crescendo))
+						if (wedgeType.Equals(wedgetype.crescendo))
 						{
 							if (wedge1.divided)
 							{
@@ -1163,7 +1163,7 @@ namespace WelteRix.viewers
                             measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xCrescStart, yCresc + dis, xCrescEnd, yCresc + (LENGHT_CRESCENDO / 2), NORMAL_LINE_WIDTH));
 
 						}
-						if (t1.Equals(wedgetype.diminuendo))
+						if (wedgeType.Equals(wedgetype.diminuendo))
 						{
 
                             measureCacheDrawingOperations.getDrawLineList().Add(new drawLine(xCrescStart, yCresc - (LENGHT_CRESCENDO / 2), xCrescEnd, yCresc - dis, NORMAL_LINE_WIDTH));
@@ -1220,7 +1220,7 @@ namespace WelteRix.viewers
             if (symbol != null)
             {
                 measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                    symbol, startX, yAbsolute, FONT_SIZE_OCTAVE_SHIFTS, NORMAL_TEXT_WIDTH, TypefaceCanvas.NORMAL));
+                    symbol, startX, yAbsolute, FONT_SIZE_OCTAVE_SHIFTS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
             }
 
 			if (!octaveShift1.divided)
@@ -1235,14 +1235,14 @@ namespace WelteRix.viewers
 		{
 			measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                 musicFontCharacterFinder.getCharacterSegno(), measureX - (SEPARATION_LINES_IN_STAFF * 0.8f), 
-                    (float)(measureY - (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2)), FONT_SIZE_SEGNO, NORMAL_TEXT_WIDTH, 0));
+                    (measureY - (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2)), FONT_SIZE_SEGNO, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 		}
 
 		private void drawCoda(float measureX, float measureY)
 		{
 			measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                 musicFontCharacterFinder.getCharacterCoda(), measureX - (SEPARATION_LINES_IN_STAFF * 0.8f),
-                    (float)(measureY - (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2)), FONT_SIZE_CODA, CODA_TEXT_WIDTH, 0));
+                    (measureY - (musicXMLGraphicsCalculator.getSEPARATION_LINES_IN_STAFF() * 2)), FONT_SIZE_CODA, CODA_TEXT_WIDTH, TextAlignCanvas.LEFT));
 		}
 
 		private void drawTempoMark(metronome metronome1, string wordsTempo, float measureX, float measureY)
@@ -1345,11 +1345,11 @@ namespace WelteRix.viewers
                 float noteSize = FONT_SIZE_NOTE_TYPES;
                 if (note.isGraceNote())
                 {
-                    noteSize *= 0.6f;
+                    noteSize *= (float)Constants.FACTOR_GRACE;
                 }
 
                 measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                    symbol, (float)(measureX + (float)note.defaultx), (float)(measureY - (float)note.defaulty),
+                    symbol, measureX + (float)note.defaultx, measureY - (float)note.defaulty,
                     noteSize, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
             }
@@ -1371,8 +1371,8 @@ namespace WelteRix.viewers
 		private void drawLinesOver(note note, float measureX, float measureY)
 		{
 
-			float x1 = (float)(measureX + (float)note.defaultx) + (musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2) - (LINES_NOTES_OVER_STAFF_LENGHT / 2);
-			float x2 = (float)(measureX + (float)note.defaultx) + (musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2) + (LINES_NOTES_OVER_STAFF_LENGHT / 2);
+			float x1 = (measureX + (float)note.defaultx) + (musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2) - (LINES_NOTES_OVER_STAFF_LENGHT / 2);
+			float x2 = (measureX + (float)note.defaultx) + (musicXMLGraphicsCalculator.getNEGRA_WIDTH() / 2) + (LINES_NOTES_OVER_STAFF_LENGHT / 2);
 
 			int loops;
 
@@ -1485,11 +1485,11 @@ namespace WelteRix.viewers
 					{
 
 						float startLineX = (float)glissando.xMeasure + (float)glissando.defaultx;
-						float startLineY = (float)measureY - (float)glissando.defaulty;
+						float startLineY = measureY - (float)glissando.defaulty;
                         PointF startPoint = new PointF(startLineX, startLineY);
 
 						float endLineX = (float)glissando.xLineEnd;
-						float endLineY = (float)measureY - (float)otherGlissando.defaulty;
+						float endLineY = measureY - (float)otherGlissando.defaulty;
                         PointF endPoint = new PointF(endLineX, endLineY);
 
 						drawGlissandoWithPoints(startPoint, endPoint);
@@ -1499,11 +1499,11 @@ namespace WelteRix.viewers
 					{
 
 						float startLineX = (float)glissando.xMeasure + (float)glissando.defaultx - musicXMLGraphicsCalculator.getNEGRA_WIDTH();
-						float startLineY = (float)measureY - (float)glissando.defaulty;
+						float startLineY = measureY - (float)glissando.defaulty;
                         PointF startPoint = new PointF(startLineX, startLineY);
 
 						float endLineX = (float)glissando.xLineStart;
-						float endLineY = (float)measureY - (float)otherGlissando.defaulty;
+						float endLineY = measureY - (float)otherGlissando.defaulty;
                         PointF endPoint = new PointF(endLineX, endLineY);
 
 						drawGlissandoWithPoints(startPoint, endPoint);
@@ -1544,7 +1544,7 @@ namespace WelteRix.viewers
 			double width = Math.Sqrt((deltaX * deltaX) + (deltaY * deltaY)) - musicXMLGraphicsCalculator.getNEGRA_WIDTH();
 
             measureCacheDrawingOperations.getDrawRotatedGlissandoList().Add(new drawRotatedGlissando(angRad, width, startPoint,
-                musicFontCharacterFinder.getCharacterGlissando(), FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TypefaceCanvas.NORMAL));
+                musicFontCharacterFinder.getCharacterGlissando(), FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 		}
 
@@ -1639,7 +1639,7 @@ namespace WelteRix.viewers
 				{
 					measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                         symbol, (float)(measureX + xDeltaDefault), (float)(measureY - yDeltaDefault),
-                        FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, 0));
+                        FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 				}
 
@@ -1655,8 +1655,8 @@ namespace WelteRix.viewers
 			if (symbol != null)
 			{
 				measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
-                    symbol, (float)(measureX + (float)fermata1.defaultx), (float)(measureY - (float)fermata1.defaulty),
-                    FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, 0));
+                    symbol, measureX + (float)fermata1.defaultx, measureY - (float)fermata1.defaulty,
+                    FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 			}
 
 		}
@@ -1719,7 +1719,7 @@ namespace WelteRix.viewers
 				if (articulations.ItemsElementName[i] == ItemsChoiceType4.staccatissimo)
 				{
 
-					fontSize *= CODA_TEXT_WIDTH;
+					fontSize *= 0.7f;
 
 					string newArticulation = "staccatissimo" + stemTipo;
 					symbol = musicFontCharacterFinder.getCharacterArticulations(newArticulation);
@@ -1748,7 +1748,7 @@ namespace WelteRix.viewers
 
 					measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                         symbol, (float)(measureX + xDeltaDefault), (float)(measureY - yDeltaDefault),
-                        fontSize, NORMAL_TEXT_WIDTH, 0));
+                        fontSize, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 				}
 
@@ -1853,7 +1853,7 @@ namespace WelteRix.viewers
 				{
 					measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                         symbol, (float)(measureX + xDeltaDefault), (float)(measureY - yDeltaDefault),
-                        FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, 0));
+                        FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 				}
 
 			}
@@ -1917,7 +1917,7 @@ namespace WelteRix.viewers
 				}
                 measureCacheDrawingOperations.getDrawTextForteSymbolList().Add(new drawTextForteSymbol(
                     symbol, (float)measureX + (float)arpeggiate1.defaultx, (float)measureY - yActual,
-                    FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, 0));
+                    FONT_SIZE_NOTATIONS, NORMAL_TEXT_WIDTH, TextAlignCanvas.LEFT));
 
 			}
 
@@ -2043,8 +2043,8 @@ namespace WelteRix.viewers
 
 							if (note.isGraceNote())
 							{
-								fontSize = FONT_SIZE_CHORCHEAS * 0.6f;
-								beamHookVerticalSeparation = BEAM_HOOK_VERTICAL_SEPARATION * 0.6f;
+								fontSize = FONT_SIZE_CHORCHEAS * (float)Constants.FACTOR_GRACE;
+								beamHookVerticalSeparation = BEAM_HOOK_VERTICAL_SEPARATION * (float)Constants.FACTOR_GRACE;
 							}
 
 							float actX = measureX + (float)note.defaultx + xDeltaBeamHook;
