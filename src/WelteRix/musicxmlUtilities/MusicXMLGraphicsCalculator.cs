@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using WelteRix.utilities;
+using WelteRix.midi;
 using SkiaSharp;
 using System.Linq;
 using WelteRix.viewers;
@@ -51,7 +52,7 @@ namespace WelteRix.musicxmlUtilities
         private MusicXMLDataReader musicXMLDataReader;
         private MusicXMLDataWriter musicXMLDataWriter;
 
-        private double divisionsUsed = 480; //We are going to use 480 dots per quarter note
+        private double divisionsUsed = Constants.TQN; //We are going to use 480 dots per quarter note
 
         private List<double> durationsMeasures;
         private List<direction> tempos;
@@ -480,7 +481,7 @@ namespace WelteRix.musicxmlUtilities
                                                 if (itemsChoiceType7 == ItemsChoiceType7.metronome)
                                                 {
                                                     metronome metronome = (metronome)directiontype.Items[k];
-                                                    metronome.defaulty = 30;
+                                                    metronome.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                                     insertObject(durAcumuladaLocal, metronome, measureRepresentation);
 
                                                 }
@@ -518,11 +519,11 @@ namespace WelteRix.musicxmlUtilities
 
                                                     if (actual.Equals(abovebelow.above))
                                                     {
-                                                        octaveShift.defaulty = 30;
+                                                        octaveShift.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                                     }
                                                     else
                                                     {
-                                                        octaveShift.defaulty = (decimal)(-getStaffLenght() - 30);
+                                                        octaveShift.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                                                     }
 
                                                     octaveShift.stave = (short)i;
@@ -540,11 +541,11 @@ namespace WelteRix.musicxmlUtilities
                                                             empty empty = (empty)obj2;
                                                             if (actual.Equals(abovebelow.above))
                                                             {
-                                                                empty.defaulty = 30;
+                                                                empty.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                                             }
                                                             else
                                                             {
-                                                                empty.defaulty = (decimal)(-getStaffLenght() - 30);
+                                                                empty.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                                                             }
                                                             insertObject(durAcumuladaLocal, empty, measureRepresentation);
                                                         }
@@ -555,11 +556,11 @@ namespace WelteRix.musicxmlUtilities
                                                     wedge wedge = (wedge)directiontype.Items[k];
                                                     if (actual.Equals(abovebelow.above))
                                                     {
-                                                        wedge.defaulty = 30;
+                                                        wedge.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                                     }
                                                     else
                                                     {
-                                                        wedge.defaulty = (decimal)(-getStaffLenght() - 30);
+                                                        wedge.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                                                     }
                                                     wedge.stave = (short)i;
                                                     wedge.offset = direction.offset;
@@ -589,11 +590,11 @@ namespace WelteRix.musicxmlUtilities
                                                     pedal pedal = (pedal)directiontype.Items[k];
                                                     if (actual.Equals(abovebelow.above))
                                                     {
-                                                        pedal.defaulty = 30;
+                                                        pedal.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                                     }
                                                     else
                                                     {
-                                                        pedal.defaulty = (decimal)(-getStaffLenght() - 30);
+                                                        pedal.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                                                     }
                                                     insertObject(durAcumuladaLocal, pedal, measureRepresentation);
                                                 }
@@ -672,7 +673,7 @@ namespace WelteRix.musicxmlUtilities
                                 if (noteCheck != null && noteCheck.isRest())
                                 {
                                     noteCheck.setRestMeasure(yesno.yes);
-                                    noteCheck.defaulty = -15;
+                                    noteCheck.defaulty = -(decimal)REST_MEASURE_POSITION;
                                 }
                             }
                             measureRepresentation.setMeasureDuration(Math.Max(measureRepresentation.getMeasureDuration(), tempDur));
@@ -699,11 +700,11 @@ namespace WelteRix.musicxmlUtilities
         {
             if (above)
             {
-                word.defaulty = 30;
+                word.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
             }
             else
             {
-                word.defaulty = (decimal)(-getStaffLenght() - 30);
+                word.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
             }
         }
 
@@ -867,7 +868,7 @@ namespace WelteRix.musicxmlUtilities
                     }
                     for (int i = 1; i <= staves; i++)
                     {
-                        key generic = musicXMLDataWriter.createKey(0, "major");
+                        key generic = musicXMLDataWriter.createKey(0, MusicXMLConstants.major);
                         if (staves == 1 || initial.key.Length == 0)
                         {
                             generic.number = null;
@@ -943,7 +944,7 @@ namespace WelteRix.musicxmlUtilities
                     scorepartwisePartMeasure measure = part.measure[measureN];
                     if (measure.Items != null)
                     {
-                        double temp = 0;
+                        double durAcumulada = 0;
                         for (int j = 0; j < measure.Items.Length; j++)
                         {
                             object obj = measure.Items[j];
@@ -952,23 +953,23 @@ namespace WelteRix.musicxmlUtilities
                                 note note = (note)obj;
                                 if (note.getDuration() != null && !note.hasChord())
                                 {
-                                    temp += getDivisionEquivalent((double)note.getDuration().Value, actualDivisions);
+                                    durAcumulada += getDivisionEquivalent((double)note.getDuration().Value, actualDivisions);
                                 }
                                 if (note.getUnpitched() != null)
                                 {
-                                    unpitched unpitched = (unpitched)note.getUnpitched();
+                                    unpitched unpitched = note.getUnpitched();
                                     unpitched.track = i;
                                 }
                             }
                             if (obj.GetType() == typeof(backup))
                             {
                                 backup backup = (backup)obj;
-                                temp -= getDivisionEquivalent((double)backup.duration, actualDivisions);
+                                durAcumulada -= getDivisionEquivalent((double)backup.duration, actualDivisions);
                             }
                             if (obj.GetType() == typeof(forward))
                             {
                                 forward forward = (forward)obj;
-                                temp += getDivisionEquivalent((double)forward.duration, actualDivisions);
+                                durAcumulada += getDivisionEquivalent((double)forward.duration, actualDivisions);
                             }
                             if (obj.GetType() == typeof(direction))
                             {
@@ -976,7 +977,7 @@ namespace WelteRix.musicxmlUtilities
                                 if (direction.sound != null && !direction.sound.isNullTempo())
                                 {
                                     direction.sound.measureN = measureN;
-                                    insertTempo(direction, temp);
+                                    insertTempo(direction, durAcumulada);
                                 }
                             }
                             if (obj.GetType() == typeof(sound))
@@ -985,7 +986,7 @@ namespace WelteRix.musicxmlUtilities
                                 sound sound = (sound)obj;
                                 directionSound.sound = sound;
                                 sound.measureN = measureN;
-                                insertTempo(directionSound, temp);
+                                insertTempo(directionSound, durAcumulada);
                             }
                             if (obj.GetType() == typeof(attributes))
                             {
@@ -1021,7 +1022,7 @@ namespace WelteRix.musicxmlUtilities
                     scorepartwisePartMeasure measure = part.measure[0];
                     if (measure.Items != null)
                     {
-                        direction tempoDirection = musicXMLDataWriter.createTempo(120);
+                        direction tempoDirection = musicXMLDataWriter.createTempo(MIDIConstants.defaultTempoBPM);
                         if (measureRepresentations.Count > 0 && tempoDirection.directiontype != null)
                         {
                             foreach (directiontype directiontype in tempoDirection.directiontype)
@@ -1033,7 +1034,7 @@ namespace WelteRix.musicxmlUtilities
                                     if (itemsChoiceType7 == ItemsChoiceType7.metronome)
                                     {
                                         metronome metronome = (metronome)directiontype.Items[k];
-                                        metronome.defaulty = 30;
+                                        metronome.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                                         insertObject(0, metronome, measureRepresentations[0]);
                                     }
                                 }
@@ -1368,36 +1369,36 @@ namespace WelteRix.musicxmlUtilities
             title.valign = topbottom.top;
             title.justify = leftcenterright.center;
             title.fontsize = 35;
-            creditsFinal.Add(createCredit(title, "title"));
+            creditsFinal.Add(createCredit(title, MusicXMLConstants.creditTitle));
 
             formattedtext subTitle = musicXMLDataReader.getSubTitle();
             subTitle.defaulty = 140 + 40 * countNewLineOcurrences(title.Value);
             subTitle.valign = topbottom.top;
             subTitle.justify = leftcenterright.center;
             subTitle.fontsize = 20;
-            creditsFinal.Add(createCredit(subTitle, "subtitle"));
+            creditsFinal.Add(createCredit(subTitle, MusicXMLConstants.creditSubTitle));
 
             formattedtext composer = musicXMLDataReader.getComposer();
             composer.defaulty = 140;
             composer.fontsize = FONT_SIZE_WORDS;
             composer.valign = topbottom.top;
             composer.justify = leftcenterright.right;
-            creditsFinal.Add(createCredit(composer, "composer"));
+            creditsFinal.Add(createCredit(composer, MusicXMLConstants.creditComposer));
 
             formattedtext poet = musicXMLDataReader.getPoet();
             poet.defaulty = 140;
             poet.valign = topbottom.top;
             poet.justify = leftcenterright.left;
             poet.fontsize = FONT_SIZE_WORDS;
-            creditsFinal.Add(createCredit(poet, "lyricist"));
+            creditsFinal.Add(createCredit(poet, MusicXMLConstants.creditLyricist));
 
             formattedtext rights = musicXMLDataReader.getRights();
             rights.defaulty = 40.386m;
-            rights.fontsize = 14;
+            rights.fontsize = MusicXMLConstants.DEFAULT_COPYRIGHT_FONT_SIZE;
             rights.valign = topbottom.bottom;
             rights.justify = leftcenterright.center;
             rights.fontsize = FONT_SIZE_WORDS;
-            creditsFinal.Add(createCredit(rights, "rights"));
+            creditsFinal.Add(createCredit(rights, MusicXMLConstants.creditRights));
 
             scorePartwise.credit = creditsFinal.ToArray();
             scorePartwise.work = null;
@@ -1738,11 +1739,11 @@ namespace WelteRix.musicxmlUtilities
             {
                 if (octaveShift.size != null)
                 {
-                    if (int.Parse(octaveShift.size) == 8)
+                    if (int.Parse(octaveShift.size) == MusicXMLConstants.oct_8)
                     {
                         initial = 7;
                     }
-                    if (int.Parse(octaveShift.size) == SEPARATION_NOTATIONS_NOTES)
+                    if (int.Parse(octaveShift.size) == MusicXMLConstants.oct_15)
                     {
                         initial = 14;
                     }
@@ -1880,7 +1881,7 @@ namespace WelteRix.musicxmlUtilities
 
                     if (note.isGraceNote())
                     {
-                        notesWidth = MINIMUN_NOTES_WIDTH * 0.6;
+                        notesWidth = MINIMUN_NOTES_WIDTH * Constants.FACTOR_GRACE;
                     }
                     if (lastStave != note.stave)
                     {
@@ -1890,7 +1891,7 @@ namespace WelteRix.musicxmlUtilities
                     double distance = noteDefY - lastDefY;
                     if (Math.Abs(distance) <= 5 && lastStave == note.stave)
                     {
-                        notesWidth += 12.5;
+                        notesWidth += NEGRA_WIDTH;
                     }
 
                     if (note.accidental != null)
@@ -1942,7 +1943,7 @@ namespace WelteRix.musicxmlUtilities
             {
                 if (accidental.Value.Equals(accidentalvalue.flatflat))
                 {
-                    return REST_WHOLE_WIDTH;
+                    return 12f;
                 }
             }
             return ACCIDENTAL_WIDTH;
@@ -2108,7 +2109,7 @@ namespace WelteRix.musicxmlUtilities
             updateXCoordinatesCredits();
             double xMeasureStart = getStartLeftMargin(scorePartwise);
             double yMeasure = 200;
-            double lineWidth = pageWidth - xMeasureStart - 60;
+            double lineWidth = pageWidth - xMeasureStart - MusicXMLConstants.DEFAULT_RIGHT_MARGIN;
             double longitudeInLine = 0;
 
             musicXMLDataReader = new MusicXMLDataReader(scorePartwise);
@@ -2144,8 +2145,8 @@ namespace WelteRix.musicxmlUtilities
                         measureRepresentationsInLine = new List<MeasureRepresentation>();
                         firstInLine = true;
 
-                        xMeasureStart = 80;
-                        lineWidth = pageWidth - xMeasureStart - 60;
+                        xMeasureStart = MusicXMLConstants.DEFAULT_LEFT_MARGIN;
+                        lineWidth = pageWidth - xMeasureStart - MusicXMLConstants.DEFAULT_RIGHT_MARGIN;
                         longitudeInLine = 0;
                     }
                 }
@@ -2247,7 +2248,7 @@ namespace WelteRix.musicxmlUtilities
         {
             double startGroupSymbol = getMaxGroupSymbol(scorePartwise);
 
-            double initialMargin = 110;
+            double initialMargin = MusicXMLConstants.DEFAULT_START_LEFT_MARGIN;
             if (scorePartwise.partlist != null)
             {
                 foreach (scorepart part in scorePartwise.partlist.getScoreParts())
@@ -2264,7 +2265,7 @@ namespace WelteRix.musicxmlUtilities
                 }
             }
 
-            return Math.Min(initialMargin, 300);
+            return Math.Min(initialMargin, MusicXMLConstants.MAXIMUM_START_LEFT_MARGIN);
         }
 
         public double getMaxGroupSymbol(scorepartwise scorePartwise)
@@ -2487,7 +2488,7 @@ namespace WelteRix.musicxmlUtilities
                         if (ending != null)
                         {
                             ending.defaultx = (decimal)x;
-                            ending.defaulty = 30;
+                            ending.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                             updateEnding(ending, starts, xMeasures, xMeasure, xMeasureStart, localWidth);
                         }
                     }
@@ -2645,11 +2646,11 @@ namespace WelteRix.musicxmlUtilities
                     formattedtext formattedtext = (formattedtext)formattedTexts[i];
                     if (formattedtext.defaulty > 0)
                     {
-                        formattedtext.defaulty = 30;
+                        formattedtext.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                     }
                     else
                     {
-                        formattedtext.defaulty = (decimal)(-getStaffLenght() - 30);
+                        formattedtext.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                     }
                 }
                 if (formattedTexts[i].GetType() == typeof(metronome))
@@ -2657,11 +2658,11 @@ namespace WelteRix.musicxmlUtilities
                     metronome metronome = (metronome)formattedTexts[i];
                     if (metronome.defaulty > 0)
                     {
-                        metronome.defaulty = 30;
+                        metronome.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                     }
                     else
                     {
-                        metronome.defaulty = (decimal)(-getStaffLenght() - 30);
+                        metronome.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                     }
                 }
             }
@@ -2729,22 +2730,22 @@ namespace WelteRix.musicxmlUtilities
                 {
                     if (formattedtext.defaulty > maxPos)
                     {
-                        formattedtext.defaulty = 30;
+                        formattedtext.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                     }
                     if (formattedtext.defaulty < minPos)
                     {
-                        formattedtext.defaulty = (decimal)(-getStaffLenght() - 30);
+                        formattedtext.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                     }
                 }
                 if (metronome != null)
                 {
                     if (metronome.defaulty > maxPos)
                     {
-                        metronome.defaulty = 30;
+                        metronome.defaulty = (decimal)SEPARATION_OBJECTS_STAFF;
                     }
                     if (metronome.defaulty < minPos)
                     {
-                        metronome.defaulty = (decimal)(-getStaffLenght() - 30);
+                        metronome.defaulty = (decimal)(-getStaffLenght() - SEPARATION_OBJECTS_STAFF);
                     }
                 }
 
