@@ -3207,7 +3207,7 @@ namespace WelteRix.musicxmlUtilities
                             lastAccidentalPosition = (double)note.defaulty;
                         }
 
-                        float accidentalWidth = (float)getAccidentalWidth(note.accidental);
+                        float accidentalWidth = getAccidentalWidth(note.accidental);
                         double aw = ((accidentalWidth + NOTE_SEPARATION_ACCIDENTAL) * totalAccidentals);
 
                         double acw = ((accidentalWidth + NOTE_SEPARATION_ACCIDENTAL) * (totalAccidentals - 1));
@@ -3306,9 +3306,9 @@ namespace WelteRix.musicxmlUtilities
             if (totalAccidentalsAdded > 0)
             {
 
-                for (int i3 = 0; i3 < data.Count; i3++)
+                for (int i = 0; i < data.Count; i++)
                 {
-                    object obj = data[i3];
+                    object obj = data[i];
                     if (obj.GetType() == typeof(note))
                     {
 
@@ -3398,7 +3398,7 @@ namespace WelteRix.musicxmlUtilities
                                 {
                                     postGraceNote = true;
                                 }
-                                if (indexTemp >= 8 || secondNote.isRest() || secondNote.getStaffN() != note.getStaffN() || postGraceNote != prevGraceNote || secondNote.voice != note.voice)
+                                if (indexTemp >= MusicXMLConstants.indexQuarter || secondNote.isRest() || secondNote.getStaffN() != note.getStaffN() || postGraceNote != prevGraceNote || secondNote.voice != note.voice)
                                 {
                                     stopIndex = i;
 
@@ -3488,16 +3488,16 @@ namespace WelteRix.musicxmlUtilities
 
                 int indexType = MusicXMLConstants.musicXMLTypes.IndexOf(minYListNote.type.Value);
 
-                int corcheaNumer = 8 - indexType;
+                int corcheaNumer = MusicXMLConstants.indexQuarter - indexType;
 
-                if (indexType <= 9 && indexType >= 0)
+                if (indexType <= MusicXMLConstants.indexHalf && indexType >= 0)
                 {
                     if (stemValue.Equals(stemvalue.up))
                     {
                         double graceRelativeSize = 1;
                         if (minYListNote.isGraceNote())
                         {
-                            graceRelativeSize = 0.6;
+                            graceRelativeSize = Constants.FACTOR_GRACE;
                         }
 
                         if (leftExtreme == (double)minYListNote.defaultx)
@@ -3509,7 +3509,7 @@ namespace WelteRix.musicxmlUtilities
                             minYListNote.xAddStick = 0;
                         }
                         minYListNote.yAddStick = (((double)maxYListNote.defaulty) + LENGHT_NOTES_VERTICAL_LINE - (double)minYListNote.defaulty) * graceRelativeSize;
-                        if (indexType < 8 && startIndex == endIndex)
+                        if (indexType < MusicXMLConstants.indexQuarter && startIndex == endIndex)
                         {
                             minYListNote.corcheas = corcheaNumer;
                         }
@@ -3519,7 +3519,7 @@ namespace WelteRix.musicxmlUtilities
                         double graceRelativeSize = 1;
                         if (maxYListNote.isGraceNote())
                         {
-                            graceRelativeSize = 0.6;
+                            graceRelativeSize = Constants.FACTOR_GRACE;
                         }
 
                         if (rigthExtreme == (double)maxYListNote.defaultx)
@@ -3531,7 +3531,7 @@ namespace WelteRix.musicxmlUtilities
                             maxYListNote.xAddStick = NEGRA_WIDTH * graceRelativeSize;
                         }
                         maxYListNote.yAddStick = (((double)minYListNote.defaulty) - LENGHT_NOTES_VERTICAL_LINE - (double)maxYListNote.defaulty) * graceRelativeSize;
-                        if (indexType < 8 && startIndex == endIndex)
+                        if (indexType < MusicXMLConstants.indexQuarter && startIndex == endIndex)
                         {
                             maxYListNote.corcheas = corcheaNumer;
                         }
@@ -3560,7 +3560,7 @@ namespace WelteRix.musicxmlUtilities
 
 
             float baseX = (float)baseNote.defaultx;
-            double? xa = (double?)baseNote.xAddStick;
+            double? xa = baseNote.xAddStick;
             float baseXT = (float)(baseX + xa.Value);
             float baseY = (float)baseNote.defaulty;
 
@@ -3570,7 +3570,7 @@ namespace WelteRix.musicxmlUtilities
             for (int i = 0; i < maxLists.Count; i++)
             {
                 double localBaseX = (double)maxLists[i].defaultx;
-                xa = (double?)maxLists[i].xAddStick;
+                xa = maxLists[i].xAddStick;
                 float localXT = (float)(localBaseX + xa.Value);
                 float localY = (float)maxLists[i].defaulty;
                 float dX = localXT - baseXT;
@@ -3613,18 +3613,18 @@ namespace WelteRix.musicxmlUtilities
                 for (int i = 0; i < maxLists.Count; i++)
                 {
                     double localBaseX = (double)maxLists[i].defaultx;
-                    xa = (double?)maxLists[i].xAddStick;
+                    xa = maxLists[i].xAddStick;
                     double localX = localBaseX + xa.Value;
                     double m = min;
                     double baseXDouble = (double)baseNote.defaultx;
-                    xa = (double?)baseNote.xAddStick;
+                    xa = baseNote.xAddStick;
                     double baseXTDouble = baseXDouble + xa.Value;
                     double yaddition = m * (localX - baseXTDouble) + (double)baseNote.defaulty;
                     yaddition += order * LENGHT_NOTES_VERTICAL_LINE;
                     double graceRelativeSize = 1;
                     if (maxLists[i].isGraceNote())
                     {
-                        graceRelativeSize = 0.6;
+                        graceRelativeSize = Constants.FACTOR_GRACE;
                     }
                     maxLists[i].yAddStick = ((yaddition - (double)(maxLists[i].defaulty))) * graceRelativeSize;
                 }
@@ -3690,7 +3690,7 @@ namespace WelteRix.musicxmlUtilities
                     double offSetY = BEAM_HOOK_VERTICAL_SEPARATION;
                     if (notes[index][0].isGraceNote())
                     {
-                        offSetY *= 0.6;
+                        offSetY *= Constants.FACTOR_GRACE;
                     }
 
                     for (int i = mid; i < mid3; i++)
@@ -3805,12 +3805,12 @@ namespace WelteRix.musicxmlUtilities
 
         private int getBeamsNote(note note)
         {
-            return Math.Max(0, 8 - getIndexTypeNote(note));
+            return Math.Max(0, MusicXMLConstants.indexQuarter - getIndexTypeNote(note));
         }
 
         private int getIndexTypeNote(note note)
         {
-            int result = 8;
+            int result = MusicXMLConstants.indexQuarter;
             if (note.type != null)
             {
                 result = MusicXMLConstants.musicXMLTypes.IndexOf(note.type.Value);
@@ -3867,7 +3867,7 @@ namespace WelteRix.musicxmlUtilities
                         if (obj.GetType() == typeof(arpeggiate))
                         {
                             arpeggiate arpeggiate = (arpeggiate)obj;
-                            arpeggiate.defaultx = (decimal)(getXStartNoteBeforeAccidental(notes) - 8.333333015441895);
+                            arpeggiate.defaultx = (decimal)(getXStartNoteBeforeAccidental(notes) - 8.333333f);
                             arpeggiate.defaulty = (decimal)(yExtremeDown);
                             arpeggiate.stick = yExtremeUp - yExtremeDown;
                         }
@@ -4308,7 +4308,7 @@ namespace WelteRix.musicxmlUtilities
             float xd = x2 - x1;
             float yd = y2 - y1;
             float ut = Math.Min(50f, (float)Math.Sqrt(xd * xd + yd * yd) / 4);
-            ut = Math.Max((float)4f, ut);
+            ut = Math.Max(4f, ut);
             if (orientationUp)
             {
                 ut *= -1;
