@@ -1,4 +1,6 @@
 using WelteRix.sf2;
+using WelteRix.midi;
+using WelteRix.utilities;
 using WelteRix.viewers;
 using SkiaSharp;
 using System;
@@ -245,7 +247,7 @@ namespace WelteRix.musicxmlUtilities
             int numberNote = getMidiUnpitchedNote(note.instrument, track);
             String character = musicFontCharacterFinder.getCharacterPercussion(numberNote);
             if (character == null)
-                character = musicFontCharacterFinder.getCharacterPercussion(27);
+                character = musicFontCharacterFinder.getCharacterPercussion(MIDIConstants.firsPercussionInstrument);
             if (note.type != null)
             {
                 int idx = MusicXMLConstants.musicXMLTypes.IndexOf(note.type.Value);
@@ -646,7 +648,7 @@ namespace WelteRix.musicxmlUtilities
 
         public int getTempoValue(int value)
         {
-            return 50+value;
+            return Constants.MIN_PLAY_SPEED+value;
         }
 
         public int getIndexProgram(List<Preset> presetsAsosiated, scorepart scorePart, SF2 sf2)
