@@ -41,7 +41,7 @@ namespace WelteRix.midiTools
                 ticksPerQuarter = (short)midiFile.getTimeDivisions();
             }
 
-            double minimalDuration = getMinimalDuration(ticksPerQuarter, 4);
+            double minimalDuration = getMinimalDuration(ticksPerQuarter, MusicXMLConstants.index64);
             double requiredMinimalDuration = getMinimalDuration(ticksPerQuarter, indexPresition);
 
             List<time> times = new List<time>();
@@ -148,7 +148,7 @@ namespace WelteRix.midiTools
                             {
                                 note activeNote = notesOffBeforeRest[i2];
 
-                                double roundedDuration = getRoundedDuration((double)activeNote.getDuration().Value, ticksPerQuarter, 4);
+                                double roundedDuration = getRoundedDuration((double)activeNote.getDuration().Value, ticksPerQuarter, MusicXMLConstants.index64);
                                 double sobrante = (double)activeNote.getDuration().Value - roundedDuration;
                                 double addAcum = tickAcum - durAcumuladaBeforeRest[i2] + (double)activeNote.getDuration().Value;
 
@@ -161,14 +161,14 @@ namespace WelteRix.midiTools
                                     decimal durPitch = (decimal)roundedDuration;
                                     if (activeNote.getDuration() < ticksPerQuarter)
                                     {
-                                        durPitch = (decimal)Math.Min(getRoundedDuration(addAcum, ticksPerQuarter, 4), (double)ticksPerQuarter);
+                                        durPitch = (decimal)Math.Min(getRoundedDuration(addAcum, ticksPerQuarter, MusicXMLConstants.index64), (double)ticksPerQuarter);
                                     }
                                     dataWriter.setDuration(activeNote, durPitch);
                                 }
                                 else if (sobrante > 0)
                                 {
-                                    double nextDuration1 = getRoundedDurationWithDots((double)activeNote.getDuration().Value, ticksPerQuarter, 4, 1);
-                                    double nextDuration2 = getRoundedDurationWithDots((double)activeNote.getDuration().Value, ticksPerQuarter, 4, 2);
+                                    double nextDuration1 = getRoundedDurationWithDots((double)activeNote.getDuration().Value, ticksPerQuarter, MusicXMLConstants.index64, 1);
+                                    double nextDuration2 = getRoundedDurationWithDots((double)activeNote.getDuration().Value, ticksPerQuarter, MusicXMLConstants.index64, 2);
                                     double staccatoDuration = nextDuration1 * 2;
 
                                     if (staccatoDuration <= addAcum && nextDuration1 <= ticksPerQuarter) //Staccato en la nota
@@ -670,7 +670,7 @@ namespace WelteRix.midiTools
                             duracion = (double)getLongestDuration(curMeasure, j);
                             measureSeparated = duracion;
 
-                            duracionTime = getRoundedDuration(Math.Min(duracion, measureDuration - actualMeasureDurationAcum), ticksPerQuarter, 4);
+                            duracionTime = getRoundedDuration(Math.Min(duracion, measureDuration - actualMeasureDurationAcum), ticksPerQuarter, MusicXMLConstants.index64);
                             measurePosSeparated = dataWriter.getFinalIndex(curMeasure, j, duracionTime);
                             splitAsChord = false;
                         }
@@ -850,7 +850,7 @@ namespace WelteRix.midiTools
         private double getMinimalDuration(int ticksPerQuarter, int indexPresition)
         {
             double initialDuration = ticksPerQuarter;
-            for (int i = 8; i > indexPresition; i--)
+            for (int i = MusicXMLConstants.indexQuarter; i > indexPresition; i--)
             {
                 initialDuration = initialDuration / 2;
             }
@@ -992,7 +992,7 @@ namespace WelteRix.midiTools
         private double getRoundedDuration(double duration, int ticksPerQuarter, int indexPresition)
         {
             double nextDuration = ticksPerQuarter;
-            for (int i = 8; i > indexPresition; i--)
+            for (int i = MusicXMLConstants.indexQuarter; i > indexPresition; i--)
             {
                 nextDuration = nextDuration / 2;
             }
@@ -1011,7 +1011,7 @@ namespace WelteRix.midiTools
         private double getRoundedDurationWithDots(double duration, int ticksPerQuarter, int indexPresition, int dots)
         {
             double nextDuration = ticksPerQuarter;
-            for (int i = 8; i > indexPresition; i--)
+            for (int i = MusicXMLConstants.indexQuarter; i > indexPresition; i--)
             {
                 nextDuration = nextDuration / 2;
             }
