@@ -1,4 +1,6 @@
 using WelteRix.sf2;
+using WelteRix.midi;
+using WelteRix.utilities;
 using WelteRix.viewers;
 using SkiaSharp;
 using System;
@@ -43,7 +45,7 @@ namespace WelteRix.musicxmlUtilities
                 </credit-words>
             </credit>
             */
-            formattedtext result = getCreditType("title");
+            formattedtext result = getCreditType(MusicXMLConstants.creditTitle);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.center);
             if (result == null && scorepartwise1.work != null && scorepartwise1.work.worktitle != null)
@@ -64,7 +66,7 @@ namespace WelteRix.musicxmlUtilities
                 </credit-words>
             </credit>
             */
-            formattedtext result = getCreditType("subtitle");
+            formattedtext result = getCreditType(MusicXMLConstants.creditSubTitle);
             if (result == null)
                 result = getCreditWordWithParams(2, topbottom.top, leftcenterright.center);
             if (result == null && scorepartwise1.work != null && scorepartwise1.work.worknumber != null && scorepartwise1.credit == null) {
@@ -78,16 +80,16 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getComposer()
         {
-            formattedtext result = getCreditType("composer");
+            formattedtext result = getCreditType(MusicXMLConstants.creditComposer);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.right);
             if (result == null)
-                result = getCreatorWithType("composer");
+                result = getCreatorWithType(MusicXMLConstants.creditComposer);
             if (result == null)
                 result = createFormatedText("");
 
             // Si existe opusnumber, se añade también
-            formattedtext opusNumber = getCreditType("opus number");
+            formattedtext opusNumber = getCreditType(MusicXMLConstants.creditOpus);
             if(opusNumber != null)
                 result = createFormatedText(result.Value + "\n" + opusNumber.Value);
             return result;
@@ -95,11 +97,11 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getPoet()
         {
-            formattedtext result = getCreditType("lyricist");
+            formattedtext result = getCreditType(MusicXMLConstants.creditLyricist);
             if (result == null)
                 result = getCreditWordWithParams(1, topbottom.top, leftcenterright.left);
             if (result == null)
-                result = getCreatorWithType("lyricist");
+                result = getCreatorWithType(MusicXMLConstants.creditLyricist);
             if (result == null)
                 result = createFormatedText("");
             return result;
@@ -107,7 +109,7 @@ namespace WelteRix.musicxmlUtilities
 
         public formattedtext getRights()
         {
-            formattedtext result = getCreditType("rights");
+            formattedtext result = getCreditType(MusicXMLConstants.creditRights);
             if(result == null && scorepartwise1.identification!=null && scorepartwise1.identification.rights!=null)
             {
                 String rigths = "";
@@ -220,8 +222,7 @@ namespace WelteRix.musicxmlUtilities
         public List<String> getPartNameMultiline(String partId)
         {
             String partName = getPartName(partId);
-            List<String> result = getMultilineText(partName);
-            return result;
+            return getMultilineText(partName);
         }
 
         public List<String> getMultilineText(String text)
@@ -246,11 +247,11 @@ namespace WelteRix.musicxmlUtilities
             int numberNote = getMidiUnpitchedNote(note.instrument, track);
             String character = musicFontCharacterFinder.getCharacterPercussion(numberNote);
             if (character == null)
-                character = musicFontCharacterFinder.getCharacterPercussion(27);
+                character = musicFontCharacterFinder.getCharacterPercussion(MIDIConstants.firsPercussionInstrument);
             if (note.type != null)
             {
                 int idx = MusicXMLConstants.musicXMLTypes.IndexOf(note.type.Value);
-                if (idx > 8)
+                if (idx > MusicXMLConstants.indexQuarter)
                     character = musicFontCharacterFinder.getCharacterHalfPercussionSymbolEquivalents(character);
             }
             return character;
@@ -408,7 +409,7 @@ namespace WelteRix.musicxmlUtilities
                                 }
 
                                 //fine
-                                if (dir.sound.fine != null && dir.sound.fine.Equals("yes"))
+                                if (dir.sound.fine != null && dir.sound.fine.Equals(MusicXMLConstants.YES))
                                 {
                                     //Si es el primer fine
                                     if (fineSound == -1)
@@ -640,16 +641,14 @@ namespace WelteRix.musicxmlUtilities
         {
             if (scorePart.midiinstrument != null && scorePart.midiinstrument.Length > 0)
             {
-                midiinstrument midiInstrument = scorePart.midiinstrument[0];
-                
-                return midiInstrument;
+                return scorePart.midiinstrument[0];
             }
             return null;
         }
 
         public int getTempoValue(int value)
         {
-            return 50+value;
+            return Constants.MIN_PLAY_SPEED+value;
         }
 
         public int getIndexProgram(List<Preset> presetsAsosiated, scorepart scorePart, SF2 sf2)
