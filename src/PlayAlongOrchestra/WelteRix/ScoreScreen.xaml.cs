@@ -580,11 +580,11 @@ namespace WelteRix
         /// </summary>
         private void playScore()
         {
-            byte note = 76;
+            byte note = MIDIConstants.metronomeBeat;
             //Si esta reproduciendo con Softsynth cambiamos la nota de referencia del metronomo
             if (outputMode == Constants.PLAY_MODE_OS_SYNTH)
             {
-                note = 33;
+                note = MIDIConstants.metronomeBeatAndroidOS;
             }
 
             bool isUpEnabled = false;
