@@ -26,7 +26,7 @@ namespace WelteRix.utilities
         // The file extension
         public const String PAO_EXTENSION = "pao";
 
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
 
         public byte[] openForteFile(byte[] fileBytes)
         {
@@ -39,7 +39,7 @@ namespace WelteRix.utilities
                 // <FNMH>
 
                 // FNF Header - (4 bytes)
-                String forteHeader = cloner.readString(fileBytes, FORTE_HEADER.Length, initialFilePos);
+                String forteHeader = ioManager.readString(fileBytes, FORTE_HEADER.Length, initialFilePos);
 
                 // Check the forte header
                 if (!forteHeader.Equals(FORTE_HEADER))

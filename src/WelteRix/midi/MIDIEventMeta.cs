@@ -16,7 +16,7 @@ namespace WelteRix.midi
             LYRICS = 0x05
         }
 
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
         private byte? type;
         private List<byte> length;
         private String data;
@@ -95,7 +95,7 @@ namespace WelteRix.midi
             }
             if (data != null)
             {
-                cloner.writeString(data, stream);
+                ioManager.writeString(data, stream);
             }
         }
 

@@ -9,7 +9,7 @@ namespace WelteRix.midi
     /// </summary>
     public class MIDIEventSysEx : MIDIEvent
     {
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
         private List<byte> lenght;
         private String message;
 
@@ -68,7 +68,7 @@ namespace WelteRix.midi
             }
             if (message != null)
             {
-                cloner.writeString(message, stream);
+                ioManager.writeString(message, stream);
             }
         }
 

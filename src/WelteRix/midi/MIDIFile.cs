@@ -8,7 +8,7 @@ namespace WelteRix.midi
     /// </summary>
     public class MIDIFile
     {
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
         private const string chunk_ID = "MThd";
         private const int chunk_size = 6;
         private short? format;
@@ -87,21 +87,21 @@ namespace WelteRix.midi
         private int readHeader(byte[] stream)
         {
             int index = 0;
-            string chunk_ID = cloner.readString(stream, 4, index);
+            string chunk_ID = ioManager.readString(stream, 4, index);
             if (!chunk_ID.Equals(MIDIFile.chunk_ID))
             {
                 throw new InvalidProgramException("Invalid chunk_ID of midi file");
             }
 
             index += 4;
-            int chunk_size = cloner.SwapEndianness(BitConverter.ToInt32(stream, index));
+            int chunk_size = ioManager.SwapEndianness(BitConverter.ToInt32(stream, index));
             if (chunk_size != MIDIFile.chunk_size)
             {
                 throw new InvalidProgramException("Invalid chunk_size of midi file");
             }
 
             index += 4;
-            this.format = cloner.SwapEndianness(BitConverter.ToInt16(stream, index));
+            this.format = ioManager.SwapEndianness(BitConverter.ToInt16(stream, index));
 
             if (this.format < 0 || this.format > 2)
             {
@@ -109,10 +109,10 @@ namespace WelteRix.midi
             }
 
             index += 2;
-            this.trackCount = cloner.SwapEndianness(BitConverter.ToInt16(stream, index));
+            this.trackCount = ioManager.SwapEndianness(BitConverter.ToInt16(stream, index));
 
             index += 2;
-            this.timeDivisions = cloner.SwapEndianness(BitConverter.ToInt16(stream, index));
+            this.timeDivisions = ioManager.SwapEndianness(BitConverter.ToInt16(stream, index));
 
             index += 2;
             if (this.timeDivisions < 0)
@@ -125,7 +125,7 @@ namespace WelteRix.midi
         private List<object> readTrack(byte[] stream, int startindex)
         {
             MIDITrack midiTrack = new MIDITrack();
-            string chunk_ID = cloner.readString(stream, 4, startindex);
+            string chunk_ID = ioManager.readString(stream, 4, startindex);
             if (!chunk_ID.Equals(midiTrack.getChunk_ID()))
             {
                 throw new InvalidProgramException("Invalid midi track header");
@@ -217,7 +217,7 @@ namespace WelteRix.midi
                 midiEventMeta.setLenght((List<byte>)output[0]);
 
                 int metaLength = checkLength(stream, midiEventMeta.getLength(), startindex);
-                midiEventMeta.setData(cloner.readString(stream, metaLength, startindex));
+                midiEventMeta.setData(ioManager.readString(stream, metaLength, startindex));
                 startindex += metaLength;
                 returns.Add(midiEventMeta);
             }
@@ -231,7 +231,7 @@ namespace WelteRix.midi
                 startindex = (int)output[1];
                 midiEventSysEx.setLenght((List<byte>)output[0]);
                 int sysExLength = checkLength(stream, midiEventSysEx.getLenght(), startindex);
-                midiEventSysEx.setMessage(cloner.readString(stream, sysExLength, startindex));
+                midiEventSysEx.setMessage(ioManager.readString(stream, sysExLength, startindex));
                 startindex += sysExLength;
                 returns.Add(midiEventSysEx);
             }
@@ -376,7 +376,7 @@ namespace WelteRix.midi
 
         private void writeHeader(List<byte> midiBytes)
         {
-            cloner.writeString(chunk_ID, midiBytes);
+            ioManager.writeString(chunk_ID, midiBytes);
             byte[] vet = BitConverter.GetBytes(chunk_size);
             Array.Reverse(vet);
             midiBytes.AddRange(vet);

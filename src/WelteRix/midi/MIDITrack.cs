@@ -15,7 +15,7 @@ namespace WelteRix.midi
             CONTROL_CHANGE = 0xB0
         }
 
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
         private const string chunk_ID = "MTrk";
 
         private int chunk_size;
@@ -49,7 +49,7 @@ namespace WelteRix.midi
 
         public void write(List<byte> stream)
         {
-            cloner.writeString(chunk_ID, stream);
+            ioManager.writeString(chunk_ID, stream);
             byte[] vet = BitConverter.GetBytes(chunk_size);
             Array.Reverse(vet);
             stream.AddRange(vet);

@@ -9,7 +9,7 @@ namespace WelteRix.midiTools
 
     public class MidiUtilities
     {
-        IOManager cloner = new IOManager();
+        IOManager ioManager = new IOManager();
 		public void separateChannels(MIDIFile midiFile)
 		{
 			// Calculo el factor global del archivo para mantenerlo a una perTicksQuarterNote de 480

@@ -12,7 +12,7 @@ namespace WelteRix.midiTools
     {
         private MidiUtilities midiutilites = new MidiUtilities();
         private MusicXMLMidiConversor musicXMLMidiConversor = new MusicXMLMidiConversor();
-        private IOManager cloner = new IOManager();
+        private IOManager ioManager = new IOManager();
         private MusicXMLDataReader dataReader;
         private MusicXMLDataWriter dataWriter;
 
