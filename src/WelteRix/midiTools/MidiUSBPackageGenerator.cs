@@ -11,7 +11,6 @@ namespace WelteRix.midiTools
 	{
 		private const int CABLE = 0;
 		private const int DEFAULT_TEMPO = 500000;
-		private const int ALL_NOTES_OFF = 123;
 		private MidiUtilities midiUtilities = new MidiUtilities();
 
 		public List<MIDIPackage> generateMidiPackages(MIDIFile midiFile)
@@ -78,7 +77,7 @@ namespace WelteRix.midiTools
 			List<MIDIPackage> packages = new List<MIDIPackage>();
 			for (byte channel = 0; channel < 16; channel++)
 			{
-				packages.Add(createPackage(0, new MIDIEventChannel((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE, channel, (byte)ALL_NOTES_OFF, (byte)0)));
+				packages.Add(createPackage(0, new MIDIEventChannel((byte)MIDITrack.MidiOTRControlMessages.CONTROL_CHANGE, channel, MIDIConstants.MidiControllerAllNotesOff, (byte)0)));
 			}
 			return packages;
 		}
