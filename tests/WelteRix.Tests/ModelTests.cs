@@ -87,6 +87,8 @@ namespace WelteRix.Tests
         public void LoadFileOfUnknownExtensionIsNull()
         {
             Assert.Null(new FileManager().loadFile(duet(), "duet.txt", USER));
+            // the name shown for a file: its folder's dots are no extension
+            Assert.Equal("duet", new FileManager().removeFileExtension("/scores/v1.2/duet"));
         }
 
         private static byte[] vlq(int v)

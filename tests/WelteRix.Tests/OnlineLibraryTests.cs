@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using WelteRix.paoBibliothek;
 using WelteRix.paoBibliothek.UI;
 using WelteRix.xamarinFormsModals;
 using SkiaSharp.Views.Forms;
@@ -82,8 +83,8 @@ namespace WelteRix.Tests
         [Fact]
         public void LoginRefusesAWrongPasswordAndAnUnpaidMemberAndRemembersThePaidOne()
         {
-            // a server that answers with an error status, and none that answers
-            foreach (string failing in new[] { server.getLibraryURL() + "gone/", "http://127.0.0.1:1/api/" })
+            // a server that answers with an error status, one that answers with no json, and none that answers
+            foreach (string failing in new[] { server.getLibraryURL() + "gone/", server.getSoundfontsURL() + "list.html", "http://127.0.0.1:1/api/" })
             {
                 setting("WELTERIX_LIBRARY_URL", failing);
                 screen.GetStringBuilder().Clear();
@@ -177,14 +178,16 @@ namespace WelteRix.Tests
         public void WhileLoggedInTheButtonOpensTheLibraryStraightAwayUntilLogout()
         {
             server.setPaid(PAID);
-            launch();
+            BibliotekManager manager = field<BibliotekManager>(launch(), "bibliotekManager");
             tap("btnDropbox");
             login(PAID, "right");
             library().Navigation.PopAsync();
             tap("btnDropbox");
             library();
+            Assert.True(manager.updateSongListRequestingNewTockenIfNecesary().Result);
             press("Logout");
             Assert.IsType<MainScreen>(Screen.Current);
+            Assert.False(manager.updateSongListRequestingNewTockenIfNecesary().Result);
             tap("btnDropbox");
             shown<PaoLogin>();
             Assert.Equal(2, screen.ToString().Split('\n').Count(l => l == "screen: PaoLogin"));

@@ -117,10 +117,10 @@ namespace WelteRix.paoBibliothek
         if(result!=null) {
 		    //be posible that the user has changed, so the tocken don't be valid.
 		    await  requestNewTocken();
-		    await  updateSongList();
+		    result = await  updateSongList();
 		}
 		
-		return true;
+		return result==null;
 
 	}
     
@@ -223,13 +223,14 @@ namespace WelteRix.paoBibliothek
     
     private async Task<String> getGsonResponse(String url) {
         
-        HttpClient httpClient = new HttpClient();
+        using HttpClient httpClient = new HttpClient();
 		HttpResponseMessage response;
 		try {
 		    response = await  httpClient.GetAsync(new Uri(url));
 		} catch (HttpRequestException) {
 		    return null; // no network or no server: as an error status
 		}
+		using (response)
 		if (response.IsSuccessStatusCode)
 		{
 		    
@@ -239,7 +240,7 @@ namespace WelteRix.paoBibliothek
 			
 			//delete connections warnings. Only reads the json answer.
 			    int jsonIndex = content.IndexOf("{");
-			    return content.Substring(jsonIndex);
+			    return jsonIndex >= 0 ? content.Substring(jsonIndex) : null; // no json: as an error status
 		}
 		
 		

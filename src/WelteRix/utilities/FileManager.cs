@@ -175,7 +175,7 @@ namespace WelteRix.utilities
         public String removeFileExtension(String fileName)
         {
             int ind = fileName.LastIndexOf(".");
-            if (ind >= 0)
+            if (ind > fileName.LastIndexOf("/"))
             {
                 fileName = fileName.Substring(0, ind);
             }

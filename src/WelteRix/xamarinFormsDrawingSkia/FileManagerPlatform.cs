@@ -24,9 +24,15 @@ namespace WelteRix.xamarinFormsDrawingSkia
             createForteSoundfontsPathIfNoExist();
 
             Java.IO.OutputStream writer = new Java.IO.FileOutputStream(getSoundfontsPath()+"/"+fileName);
-            writer.Write(fileData,0, fileData.Length);
-            writer.Flush();
-            writer.Close();
+            try
+            {
+                writer.Write(fileData,0, fileData.Length);
+                writer.Flush();
+            }
+            finally
+            {
+                writer.Close();
+            }
         }       
 
         public async Task<List<String>> getFileList()
