@@ -76,6 +76,15 @@ namespace Android.Hardware.Usb
             return true;
         }
 
+        public bool ReleaseInterface(UsbInterface intf)
+        {
+            return true;
+        }
+
+        public void Close()
+        {
+        }
+
         // OUT: appends the bytes to the device's file and gives their count; IN: the device sends
         // nothing, so the transfer fails (-1)
         public int BulkTransfer(UsbEndpoint endpoint, byte[] buffer, int length, int timeout)

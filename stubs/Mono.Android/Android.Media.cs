@@ -222,6 +222,12 @@ namespace Android.Media
             clock.Reset();
         }
 
+        // the player is done with: it plays no more
+        public void Release()
+        {
+            clock.Reset();
+        }
+
         public bool IsPlaying => clock.IsRunning && startPosition + clock.Elapsed.TotalMilliseconds < length.TotalMilliseconds;
 
         public int CurrentPosition => (int)Math.Min(startPosition + clock.Elapsed.TotalMilliseconds, length.TotalMilliseconds);

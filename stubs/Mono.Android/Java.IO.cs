@@ -115,6 +115,11 @@ namespace Java.IO
             int read = stream.ReadAtLeast(buffer, buffer.Length, false);
             return read == 0 ? -1 : read;
         }
+
+        public void Close()
+        {
+            stream.Dispose();
+        }
     }
 
     public abstract class OutputStream : Java.Lang.Object

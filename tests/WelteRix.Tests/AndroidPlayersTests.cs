@@ -95,7 +95,32 @@ namespace WelteRix.Tests
                 int firstSound = Array.FindIndex(samples, s => Math.Abs((int)s) > 100) / 2;
                 Assert.InRange(firstSound / 44.1, 295, 330);
                 Assert.InRange(seconds, 0.65, 1.15);
+
+                // the next play sounds again and leaves only its own midi in the cache
+                player.playMidiFile(notes((60, 0, 480)));
+                Assert.True(player.isPlaying());
+                player.stopPlayback();
+                Assert.Single(Directory.GetFiles(Path.Combine(dir, "cache")));
             });
+        }
+
+        [Fact]
+        public void AndroidEnvPlayerPlaysEachSongFromItsOwnFile()
+        {
+            // the song is written to ./sdcard/tempFile.mid, as on the device
+            Directory.CreateDirectory("sdcard");
+            try {
+                MidiPlayerAndroidEnv player = new MidiPlayerAndroidEnv();
+                player.playMidiFile(notes((60, 0, 960), (64, 960, 1920), (67, 1920, 2880)));
+                Assert.True(player.isPlaying());
+                MIDIFile shorter = notes((60, 0, 480));
+                player.playMidiFile(shorter);
+                Assert.True(player.isPlaying());
+                Assert.Equal(shorter.saveMidi(), File.ReadAllBytes("sdcard/tempFile.mid"));
+                player.stopPlayback();
+            } finally {
+                Directory.Delete("sdcard", true);
+            }
         }
 
         [Fact]

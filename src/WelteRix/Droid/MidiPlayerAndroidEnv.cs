@@ -14,15 +14,17 @@ namespace WelteRix.Droid {
 
             try {
                 string filepath = "./sdcard/tempFile.mid";
-                System.IO.FileStream tempFilestream = new System.IO.FileStream(filepath, System.IO.FileMode.OpenOrCreate, System.IO.FileAccess.Write);
+                System.IO.FileStream tempFilestream = new System.IO.FileStream(filepath, System.IO.FileMode.Create, System.IO.FileAccess.Write);
                 byte[] midiBytes = midiFile.saveMidi();
                 tempFilestream.Write(midiBytes, 0, midiBytes.Length);
                 tempFilestream.Close();
 
                 Java.IO.FileInputStream midiFilestream = new Java.IO.FileInputStream(filepath);
 
+                if (midiPlayerOS != null) midiPlayerOS.Release();
                 midiPlayerOS = new MediaPlayer();
                 midiPlayerOS.SetDataSource(midiFilestream.FD);
+                midiFilestream.Close();
                 midiPlayerOS.Prepare();
                 midiPlayerOS.SeekTo(0);
                 midiPlayerOS.Start();

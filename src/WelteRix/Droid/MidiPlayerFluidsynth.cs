@@ -20,6 +20,8 @@ namespace WelteRix.Droid {
         FluidsynthJNI fluidsynth;
         SF2 sf2;
         scorepartwise scorePartwise;
+        // el midi de la ultima reproduccion, se borra al empezar la siguiente
+        Java.IO.File tempFile;
 
         public MidiPlayerFluidsynth() {
             sf2 = new SF2();
@@ -45,7 +47,8 @@ namespace WelteRix.Droid {
             fluidsynth.nativeInit();
             fluidsynth.setCurrentPosition(0);
 
-            Java.IO.File tempFile = Java.IO.File.CreateTempFile("tempFile", "mid", new Java.IO.File(getTmpDirectory()));
+            if (tempFile != null) System.IO.File.Delete(tempFile.AbsolutePath);
+            tempFile = Java.IO.File.CreateTempFile("tempFile", "mid", new Java.IO.File(getTmpDirectory()));
             byte[] midiBytes = midiFile.saveMidi();
 
             System.IO.File.WriteAllBytes(tempFile.AbsolutePath, midiBytes);
@@ -60,6 +63,7 @@ namespace WelteRix.Droid {
                 FileInputStream fileInputStream = new FileInputStream(getCFGPath());
                 byte[] archivoCFGbytes = new byte[fileInputStream.Available()];
                 fileInputStream.Read(archivoCFGbytes);
+                fileInputStream.Close();
                 // obtenemos paths de los sf2 de ese archivo cfg
                 List<string> sf2Paths = this.sf2.getSF2FilesFromCFGFile(archivoCFGbytes);
                 List<List<Preset>> presets = new List<List<Preset>>();
@@ -79,6 +83,7 @@ namespace WelteRix.Droid {
             FileInputStream fileInputStream = new FileInputStream(soundfontPath);
             byte[] sf2Bytes = new byte[fileInputStream.Available()];
             fileInputStream.Read(sf2Bytes);
+            fileInputStream.Close();
             return sf2Bytes;
         }
 
@@ -96,13 +101,15 @@ namespace WelteRix.Droid {
         }
 
         private void saveCFGFile(List<string> soundfonts, string path) {
+            FileOutputStream fileOutputStream = null;
             try {
-                FileOutputStream fileOutputStream = new FileOutputStream(
+                fileOutputStream = new FileOutputStream(
                         new Java.IO.File(path));
                 fileOutputStream.Write(sf2.getCFGSoundfontFile(soundfonts));
-                fileOutputStream.Close();
             } catch (IOException) {
 
+            } finally {
+                if (fileOutputStream != null) fileOutputStream.Close();
             }
         }
 

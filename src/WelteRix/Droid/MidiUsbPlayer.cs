@@ -123,6 +123,8 @@ namespace WelteRix.Droid {
                         break;
                     }
                 }
+                connection.ReleaseInterface(mUsbReceiver.intf);
+                connection.Close();
                 playing = false;
             }
         }
