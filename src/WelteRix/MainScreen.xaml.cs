@@ -220,7 +220,7 @@ namespace WelteRix
                     bool isValidFormat = false;
                     foreach (String format in formats)
                     {
-                        if (filedata.FileName.EndsWith(format))
+                        if (filedata.FileName.EndsWith(format, StringComparison.OrdinalIgnoreCase))
                         {
                             isValidFormat = true;
                         }
@@ -251,7 +251,7 @@ namespace WelteRix
             }
             catch (Exception e)
             {
-
+                await DisplayAlert(translateExtension.translate("Error"), e.Message, "Ok");
             }
         }
 
@@ -342,7 +342,18 @@ namespace WelteRix
             });
 
             FileManager fm = new FileManager();
-            scorepartwise score = fm.loadFile(dataFile, recentFile, "user@mail.example");
+            scorepartwise score = null;
+            try
+            {
+                score = fm.loadFile(dataFile, recentFile.ToLowerInvariant(), "user@mail.example");
+            }
+            catch (Exception e)
+            {
+                Device.BeginInvokeOnMainThread(() =>
+                {
+                    DisplayAlert(translateExtension.translate("Error"), e.Message, "Ok");
+                });
+            }
 
             if (score != null)
             {

@@ -236,6 +236,14 @@ namespace WelteRix.Tests
             Assert.Equal(new FileInfo("/usr/share/sounds/sf2/TimGM6mb.sf2").Length, new FileInfo(Path.Combine(folder, "GM-b.sf2")).Length);
             Assert.Equal(new[] { "GM-a.sf2", "GM-b.sf2" }, listed().OrderBy(n => n));
 
+            // the progress counts what is left to fetch, text files too
+            foreach (string name in new[] { "a.txt", "b.txt", "c.txt" })
+                File.WriteAllText(Path.Combine(served, "soundfonts", name), "notes");
+            labels.Clear();
+            press("Download Soundfonts");
+            Assert.True(waitFor(() => !working.IsRunning));
+            Assert.Equal(new[] { "a.txt", "File: 0/3", "Progress: 33%", "b.txt", "File: 1/3", "Progress: 66%", "c.txt", "File: 2/3" }, labels);
+
             // the Soundfonts output offers the downloaded soundfonts' instruments
             press("Done");
             Screen.Current.Descendants().OfType<Picker>().First().SelectedIndex = 1;

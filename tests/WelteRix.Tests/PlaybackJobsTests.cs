@@ -278,6 +278,10 @@ namespace WelteRix.Tests
         {
             start("data/playjobs/steps.musicxml");
             tap("pianoButton");
+            // its first frame already shows the mini keyboard above, darkened beyond the part shown
+            using (SKImage image = CanvasScreen.Draw(score.FindByName<SKCanvasView>("instrumentsView")))
+            using (SKBitmap first = SKBitmap.FromImage(image))
+                Assert.Equal(new SKColor(135, 135, 135), first.GetPixel(1000, 60));
             Assert.True(showUntil(() => keysPressed() == "C"));
             tap("btnPlayBack");
             List<string> pressed = new List<string>();

@@ -99,12 +99,27 @@ namespace WelteRix.Tests
             Assert.Contains("alert: Error: Invalid format. The formats supported are: .xml, .mxl, .musicxml, .mid, .midi, .kar, .fnfm, .pao [Ok]", screen.ToString());
             Assert.Same(main, Screen.Current);
 
+            // a file that cannot be read, or is no score inside, is told and leaves the main screen usable
+            string gone = Path.Combine(storage, "gone.musicxml");
+            pick(gone);
+            Assert.Contains("alert: Error: Could not find file '" + gone + "'. [Ok]", screen.ToString());
+            File.Move(text, Path.Combine(storage, "notes.musicxml"));
+            pick(Path.Combine(storage, "notes.musicxml"));
+            Assert.True(waitFor(() => screen.ToString().Contains("alert: Error: Data at the root level is invalid. Line 1, position 1. [Ok]")));
+            Assert.True(waitFor(() => !((StackLayout)main.Descendants().OfType<ActivityIndicator>().Single().Parent.Parent).IsVisible));
+            Assert.Same(main, Screen.Current);
+
             ScoreScreen shown = open(score("scale.musicxml"));
             Assert.Equal(new Page[] { main, shown }, main.Navigation.NavigationStack);
             SKCanvasView canvas = shown.FindByName<SKCanvasView>("canvasView");
             CanvasScreen.SavePng(canvas, Path.Combine(storage, "scale.png"));
             using (SKBitmap picture = draw(canvas))
                 Assert.InRange(darkPixels(picture), 5000, picture.Width * picture.Height / 4);
+
+            // an extension in upper case is the same format
+            tap("btnBack");
+            Assert.True(waitFor(() => Screen.Current == main));
+            open(score("SCALE.MUSICXML"));
         }
 
         [Fact]

@@ -117,6 +117,8 @@ namespace WelteRix
 
             if (pAOInterfaceBuilder.isPao)
             {
+                zoomUp.Dispose();
+                zoomDown.Dispose();
                 zoomUp = GetEmbeddedResourceStream(assembly, "zoom+_pao.png");
                 zoomDown = GetEmbeddedResourceStream(assembly, "zoom-_pao.png");
             }

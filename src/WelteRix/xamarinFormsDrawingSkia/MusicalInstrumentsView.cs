@@ -52,6 +52,8 @@ namespace WelteRix.xamarinFormsDrawingSkia {
             imgFlecha2 = SKBitmap.Decode(imgFlecha2Stream);
             imgZoomPlus = SKBitmap.Decode(imgZoomPlusStream);
             imgZoomLess = SKBitmap.Decode(imgZoomLessStream);
+            // el primer frame ya dibuja a la altura del piano
+            instrument_heigth = imgTeclaBlanca.Height;
 
             this.instrumentsView = instrumentsView;
             this.scoreViewerField = scoreViewerField;

@@ -224,19 +224,19 @@ namespace WelteRix.xamarinFormsModals
                 fileManagerPlatform.setCancel(false);
                 sf2Files = await querySoundfontsToDownload();
 
-                soundfontsFiles = 0;
-                foreach (string s in sf2Files)
-                {
-                    if (s.EndsWith(".sf2") || s.EndsWith(".dls"))
-                    {
-                        soundfontsFiles++;
-                    }
-                }
-
                 var toDelete = await fileManagerPlatform.getFileList();
                 foreach (string s in toDelete)
                 {
                     sf2Files.Remove(s);
+                }
+
+                soundfontsFiles = 0;
+                foreach (string s in sf2Files)
+                {
+                    if (s.EndsWith(".sf2") || s.EndsWith(".dls") || s.EndsWith(".txt"))
+                    {
+                        soundfontsFiles++;
+                    }
                 }
 
                 int curSF2File = 0;
@@ -324,13 +324,15 @@ namespace WelteRix.xamarinFormsModals
         /// <param name="url">ruta del servidor donde se generó la lista de soundfonts</param>
         public async Task<string> getSoundfontsToDownload(string url)
         {
-            var client = new HttpClient();
-            HttpResponseMessage response = await client.GetAsync(url);
-            if (response.IsSuccessStatusCode)
+            using (var client = new HttpClient())
+            using (HttpResponseMessage response = await client.GetAsync(url))
             {
-                return await response.Content.ReadAsStringAsync();
+                if (response.IsSuccessStatusCode)
+                {
+                    return await response.Content.ReadAsStringAsync();
+                }
+                return null;
             }
-            return null;
         }
 
         /// <summary>
