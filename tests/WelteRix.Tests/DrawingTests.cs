@@ -92,6 +92,13 @@ namespace WelteRix.Tests
             foreach (note note in first.Items.OfType<note>().Where(n => !n.isRest()))
                 Assert.True(dark(bitmap, first.X + (float)note.defaultx + 6, staffY - (float)note.defaulty, 6), "note " + note.getPitch().step);
             Assert.True(white(bitmap, 0, (int)staffY + 60, bitmap.Width - 40, bitmap.Height), "below the staff");
+
+            // a rising arc's control points rise with it; Chinese text takes the Chinese font, Korean does not
+            List<PointF> arc = calculator.getArcMiddlePoints(0, 0, 40, 40, true);
+            Assert.Equal(arc[1].x - arc[0].x, arc[1].y - arc[0].y, 3);
+            DrawPerformerPlatforms performer = new DrawPerformerPlatforms(font("SimSun.ttf"), font("SimSun.ttf"), font("SimSun.ttf"), font("SimSun.ttf"), font("SimSun.ttf"), font("SimSun.ttf"));
+            Assert.True(performer.IsChinese("中文"));
+            Assert.False(performer.IsChinese("한국어"));
         }
 
         [Fact]
@@ -129,6 +136,11 @@ namespace WelteRix.Tests
             int wideLines = wide.part[0].measure.Count(m => m.NewLine);
             Assert.True(wideLines < narrowLines, wideLines + " lines on the wide page, " + narrowLines + " on the narrow");
             Assert.True(wide.part[0].measure.Last().Y < narrow.part[0].measure.Last().Y);
+
+            // the short last line is not stretched to the end of the line as the full lines are
+            scorepartwisePartMeasure[] measures = narrow.part[0].measure;
+            scorepartwisePartMeasure endOfFull = measures[Array.FindLastIndex(measures, m => m.NewLine) - 1];
+            Assert.True(measures.Last().X + (float)measures.Last().width < endOfFull.X + (float)endOfFull.width - 100);
         }
 
         [Fact]
@@ -141,8 +153,9 @@ namespace WelteRix.Tests
             Assert.Equal(480, calculator.getDivisionsUsed());
             Assert.Equal(new double[] { 1920, 1920, 1920, 960 }, calculator.getDurationsMeasures());
             Assert.Equal(new[] { 0, 1, 0, 2, 3 }, calculator.getMeasuresPlayOrder());
-            Assert.Equal(new[] { "60@0", "120@2" }, calculator.getTempos().Select(d => d.sound.tempo + "@" + d.sound.measureN).Distinct());
+            Assert.Equal(new[] { "60@0", "120@2" }, calculator.getTempos().Select(d => d.sound.tempo + "@" + d.sound.measureN));
             Assert.Equal(new[] { "4/4", "2/4" }, calculator.getTimes().Select(t => t.beats[0] + "/" + t.beatType[0]));
+            Assert.Single(score.part[0].measure[0].Items.OfType<attributes>().Single().time);
             Assert.Equal(new[] { 0, 3 }, calculator.getMeasureNumberTimes());
 
             // piano: its first attributes in two, the divisions in the first, the key for the upper staff only;
@@ -152,6 +165,7 @@ namespace WelteRix.Tests
             render(score, calculator, 1800);
             Assert.Equal(new double[] { 1920, 1920 }, calculator.getDurationsMeasures());
             Assert.Equal(new[] { "1:2", "2:0" }, score.part[0].measure[0].Items.OfType<attributes>().First().key.Select(k => k.number + ":" + k.getFifthsInt()));
+            Assert.Equal(new[] { "G1", "F2" }, calculator.getMeasureRepresentations()[0].getMeasureData().SelectMany(d => d).OfType<clef>().Select(c => c.sign + c.number));
             List<int> tempoMeasures = calculator.getTempos().Select(d => d.sound.measureN).ToList();
             Assert.Equal(tempoMeasures.OrderBy(m => m), tempoMeasures);
         }

@@ -429,7 +429,7 @@ namespace WelteRix.musicxmlUtilities
                                     {
                                         time matchingTime = null;
                                         //This is required because the copying adds items at the end
-                                        List<time> timesFinal = new List<time>(attributes.time);
+                                        List<time> timesFinal = new List<time>();
                                         foreach (time time in attributes.time)
                                         {
                                             time.defaulty = -10;
@@ -613,7 +613,7 @@ namespace WelteRix.musicxmlUtilities
                                             }
                                         }
 
-                                        if (direction.sound != null && !direction.sound.isNullTempo())
+                                        if (j > 0 && direction.sound != null && !direction.sound.isNullTempo()) //saveTempos already took those of the first measure
                                         {
                                             direction.sound.measureN = j;
                                             insertTempo(direction, durAcumuladaLocal);
@@ -622,7 +622,7 @@ namespace WelteRix.musicxmlUtilities
                                     }
                                 }
                                 //SOUNDS////////
-                                if (obj.GetType() == typeof(sound))
+                                if (obj.GetType() == typeof(sound) && j > 0)
                                 {
                                     durAcumuladaLocal += duracionList;
                                     duracionList = 0;
@@ -792,6 +792,7 @@ namespace WelteRix.musicxmlUtilities
                                         List<clef> clefsTemp = new List<clef>(initial.clef);
                                         clefsTemp.AddRange(attributes.clef);
                                         initial.clef = clefsTemp.ToArray();
+                                        attributes.clef = null;
                                     }
                                     if (attributes.key != null)
                                     {
@@ -803,6 +804,7 @@ namespace WelteRix.musicxmlUtilities
                                         List<key> keysTemp = new List<key>(initial.key);
                                         keysTemp.AddRange(attributes.key);
                                         initial.key = keysTemp.ToArray();
+                                        attributes.key = null;
                                     }
 
                                 }
@@ -2293,6 +2295,7 @@ namespace WelteRix.musicxmlUtilities
                     extraWidth = lineWidth / 2.5;
                 }
                 extraWidth /= measureRepresentationsInLine.Count;
+                remainingWidth = extraWidth;
             }
             if (remainingWidth < 0)
             {
@@ -4303,7 +4306,7 @@ namespace WelteRix.musicxmlUtilities
             float ym1 = y1 + dy;
 
             float xm2 = x2 - dx;
-            float ym2 = y2 + dy;
+            float ym2 = y2 - dy;
 
             float xd = x2 - x1;
             float yd = y2 - y1;

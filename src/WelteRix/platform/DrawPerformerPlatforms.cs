@@ -62,7 +62,7 @@ namespace WelteRix.platform
 
         public void drawPath(float x1, float y1, float xm1, float ym1, float xm2, float ym2, float x2, float y2, float grosor)
         {
-            SKPath path = new SKPath();
+            using SKPath path = new SKPath();
             path.MoveTo(x1, y1);
             SKPoint p1 = new SKPoint(xm1, ym1);
             SKPoint p2 = new SKPoint(xm2, ym2);
@@ -155,7 +155,7 @@ namespace WelteRix.platform
 
         public Boolean IsChinese(string text)
         {
-            return text.Any(c => c >= 0x4E00 && c <= 0x2EBEF);
+            return text.Any(c => c >= 0x4E00 && c <= 0x9FFF);
         }
 
         public void endPage()
