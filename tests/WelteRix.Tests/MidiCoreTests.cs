@@ -47,6 +47,14 @@ namespace WelteRix.Tests
             Assert.Equal((byte)64, last.getParameter1());
             Assert.Equal(new long[] { 0, 96, 0 }, read.getTrack()[0].getEvent().Select(e => e.getDeltaTime()));
             Assert.True(MIDIConstants.isEndOfTrackEvent(read.getTrack()[0].getEvent()[2]));
+            Assert.Equal(midi.getTrack()[1].getChunk_size(), read.getTrack()[1].getChunk_size());
+            Assert.Equal(3, new MIDIEventChannel(0x90, 0, 60, 100).clone().getCount());
+
+            // as other tools write it: a track of 11 bytes, the note off in running status
+            read.loadMidi(new byte[] { 0x4D, 0x54, 0x68, 0x64, 0, 0, 0, 6, 0, 0, 0, 1, 0, 0x60,
+                0x4D, 0x54, 0x72, 0x6B, 0, 0, 0, 11, 0, 0x90, 60, 100, 0x60, 60, 0, 0, 0xFF, 0x2F, 0 });
+            Assert.Equal(11, read.getTrack()[0].getChunk_size());
+            Assert.Equal(new long[] { 0, 96, 0 }, read.getTrack()[0].getEvent().Select(e => e.getDeltaTime()));
         }
 
         [Fact]
@@ -65,6 +73,12 @@ namespace WelteRix.Tests
             Assert.All(midi.getTrack()[0].getEvent(), e => Assert.Equal(0, ((MIDIEventChannel)e).getMidiChannel()));
             Assert.Equal(new long[] { 0, 480 }, midi.getTrack()[0].getEvent().Select(e => e.getDeltaTime()));
             Assert.Equal(new long[] { 240, 720 }, midi.getTrack()[1].getEvent().Select(e => e.getDeltaTime()));
+
+            // program changes go first among the events of their time, in their order
+            List<MIDIEvent> events = new List<MIDIEvent> { note(0x90, 0, 60, 100, 0), note(0x90, 0, 64, 100, 96), note(0xC0, 0, 5, 0, 96), note(0xC0, 0, 7, 0, 96) };
+            new MidiUtilities().calculateEventDurations(events);
+            Assert.Equal(new long[] { 0, 96, 0, 0 }, events.Select(e => e.getDeltaTime()));
+            Assert.Equal(new byte?[] { 60, 5, 7, 64 }, events.Select(e => ((MIDIEventChannel)e).getParameter1()));
         }
 
         static byte[] forteFile(string header, short version, byte[] content)

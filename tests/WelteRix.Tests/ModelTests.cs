@@ -148,6 +148,10 @@ namespace WelteRix.Tests
             Assert.Equal(real.OrderBy(p => p.bank).ThenBy(p => p.program).Select(p => p.Preset_Name), real.Select(p => p.Preset_Name));
             Assert.Equal("- None -", ordered.Last().Preset_Name);
             Assert.Equal(presets.Count + 1, ordered.Count);
+            // a drum part (channel 10, default program and bank) gets a percussion preset
+            Assert.True(sf2.isPercussionPreset(ordered[sf2.getPresetByProgramAndBank(ordered, 1, 1, 10)]));
+            List<string> paths = new List<string> { "/sdcard/Música/piano.sf2", path };
+            Assert.Equal(paths, sf2.getSF2FilesFromCFGFile(sf2.getCFGSoundfontFile(paths)));
         }
 
         [Fact]

@@ -117,7 +117,7 @@ namespace WelteRix.midi
         {
             MIDIEventChannel midiEventChannel = new MIDIEventChannel();
             midiEventChannel.event1 = this.event1;
-            midiEventChannel.deltaTime = new List<byte>(deltaTime);
+            midiEventChannel.deltaTime = deltaTime == null ? null : new List<byte>(deltaTime);
             midiEventChannel.parameter1 = this.parameter1;
             midiEventChannel.parameter2 = this.parameter2;
             return midiEventChannel;

@@ -132,7 +132,7 @@ namespace WelteRix.midi
             }
 
             startindex += 4;
-            int chunk_size = BitConverter.ToInt32(stream, startindex);
+            int chunk_size = ioManager.SwapEndianness(BitConverter.ToInt32(stream, startindex));
 
             midiTrack.setChunk_size(chunk_size);
             startindex += 4;

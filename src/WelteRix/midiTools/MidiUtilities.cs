@@ -180,8 +180,10 @@ namespace WelteRix.midiTools
 					MIDIEventChannel MECActEvent = (MIDIEventChannel)actualEvent;
 					if (MECActEvent.getMidiEvent() == (byte)MIDIEventChannel.MidiControlMessages.PROGRAM_CHANGE)
 					{
+							actualEvent.setDeltaTime(events[lastTimeEvent].getDeltaTime());
+							events[lastTimeEvent].setDeltaTime(0);
 							events.RemoveAt(i);
-							events.Insert(lastTimeEvent, actualEvent);
+							events.Insert(lastTimeEvent++, actualEvent);
 					}
 				}
 			}

@@ -89,7 +89,7 @@ namespace WelteRix.softSynth
             c1.programChange(3);
             c1.noteOn(60, 127);
 
-            Task.Delay(8000);
+            Task.Delay(8000).Wait();
         }
 
         public async Task playMidiFile(MIDIFile midiToPlay, SoftSynthesizer synth)

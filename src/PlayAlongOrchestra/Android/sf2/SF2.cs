@@ -39,12 +39,13 @@ namespace WelteRix.sf2
             //Fill the list with the soundfonts contained in the configuration file.
             List<String> config_file_soundfonts_path = new List<string>();
             string temp="";
-            for (int i = 0; i < config_file.Length; i++) {
-                if ((char)config_file [i] == ':') {
+            string config = Encoding.UTF8.GetString (config_file);
+            for (int i = 0; i < config.Length; i++) {
+                if (config [i] == ':') {
                     config_file_soundfonts_path.Add (temp);
                     temp = "";
-                } else if ((char)config_file [i] != ';')
-                    temp += ((char)config_file [i]).ToString ();
+                } else if (config [i] != ';')
+                    temp += config [i].ToString ();
             }
             if (!temp.Equals(""))
                 config_file_soundfonts_path.Add (temp);
@@ -60,7 +61,7 @@ namespace WelteRix.sf2
                     soundfontsNames += (":" + ";");
                 soundfontsNames += sf2FilesPath [i];
             }
-            return Encoding.ASCII.GetBytes (soundfontsNames);
+            return Encoding.UTF8.GetBytes (soundfontsNames);
         }
 
         // Get the list of presets from a soundfont file path
@@ -176,7 +177,7 @@ namespace WelteRix.sf2
                 Preset preset = presetList [i];
                 if (preset.program == (program - 1)) {
                     defaultPreset = i;
-                    if (preset.bank == (bank - 1)) {
+                    if (preset.bank == (bank - 1) && (channel-1) != MIDIConstants.percussionChannel) {
                         return i;
                     }
                 }

@@ -60,7 +60,7 @@ namespace WelteRix.midi
          * fractional frames in hundredths of a frame.
          * This event needs to always appear no later than the first event in addition to the one at beginning of the track.
          */
-        public const Byte MetaEventSMPTEOffset = (Byte)54;
+        public const Byte MetaEventSMPTEOffset = (Byte)0x54;
         public const Byte MetaEventTimeSignature = (Byte)0x58;
         //4 bytes. sf mi /sf = -7 -> 7 flats, 0-> Cmaj..., 7 -> 7 sharps |mi = 0 major, 1 = minor
         public const Byte MetaEventKeySignature = (Byte)0x59;
