@@ -141,6 +141,8 @@ namespace WelteRix.Tests
             Assert.Equal(480, calculator.getDivisionsUsed());
             Assert.Equal(new double[] { 1920, 1920, 1920, 960 }, calculator.getDurationsMeasures());
             Assert.Equal(new[] { 0, 1, 0, 2, 3 }, calculator.getMeasuresPlayOrder());
+            score.part = new[] { new scorepartwisePart { id = "P0" } }.Concat(score.part).ToArray();
+            Assert.Equal(new[] { 0, 1, 0, 2, 3 }, new MusicXMLDataReader(score).getMeasuresPlayOrder());
             Assert.Equal(new[] { "60@0", "120@2" }, calculator.getTempos().Select(d => d.sound.tempo + "@" + d.sound.measureN).Distinct());
             Assert.Equal(new[] { "4/4", "2/4" }, calculator.getTimes().Select(t => t.beats[0] + "/" + t.beatType[0]));
             Assert.Equal(new[] { 0, 3 }, calculator.getMeasureNumberTimes());
@@ -192,6 +194,30 @@ namespace WelteRix.Tests
             Assert.InRange(tieEnd, 1300, 1320);
             Assert.Contains(events, e => e.Item2.getMidiEvent() == 0xC0 && e.Item2.getParameter1() == 73);
             Assert.Contains(events, e => e.Item2.getMidiEvent() == 0xB0 && e.Item2.getParameter1() == 7 && e.Item2.getParameter2() == 99);
+
+            // an organ on three staves in C minor: p, an inverted turn, sfz; a clarinet in B flat arpeggiating; a violin "pizz." "dolce"
+            string part = "<score-part id='P{0}'><midi-instrument id='I{0}'><midi-channel>{0}</midi-channel></midi-instrument></score-part>";
+            string attributes = "<attributes><divisions>2</divisions><key><fifths>-3</fifths><mode>minor</mode></key><time><beats>4</beats><beat-type>4</beat-type></time>";
+            score = new FileManager().loadFile(System.Text.Encoding.UTF8.GetBytes("<score-partwise><part-list>" + string.Format(part, 1) + string.Format(part, 2) + string.Format(part, 3) + "</part-list>"
+                + "<part id='P1'><measure number='1'>" + attributes + "<staves>3</staves></attributes><direction><direction-type><dynamics><p/></dynamics></direction-type></direction>"
+                + "<note><pitch><step>C</step><octave>5</octave></pitch><duration>4</duration><notations><ornaments><inverted-turn/></ornaments></notations></note>"
+                + "<direction><direction-type><dynamics><sfz/></dynamics></direction-type></direction><note><pitch><step>G</step><octave>4</octave></pitch><duration>4</duration></note>"
+                + "<backup><duration>8</duration></backup><note><pitch><step>C</step><octave>2</octave></pitch><duration>8</duration><staff>3</staff></note></measure></part>"
+                + "<part id='P2'><measure number='1'>" + attributes + "<transpose><diatonic>-1</diatonic><chromatic>-2</chromatic></transpose></attributes>"
+                + "<note><pitch><step>D</step><octave>4</octave></pitch><duration>8</duration><notations><arpeggiate/></notations></note>"
+                + "<note><chord/><pitch><step>F</step><octave>4</octave></pitch><duration>8</duration></note><note><chord/><pitch><step>A</step><octave>4</octave></pitch><duration>8</duration></note></measure></part>"
+                + "<part id='P3'><measure number='1'>" + attributes + "</attributes><direction><direction-type><words>pizz.</words><words>dolce</words></direction-type></direction>"
+                + "<note><pitch><step>G</step><octave>4</octave></pitch><duration>8</duration></note></measure></part></score-partwise>"), "organ.musicxml", ModelTests.USER);
+            calculator = new MusicXMLGraphicsCalculator();
+            render(score, calculator, 1800);
+            midi = new MusicXMLMidiConversor().musicXMLToMidi(score, calculator.getDurationsMeasures(), calculator.getTempos(), 100, 100);
+            events = midi.getTrack().SelectMany(t => channelEvents(t)).OrderBy(e => e.Item1).ToList();
+            Assert.Contains(midi.getTrack().SelectMany(t => t.getEvent()).OfType<MIDIEventMeta>(), m => m.getType() == 0x59 && m.getData()[1] == 1);
+            Assert.Contains(events, e => e.Item2.getMidiEvent() == 0x90 && e.Item2.getParameter1() == 36);
+            Assert.Equal(70, events.Select(e => (int)e.Item2.getParameter1()).First(n => n == 70 || n == 74));
+            Assert.Equal(new[] { 49, 101, 49 }, events.Where(e => e.Item2.getMidiChannel() == 0 && e.Item2.getMidiEvent() == 0xB0 && e.Item2.getParameter1() == 11).Select(e => (int)e.Item2.getParameter2()));
+            Assert.Equal(new[] { 0L, 60L, 120L }, events.Where(e => e.Item2.getMidiChannel() == 1 && e.Item2.getMidiEvent() == 0x90).Select(e => e.Item1));
+            Assert.InRange(events.First(e => e.Item2.getMidiChannel() == 2 && e.Item2.getMidiEvent() == 0x80).Item1, 0, 959);
         }
 
         [Fact]

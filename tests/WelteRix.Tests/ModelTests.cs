@@ -26,7 +26,7 @@ namespace WelteRix.Tests
             return new FileManager().loadFile(duet(), "duet.musicxml", USER);
         }
 
-        // The containers that hold a MusicXML file, made as the app's writers of them do
+        // The containers that hold a MusicXML file, made as the app's writers of them do; a zip holds another .xml before the score its container names
         internal static byte[] pack(string extension, byte[] xml)
         {
             if (extension == ".xml" || extension == ".musicxml")
@@ -43,8 +43,9 @@ namespace WelteRix.Tests
             using (ZipArchive archive = new ZipArchive(zip, ZipArchiveMode.Create))
             {
                 using (StreamWriter w = new StreamWriter(archive.CreateEntry("META-INF/container.xml").Open()))
-                    w.Write("<container><rootfiles><rootfile full-path=\"duet.xml\"/></rootfiles></container>");
-                using (Stream s = archive.CreateEntry("duet.xml").Open())
+                    w.Write("<container><rootfiles><rootfile full-path=\"duet.musicxml\"/></rootfiles></container>");
+                archive.CreateEntry("credits.xml");
+                using (Stream s = archive.CreateEntry("duet.musicxml").Open())
                     s.Write(xml, 0, xml.Length);
             }
             if (extension == ".mxl")
@@ -127,6 +128,7 @@ namespace WelteRix.Tests
             scorepartwisePart part = score.part.Single(p => p.measure.SelectMany(m => m.Items).OfType<note>().Any());
             List<note> notes = part.measure.SelectMany(m => m.Items).OfType<note>().ToList();
             Assert.Equal(41, reader.getMidiProgram(reader.getPartInHeader(part.id)));
+            Assert.Equal("Violin", reader.getPartName(part.id));
             Assert.Equal(step.C, notes[0].getPitch().step);
             Assert.True(notes[1].isRest());
             Assert.Equal(new[] { false, true, true }, notes.Skip(2).Take(3).Select(n => n.hasChord()));

@@ -539,7 +539,7 @@ namespace WelteRix.musicxmlUtilities
             int max = 0;
             scorepartwisePart result = scorepartwise1.part[0];
             foreach (scorepartwisePart part in scorepartwise1.part)
-                if (part.measure.Length > max)
+                if (part.measure != null && part.measure.Length > max)
                 {
                     max = Math.Max(max, part.measure.Length);
                     result = part;

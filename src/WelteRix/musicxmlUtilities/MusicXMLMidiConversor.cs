@@ -266,7 +266,7 @@ namespace WelteRix.musicxmlUtilities
                                     // arpegio
                                     if (arpegioType != 0)
                                         if (arpegiatoActual != null)
-                                            durEspGracia = arpegiatoActual.IndexOf(notePitch) * Convert.ToInt32(Math.Min(durArpegiatoActual, Constants.TQN) / factorArpegio);
+                                            durEspGracia = arpegiatoActual.IndexOf(notePitch - increaseTranspose) * Convert.ToInt32(Math.Min(durArpegiatoActual, Constants.TQN) / factorArpegio);
 
                                     if (durEspGracia >= durNum)
                                         durEspGracia = (int) (durNum - 60);
@@ -420,6 +420,14 @@ namespace WelteRix.musicxmlUtilities
                                 //staves
                                 if (attributes.getStaves() != null)
                                     staves = (int) attributes.getStaves();
+                                for (var s = staffTracks.Count; s < staves; s++)
+                                {
+                                    staffTracks.Add(new MIDITrack());
+                                    staffTracks[s].setEvent(new List<MIDIEvent>());
+                                    crescInitDurs.Add(-1);
+                                    isCrescList.Add(false);
+                                    initsVols.Add(127);
+                                }
 
 
                                 //divisions
@@ -486,7 +494,7 @@ namespace WelteRix.musicxmlUtilities
                                                     var curDynamics = (dynamics) dirType.Items[j];
                                                     foreach (var curDynamic in curDynamics.ItemsElementName)
                                                     {
-                                                        var volAcentuation = musicXMLAcentuationToMidiAcentuation(curDynamic).Value;
+                                                        var volAcentuation = musicXMLAcentuationToMidiAcentuation(curDynamic);
                                                         accentOff = createAcentuation(volAcentuation, crescInitDurs,
                                                             curStaff, eventTime, partMidiChannel, initsVols,
                                                             staffTracks, curDynamic);
@@ -523,10 +531,8 @@ namespace WelteRix.musicxmlUtilities
 
                                                 if (dirType.ItemsElementName[j] == ItemsChoiceType7.words)
                                                 {
-                                                    foreach (formattedtext words2 in dirType.Items)
-                                                    {
-                                                        words += words2.Value;
-                                                    }
+                                                    var words2 = (formattedtext) dirType.Items[j];
+                                                    words += words2.Value;
 
                                                     if (words.Equals("pizz."))
                                                         pizzicato = true;
@@ -709,7 +715,7 @@ namespace WelteRix.musicxmlUtilities
                 var factor = increseNormal; //normal
                 if (invertedTurn != null) factor = -increseNormal;
 
-                var turnIntervals = new PointF(increseNormal, increseNormal);
+                var turnIntervals = new PointF(increseNormal * factor, increseNormal * factor);
 
                 var accidentalCount = 0;
                 if (ornaments.accidentalmark != null)
@@ -1263,19 +1269,19 @@ namespace WelteRix.musicxmlUtilities
         /// <summary>
         /// crea acentuaccion
         /// </summary>
-        private int createAcentuation(byte volume, List<long> durInicioCrescendoODecrescendo, int curStaff,
+        private int createAcentuation(byte? volume, List<long> durInicioCrescendoODecrescendo, int curStaff,
             long durActual, int channel, List<byte> volInicioCrescendo, List<MIDITrack> staffTracks,
             ItemsChoiceType5 curDynamic)
         {
             // indica una acentuacion.
-            if (volume >= 0)
+            if (volume != null)
             {
                 if (durInicioCrescendoODecrescendo[curStaff] >= durActual || durInicioCrescendoODecrescendo[curStaff] == -1)
                 {
-                    volInicioCrescendo[curStaff] = volume;
+                    volInicioCrescendo[curStaff] = volume.Value;
                 }
 
-                var accentuationEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, volume);
+                var accentuationEv = new MIDIEventChannel(MIDIConstants.ChannelEventController, (byte) channel, MIDIConstants.MSBExpressionController, volume.Value);
                 accentuationEv.setDeltaTime(durActual);
                 staffTracks[curStaff].getEvent().Add(accentuationEv);
             }
@@ -1420,6 +1426,7 @@ namespace WelteRix.musicxmlUtilities
             if (curDynamic == ItemsChoiceType5.ppp) return 35;
             if (curDynamic == ItemsChoiceType5.pppp || curDynamic == ItemsChoiceType5.ppppp ||
                 curDynamic == ItemsChoiceType5.pppppp) return 30;
+            if (musicXMLDIAcentuationToMidiDIAcentuation(curDynamic.Value, 0) != null) return null;
 
             return 101;
         }
@@ -1513,11 +1520,10 @@ namespace WelteRix.musicxmlUtilities
 
             var fifth = key.getFifthsInt();
             var mode = MusicXMLConstants.major;
-            foreach (var keyOptions in key.Items)
+            for (var i = 0; i < key.Items.Length; i++)
             {
-                if (keyOptions.GetType() == typeof(string))
-                    mode = (string) keyOptions;
-                mode = MusicXMLConstants.major;
+                if (key.ItemsElementName[i] == ItemsChoiceType8.mode)
+                    mode = (string) key.Items[i];
             }
 
             if (mode == null) mode = MusicXMLConstants.major;

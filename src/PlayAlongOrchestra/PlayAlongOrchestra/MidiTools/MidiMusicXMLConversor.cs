@@ -540,9 +540,9 @@ namespace WelteRix.midiTools
                     }
                     else
                     {
-                        if (partMidiProgram < instruments.Count)
+                        if (partMidiProgram <= instruments.Count)
                         {
-                            dataWriter.setTrackName(partInHeader, instruments[partMidiProgram].Preset_Name);
+                            dataWriter.setTrackName(partInHeader, instruments[Math.Max(partMidiProgram, 1) - 1].Preset_Name);
                         }
                         else
                         {
@@ -906,7 +906,7 @@ namespace WelteRix.midiTools
             cloned.alter = originalPitch.alter;
             cloned.octave = originalPitch.octave;
             cloned.step = originalPitch.step;
-            return originalPitch;
+            return cloned;
         }
 
         private unpitched cloneUnPitch(unpitched unpitched)

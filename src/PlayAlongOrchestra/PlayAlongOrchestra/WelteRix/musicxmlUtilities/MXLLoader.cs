@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Xml.Linq;
 using SkiaSharp;
 
 
@@ -27,10 +29,15 @@ namespace WelteRix.musicxmlUtilities
 
 
             ZipArchive archive = new ZipArchive(stream_temp);
+            // el contenedor nombra el archivo principal; sin contenedor vale el primer .xml
+            String rootFile = null;
+            foreach (ZipArchiveEntry entry in archive.Entries)
+                if (entry.FullName.Equals("META-INF/container.xml") || entry.FullName.Equals("META-INF\\container.xml"))
+                    rootFile = XDocument.Load(entry.Open()).Descendants().First(e => e.Name.LocalName == "rootfile").Attribute("full-path").Value;
             foreach (ZipArchiveEntry entry in archive.Entries)
             {
                 String nombre = entry.FullName;
-                if (nombre.EndsWith(".xml") && !nombre.Equals("META-INF/container.xml") && !nombre.Equals("META-INF\\container.xml"))
+                if (rootFile != null ? nombre.Equals(rootFile) : nombre.EndsWith(".xml") && !nombre.Equals("META-INF/container.xml") && !nombre.Equals("META-INF\\container.xml"))
                 {
                     entryStream = entry.Open();
                     List<byte> listas_bytes = new List<byte>();

@@ -148,7 +148,7 @@ namespace WelteRix.musicxmlUtilities
                 score.identification = new identification();
             }
 
-            if (score.identification.rights == null)
+            if (score.identification.rights == null || replace)
             {   
                 typedtext[] typedtexts = new typedtext[1];
                 typedtext typedtext = new typedtext();
