@@ -103,7 +103,7 @@ namespace WelteRix.midi
         {
             MIDIEventMeta midiEventMeta = new MIDIEventMeta();
             midiEventMeta.event1 = this.event1;
-            midiEventMeta.deltaTime = new List<byte>(this.deltaTime);
+            midiEventMeta.deltaTime = this.deltaTime == null ? null : new List<byte>(this.deltaTime);
             midiEventMeta.type = this.type;
             if (length != null)
             {

@@ -31,7 +31,7 @@ namespace sf2Tools
         public static void setSoundfonts(string cfgPath)
         {
             lock (state) {
-                string cfg = File.Exists(cfgPath) ? System.Text.Encoding.ASCII.GetString(File.ReadAllBytes(cfgPath)).Replace(";", "") : "";
+                string cfg = File.Exists(cfgPath) ? System.Text.Encoding.UTF8.GetString(File.ReadAllBytes(cfgPath)).Replace(";", "") : "";
                 soundfontPaths = cfg.Split(':').Where(p => p != "").ToList();
             }
         }
