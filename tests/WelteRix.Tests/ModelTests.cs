@@ -156,6 +156,8 @@ namespace WelteRix.Tests
             Assert.True(sf2.isPercussionPreset(ordered[sf2.getPresetByProgramAndBank(ordered, 1, 1, 10)]));
             List<string> paths = new List<string> { "/sdcard/Música/piano.sf2", path };
             Assert.Equal(paths, sf2.getSF2FilesFromCFGFile(sf2.getCFGSoundfontFile(paths)));
+            // a text file beside the soundfonts holds no chunk: no presets
+            Assert.Empty(sf2.getPresetListFromSoundfontPath(System.Text.Encoding.ASCII.GetBytes("Licence of the sounds\n"), "licence.txt"));
         }
 
         [Fact]

@@ -71,7 +71,7 @@ namespace WelteRix.sf2
 
             int counter = 0;
 
-            while (counter < inputFile.Length) {
+            while (counter + 3 < inputFile.Length) {
 
                 char chunk_id = (char)inputFile [counter++];
                 if (chunk_id == 's') {
