@@ -622,7 +622,7 @@ namespace WelteRix.musicxmlUtilities
                                     }
                                 }
                                 //SOUNDS////////
-                                if (obj.GetType() == typeof(sound) && j > 0)
+                                if (obj.GetType() == typeof(sound))
                                 {
                                     durAcumuladaLocal += duracionList;
                                     duracionList = 0;
@@ -630,7 +630,8 @@ namespace WelteRix.musicxmlUtilities
                                     sound sound = (sound)obj;
                                     directionSound.sound = sound;
                                     sound.measureN = j;
-                                    insertTempo(directionSound, durAcumuladaLocal);
+                                    if (j > 0) //saveTempos already took those of the first measure
+                                        insertTempo(directionSound, durAcumuladaLocal);
                                 }
                                 //BARLINES///////////
                                 if (obj.GetType() == typeof(barline))
