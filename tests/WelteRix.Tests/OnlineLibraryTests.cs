@@ -212,7 +212,7 @@ namespace WelteRix.Tests
             press("Check Soundfonts");
             DownloadSoundfontsModal modal = shown<DownloadSoundfontsModal>();
             List<string> labels = new List<string>();
-            string cancelAt = "GM-b.sf2";
+            string cancelAt = "GM-b.sf2", missingAt = null;
             foreach (string name in new[] { "lblTitle", "lblSoundfonts", "lblTotalFiles" })
             {
                 Label label = field<Label>(modal, name);
@@ -220,6 +220,8 @@ namespace WelteRix.Tests
                     labels.Add(label.Text);
                     if (label.Text == cancelAt)
                         press("Cancel");
+                    if (label.Text == missingAt)
+                        File.Delete(Path.Combine(served, "soundfonts", missingAt));
                 };
             }
             ActivityIndicator working = field<ActivityIndicator>(modal, "activityIndicator");
@@ -246,6 +248,13 @@ namespace WelteRix.Tests
             press("Download Soundfonts");
             Assert.True(waitFor(() => !working.IsRunning));
             Assert.Equal(new[] { "a.txt", "File: 0/3", "Progress: 33%", "b.txt", "File: 1/3", "Progress: 66%", "c.txt", "File: 2/3" }, labels);
+
+            // a file the server fails to send is not kept as downloaded
+            File.WriteAllText(Path.Combine(served, "soundfonts", "d.txt"), "notes");
+            missingAt = "d.txt";
+            press("Download Soundfonts");
+            Assert.True(waitFor(() => !working.IsRunning));
+            Assert.False(File.Exists(Path.Combine(folder, "d.txt")));
 
             // the Soundfonts output offers the downloaded soundfonts' instruments
             press("Done");

@@ -251,7 +251,7 @@ namespace WelteRix.xamarinFormsModals
                     {
                         break;
                     }
-                    this.fileManagerPlatform.saveFile(sf2File, bytesFile);
+                    if (bytesFile != null) this.fileManagerPlatform.saveFile(sf2File, bytesFile); // a file the server failed to send is not saved as downloaded
                     curSF2File++;
                     listView.ItemsSource = await fileManagerPlatform.getFileList();
                 }
