@@ -345,7 +345,7 @@ namespace WelteRix
             scorepartwise score = null;
             try
             {
-                score = fm.loadFile(dataFile, recentFile.ToLowerInvariant(), "user@mail.example");
+                score = fm.loadFile(dataFile, recentFile, "user@mail.example");
             }
             catch (Exception e)
             {

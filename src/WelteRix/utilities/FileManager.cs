@@ -16,6 +16,7 @@ namespace WelteRix.utilities
 
         public scorepartwise loadFile(byte[] data, String filename, String userName)
         {
+            filename = filename.ToLowerInvariant(); // an extension in upper case is the same format
             if (isForteFile(filename))
             {
                 return loadFNFMFile(data);
